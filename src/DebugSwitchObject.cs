@@ -1,0 +1,38 @@
+using UnityEngine;
+using ElmeNex;
+using ElmeNex.Core.Utilities;
+using UnityEngine.UI;
+
+/// <summary>
+/// Toggles a scene object by name and labels the button with that name.
+/// </summary>
+public class DebugSwitchObject: MonoBehaviour
+{
+	public string objectName;
+
+	private Text myText;
+	private GameObject obj;
+
+	// Use this for initialization
+	void Start () {
+		myText = GetComponentInChildren<Text> ();
+		myText.text = objectName;
+		// Cached while the object is still active, because GameObject.Find cannot find it again
+		// once it is hidden.
+		obj = GameObject.Find (objectName);
+	}
+	
+	public void Switch ()
+	{
+		if (obj != null) {
+			obj.SetActive (!obj.activeSelf);
+		} else {
+			// Retries the lookup when the object was missing or inactive at Start.
+			obj = GameObject.Find (objectName);
+			if (obj != null) {
+				obj.SetActive (!obj.activeSelf);
+			}
+
+		}
+	}
+}

@@ -1,0 +1,38 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+[RequireComponent(typeof (Camera))]
+public class RippleEffect : MonoBehaviour
+{
+	public float extent = 1f;
+	
+	public float frequency = 5f;
+	
+	public float ripples = 100f;
+	
+	public float strength = 0.5f;
+	
+	public Shader rippleShader;
+	
+	private Material material;
+
+	private void Start()
+	{
+		this.material = new Material(this.rippleShader);
+	}
+
+	private void OnRenderImage(RenderTexture source, RenderTexture destination)
+	{
+		// A strength of exactly 0 skips the Blit, so nothing is written to destination on that
+		// frame.
+		if (this.strength == 0f)
+		{
+			return;
+		}
+		this.material.SetFloat("_Extent", this.extent);
+		this.material.SetFloat("_Frequency", this.frequency);
+		this.material.SetFloat("_Ripples", this.ripples);
+		this.material.SetFloat("_Strength", this.strength);
+		Graphics.Blit(source, destination, this.material);
+	}
+}

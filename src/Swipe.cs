@@ -1,0 +1,10 @@
+public enum Swipe {
+    /// <summary>
+    /// None is zero, so a default Swipe reads as None.
+    /// </summary>
+    None,
+    Up,
+    Down,
+    Left,
+    Right
+}

@@ -128,7 +128,7 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
     {
     }
 
-    public void NavigationAction(string button_pressed, string from_location, string to_location, string target_url)
+    public void NavigationAction(string button_pressed, string from_location, string to_location, string target_url = "")
     {
     }
 

@@ -12,7 +12,7 @@ public class BackgroundsLowQuality : MonoBehaviour {
 	/// single sprite. Branch levels keep them. Any other quality removes this object.
 	/// </summary>
 	void Start () {
-		if(Singleton<AppConfig>.Instance.Quality == AppConfig.QualityConfig.LOW) {
+		if(Singleton<AppConfig>.Instance.Quality == QualityLevel.LOW) {
 			if(Level.Instance.SelectedLevel.branch > 0) {
 				return;
 			}

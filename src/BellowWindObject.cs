@@ -76,7 +76,7 @@ public class BellowWindObject : TriggerUnbreakableObject
         float x = transform.InverseTransformPoint(contactPoint).x;
         if (x >= minZone && x <= maxZone)
         {
-            Vector2 vector = windDirection == WindDirection.Left ? Vector2.left * windForce : Vector2.right * windForce;
+            Vector2 vector = windDirection == WindDirection.LEFT_WIND ? Vector2.left * windForce : Vector2.right * windForce;
             velocityResult = incomingVelocity + vector;
             recalculatePrediction = true;
             return true;

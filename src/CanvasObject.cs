@@ -123,7 +123,7 @@ public class CanvasObject : NoScoreUnbreakableObject {
 				Messenger.Broadcast<CollisionableObject, Ball, PaintColor>("TileColored", this, ball, (PaintColor) PaintedColor);
 
 				// Spawn the circle paint trail particles
-				if(Singleton<AppConfig>.Instance.Quality != AppConfig.Downgradable.HIGH && paintTrailParticles != null) {
+				if(Singleton<AppConfig>.Instance.Quality != QualityLevel.HIGH && paintTrailParticles != null) {
 					GameObject particlesObject = GameController.instance.GetPooledObject(paintTrailParticles);
 					// If the pool has nothing free, a fresh instance is created.
 					if(particlesObject == null) {

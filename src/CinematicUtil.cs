@@ -103,7 +103,7 @@ public class CinematicUtil : MonoBehaviour {
         if (!showingMask) {
             fullScreenMask.SetActive(false);
 
-            if (levelTutorial == Tutorials.COIN_COLLECT && !introTutorial.skipButtonClicked) {
+            if (levelTutorial == Tutorials.INTRO && !introTutorial.skipButtonClicked) {
                 yield return new WaitForSeconds(4);
             }
         }

@@ -94,7 +94,7 @@ public class CoinsPopover : Popover
     }
     public void CloseCoinsPopUp(bool playSound)
     {
-        UIController.PopoverAction(_showDarkBackground ? (bool?)null : false, Hide, playSound ? UISound.CLOSE : UISound.NONE);
+        UIController.PopoverAction(_showDarkBackground ? (bool?)null : false, Hide, playSound ? UISound.CANCEL : UISound.NONE);
         // The callback is cleared after it fires, so it runs at most once. PurchaseDone reports
         // true first, so its own close doesn't also report false.
         if (_inAppsManagerCallback != null)

@@ -62,7 +62,7 @@ public class FinalBounceEffect : MonoBehaviour
 	{
 		// Listeners are registered only outside MID quality, so at MID the effect never triggers;
 		// ActivateEffectCheck has the same gate.
-		if (Singleton<AppConfig>.Instance.Quality != QualityLevel.MID) {
+		if (Singleton<AppConfig>.Instance.Quality != QualityLevel.MEDIUM) {
 			Messenger.AddListener ("GameWon", OnGameWon);
 			Messenger.AddListener<CollisionableObject, Ball> ("BigAreaEntered", OnBigAreaEntered);
 			Messenger.AddListener<CollisionableObject, Ball> ("SmallAreaEntered", OnSmallAreaEntered);
@@ -79,7 +79,7 @@ public class FinalBounceEffect : MonoBehaviour
 			// Fewer prediction points at lower quality shorten the trajectory check, which costs
 			// less per call.
 			predictionPoints = 175;
-		} else if (Singleton<AppConfig>.Instance.Quality == QualityLevel.MID) {
+		} else if (Singleton<AppConfig>.Instance.Quality == QualityLevel.MEDIUM) {
 			predictionPoints = 150;
 		}
 	}
@@ -101,7 +101,7 @@ public class FinalBounceEffect : MonoBehaviour
 	}
 
 	public void ActivateEffectCheck(List<CollisionableObject> remainingGoals) {
-		if (Singleton<AppConfig>.Instance.Quality != QualityLevel.MID) {
+		if (Singleton<AppConfig>.Instance.Quality != QualityLevel.MEDIUM) {
 			goalsToCheck = remainingGoals;
 			StartCoroutine(CancelZoomInIfTimeout());
 		}

@@ -211,7 +211,7 @@ public class GameController : Originator, ITargetFrameRateDefiner {
         // Starting booster balls go to the cannon directly only when playing with snowgies.
         // Otherwise they are animated in later by ActivateStartingBoosterBalls.
         List<Booster> startingBoosters = playWithSnowgies && startingBoosterBalls.Count > 0 ? startingBoosterBalls : null;
-        if (AppConfig.Instance.Quality != AppConfig.GameQuality.LITE && IntroTutorial.IsCharacterIntro())
+        if (AppConfig.Instance.Quality != QualityLevel.LOWEST && IntroTutorial.IsCharacterIntro())
         {
             introTutorial.InitializeCannon(levelData.balls, startingBoosters);
         }
@@ -269,7 +269,7 @@ public class GameController : Originator, ITargetFrameRateDefiner {
 
         bool olafOnBottom = false;
         // Companion Setup
-        if (levelData.type == LevelType.COLORED_AND_TORCH || levelData.type == LevelType.NORMAL || levelData.type == LevelType.TORCH || levelData.type == LevelType.SCORE)
+        if (levelData.type == LevelType.COLORED_AND_TORCH || levelData.type == LevelType.COLORED || levelData.type == LevelType.TORCH || levelData.type == LevelType.SCORE)
             if (levelData.branch <= 0)
                 companion = Character.ANNA;
             else
@@ -301,7 +301,7 @@ public class GameController : Originator, ITargetFrameRateDefiner {
 
         foreach (CompanionDummy dummy in companions)
         {
-            if (AppConfig.Instance.Quality != AppConfig.GameQuality.LITE && dummy.character == companion)
+            if (AppConfig.Instance.Quality != QualityLevel.LOWEST && dummy.character == companion)
             {
                 companionController = dummy.Instantiate().GetComponent<CompanionAnimationController>();
             }
@@ -508,7 +508,7 @@ public class GameController : Originator, ITargetFrameRateDefiner {
         }
 
         // Character Intro
-        if (AppConfig.Instance.Quality != AppConfig.GameQuality.LITE && IntroTutorial.IsCharacterIntro())
+        if (AppConfig.Instance.Quality != QualityLevel.LOWEST && IntroTutorial.IsCharacterIntro())
         {
             introTutorial.EnterAnimation(level);
         }
@@ -521,7 +521,7 @@ public class GameController : Originator, ITargetFrameRateDefiner {
 
         // When the flag is set, or on LITE quality with no tutorial, the board is generated
         // immediately without waiting for the "GenerateLevel" message.
-        if (generateLevelWithoutWaiting || (levelTutorial == Tutorials.NONE && AppConfig.Instance.Quality == AppConfig.GameQuality.LITE))
+        if (generateLevelWithoutWaiting || (levelTutorial == Tutorials.NONE && AppConfig.Instance.Quality == QualityLevel.LOWEST))
         {
             OnGenerateLevel();
         }

@@ -60,7 +60,7 @@ public class GameModeSnowgies : GameModeCollisions
 
     public override void UpdateGoal()
     {
-        LevelType levelType = Level.Instance.SelectedLevel == null ? LevelType.ORDINARY : Level.Instance.SelectedLevel.type;
+        LevelType levelType = Level.Instance.SelectedLevel == null ? LevelType.COLORED : Level.Instance.SelectedLevel.type;
         switch (levelType)
         {
             case LevelType.SNOWGIE:
@@ -204,7 +204,7 @@ public class GameModeSnowgies : GameModeCollisions
         if (!gameAlreadyLost && !GameMode._gameWon && _numSnowgiesGoals >= _totalSnowgiesGoals)
         {
             GameMode._gameWon = true;
-            gameController.Win(snowgie.gameObject);
+            gameController.Win(snowgie.gameObject, null);
         }
     }
 

@@ -67,7 +67,7 @@ public class GameSounds : MonoBehaviour
     /// </summary>
     void Awake()
     {
-        if (AppConfig.Instance.Quality == QualityLevel.VERY_LOW || AppConfig.Instance.Quality == QualityLevel.LOW)
+        if (AppConfig.Instance.Quality == QualityLevel.LOWEST || AppConfig.Instance.Quality == QualityLevel.LOW)
         {
             LimitateBounceSoundQuantity();
         }

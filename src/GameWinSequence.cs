@@ -39,7 +39,7 @@ public class GameWinSequence : MonoBehaviour {
 	private int snowflakesLighted;
 
 	void Awake(){
-		if(Singleton<AppConfig>.Instance.Quality == AppConfig.Qualities.LOW){
+		if(Singleton<AppConfig>.Instance.Quality == QualityLevel.LOW){
 			Material snowflakeLowMaterial = Resources.Load<Material>("OnDemand/Material/Snowflake_Fade_Low");
 			for(int i = 0; i < snowflakesRenderers.Length; ++i){
 				snowflakesRenderers[i].material = snowflakeLowMaterial;
@@ -98,7 +98,7 @@ public class GameWinSequence : MonoBehaviour {
 			Messenger.Broadcast<bool>("CannonLoseFocus", true);
 
 			// On low quality no ball particles are made, so OnBallInTheHole then does nothing.
-			if (Singleton<AppConfig>.Instance.Quality != AppConfig.Qualities.LOW) {
+			if (Singleton<AppConfig>.Instance.Quality != QualityLevel.LOW) {
 				if (collisionableObject != null) {
 					var hitInstance = Instantiate(hitParticles);
 					hitInstance.transform.position = collisionableObject.transform.position;

@@ -34,7 +34,7 @@ public class GemNumberBillboard : MonoBehaviour
 
         // On very low quality the billboard keeps its initial rotation and never follows camera
         // drags.
-        if (AppConfig.Instance.Quality != QualityLevel.VERY_LOW)
+        if (AppConfig.Instance.Quality != QualityLevel.LOWEST)
         {
             Messenger.AddListener("CameraDrag", UpdateBillboard);
 

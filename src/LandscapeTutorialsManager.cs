@@ -172,7 +172,7 @@ public class LandscapeTutorialsManager : MonoBehaviour
 		case Tutorials.HEART:
 			// On non-Low quality an intro animation plays first. The launch waits for its delay
 			// plus a margin, and SkipIntro can shorten the wait.
-			if (Singleton<AppConfig>.Instance.Quality != AppConfig.AppQuality.Low)
+			if (Singleton<AppConfig>.Instance.Quality != QualityLevel.LOWEST)
 			{
 				Messenger.AddListener("SkipIntro", OnSkipIntro);
                 uiButtonsCanvasGroup.interactable = false;
@@ -184,7 +184,7 @@ public class LandscapeTutorialsManager : MonoBehaviour
 			}
 			break;
 		case Tutorials.HOLES:
-			if (Singleton<AppConfig>.Instance.Quality != AppConfig.AppQuality.Low)
+			if (Singleton<AppConfig>.Instance.Quality != QualityLevel.LOWEST)
 			{
 				Messenger.AddListener("SkipIntro", OnSkipIntro);
                 uiButtonsCanvasGroup.interactable = false;
@@ -196,7 +196,7 @@ public class LandscapeTutorialsManager : MonoBehaviour
 			}
 			break;
 		case Tutorials.PAINT:
-			if (Singleton<AppConfig>.Instance.Quality != AppConfig.AppQuality.Low)
+			if (Singleton<AppConfig>.Instance.Quality != QualityLevel.LOWEST)
 			{
 				Messenger.AddListener("SkipIntro", OnSkipIntro);
                 uiButtonsCanvasGroup.interactable = false;
@@ -1148,7 +1148,7 @@ public class LandscapeTutorialsManager : MonoBehaviour
 				introSecuence.ShowOpacity();
 				introSecuence.ShowBall();
 				introSecuence.MoveArrow();
-				if (Singleton<AppConfig>.Instance.Quality != AppConfig.AppQuality.Low)
+				if (Singleton<AppConfig>.Instance.Quality != QualityLevel.LOWEST)
 				{
 					introSecuence.Mask();
 				}

@@ -629,7 +629,7 @@ public class Level
     {
         var loseDescription = string.Empty;
 
-        if (loseType == LoseType.TIME_OUT)
+        if (loseType == LoseType.NO_MORE_BALLS)
         {
             // level type: goal
             switch (levelsData[selectedLevelIndex].type)

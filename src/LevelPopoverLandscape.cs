@@ -241,11 +241,11 @@ public class LevelPopoverLandscape : LevelPopover
         goalsLeft.GetComponentInChildren<GoalContainer>().SetGoal(GoalContainer.currentStatus);
         Overlay.Instance.Show();
 
-        if (Singleton<AppConfig>.Instance.Quality != AppConfig.QualityType.Low) {
+        if (Singleton<AppConfig>.Instance.Quality != QualityLevel.LOWEST) {
             _animator.enabled = true;
             CheckShowHighscores();
             // The quality check above makes the ternary always pick "Show".
-            _animator.Play(Singleton<AppConfig>.Instance.Quality != AppConfig.QualityType.Low ? "Show" : "ShowMoreBalls");
+            _animator.Play(Singleton<AppConfig>.Instance.Quality != QualityLevel.LOWEST ? "Show" : "ShowMoreBalls");
         }
         else {
             // Low quality skips the animator and fades the canvas in instead, hiding the
@@ -265,7 +265,7 @@ public class LevelPopoverLandscape : LevelPopover
             return;
 
         _alreadyShown = true;
-        if (Singleton<AppConfig>.Instance.Quality != AppConfig.QualityType.Low) {
+        if (Singleton<AppConfig>.Instance.Quality != QualityLevel.LOWEST) {
             // Starts the panel flattened vertically so the Show animation can scale it open.
             panelParent.transform.localScale = new Vector3(1, 0, 1);
         }
@@ -341,7 +341,7 @@ public class LevelPopoverLandscape : LevelPopover
             star2particles = star2.transform.GetChild(1).gameObject;
             star3particles = star3.transform.GetChild(1).gameObject;
 
-            if (Singleton<AppConfig>.Instance.Quality != AppConfig.QualityType.Low) {
+            if (Singleton<AppConfig>.Instance.Quality != QualityLevel.LOWEST) {
                 if (GameController.instance != null) {
                     if (GameController.instance.scoreManager.bonusScore != 0) {
                         StartCoroutine(ShowScore(GameController.instance.scoreManager.Score, GameController.instance.scoreManager.bonusScore));
@@ -504,7 +504,7 @@ public class LevelPopoverLandscape : LevelPopover
         selectBalls.SetActive(false);
         goalsLeft.SetActive(true);
         _snowgiesAnimator.gameObject.SetActive(true);
-        if (Singleton<AppConfig>.Instance.Quality != AppConfig.QualityType.Low)
+        if (Singleton<AppConfig>.Instance.Quality != QualityLevel.LOWEST)
         {
             _snowgiesAnimator.Play("Lose");
             CheckShowHighscores();
@@ -657,7 +657,7 @@ public class LevelPopoverLandscape : LevelPopover
         if (score >= Level.Instance.SelectedLevel.scores[2])
         {
             star3img.enabled = true;
-            if (!star3particles.activeSelf && Singleton<AppConfig>.Instance.Quality != AppConfig.QualityType.Low) {
+            if (!star3particles.activeSelf && Singleton<AppConfig>.Instance.Quality != QualityLevel.LOWEST) {
                 star3particles.SetActive(true);
                 SoundManager.Instance.PlayOneShot(SoundManager.Instance.starCollectedPopover[2], 1f, 0f, null);
             }
@@ -665,7 +665,7 @@ public class LevelPopoverLandscape : LevelPopover
         if (score >= Level.Instance.SelectedLevel.scores[1])
         {
             star2img.enabled = true;
-            if (!star2particles.activeSelf && Singleton<AppConfig>.Instance.Quality != AppConfig.QualityType.Low) {
+            if (!star2particles.activeSelf && Singleton<AppConfig>.Instance.Quality != QualityLevel.LOWEST) {
                 star2particles.SetActive(true);
                 SoundManager.Instance.PlayOneShot(SoundManager.Instance.starCollectedPopover[1], 1f, 0f, null);
             }
@@ -673,7 +673,7 @@ public class LevelPopoverLandscape : LevelPopover
         if (score >= Level.Instance.SelectedLevel.scores[0])
         {
             star1img.enabled = true;
-            if (!star1particles.activeSelf && Singleton<AppConfig>.Instance.Quality != AppConfig.QualityType.Low) {
+            if (!star1particles.activeSelf && Singleton<AppConfig>.Instance.Quality != QualityLevel.LOWEST) {
                 star1particles.SetActive(true);
                 SoundManager.Instance.PlayOneShot(SoundManager.Instance.starCollectedPopover[0], 1f, 0f, null);
             }
@@ -686,7 +686,7 @@ public class LevelPopoverLandscape : LevelPopover
     private void ContinueMoreBalls()
     {
         Overlay.Instance.Hide();
-        if (Singleton<AppConfig>.Instance.Quality != AppConfig.QualityType.Low) {
+        if (Singleton<AppConfig>.Instance.Quality != QualityLevel.LOWEST) {
             Hide();
         }
         else {
@@ -923,7 +923,7 @@ public class LevelPopoverLandscape : LevelPopover
         continueDeal.SetActive(0f);
         Messenger.Broadcast<bool, int, string>("CloseMoreBallsPopUp", false, 0, string.Empty);
         _snowgiesAnimator.gameObject.SetActive(true);
-        if (Singleton<AppConfig>.Instance.Quality != AppConfig.QualityType.Low) {
+        if (Singleton<AppConfig>.Instance.Quality != QualityLevel.LOWEST) {
             _snowgiesAnimator.Play("Lose");
         }
         else {

@@ -53,7 +53,7 @@ public abstract class Meltable : Originator
             }
 
             // Instantiate particle effect
-            if (Singleton<AppConfig>.Instance.Quality >= eQuality.LOW)
+            if (Singleton<AppConfig>.Instance.Quality >= QualityLevel.LOW)
             {
                 GameObject block = GameObject.Instantiate(meltParticles);
                 block.transform.position = transform.position;

@@ -234,7 +234,7 @@ public class MortalObject : IlluminableObject
         if (!meltable || (meltable && !meltable.isBurning))
         {
             // particles are only needed if quality > lowest, also call it soul particles
-            if (isGoal && Singleton<AppConfig>.Instance.Quality != eQuality.VERY_LOW && soulParticles != null)
+            if (isGoal && Singleton<AppConfig>.Instance.Quality != QualityLevel.LOWEST && soulParticles != null)
             {
                 // Get the particles from the pool
                 GameObject charSoulParticles = GameController.instance.GetPooledObject(soulParticles);

@@ -237,7 +237,7 @@ public class Overlay : PersistentSingleton<Overlay> {
 			_summerTooltipPanel = Instantiate(Resources.Load(tooltipPanelBonusPrefabPath), transform.TransformPoint(new Vector3(0f, 9.429595f, -3.68f)), Quaternion.identity) as GameObject;
 			_summerTooltipPanel.transform.SetParent(transform);
 
-			if (AppConfig.Instance.Quality == QualityLevel.Low) {
+			if (AppConfig.Instance.Quality == QualityLevel.LOW) {
 				_summerTooltipPanel.GetComponent<Animator>().runtimeAnimatorController = summerTransitionAnimatorLight;
 			}
 		}

@@ -39,13 +39,13 @@ public class PedestalsManager : MonoBehaviour {
 		}
 		// Low quality places every pedestal once in Start instead of streaming them as the camera
 		// moves.
-		if (AppConfig.Instance.Quality != QualityLevel.Low) {
+		if (AppConfig.Instance.Quality != QualityLevel.LOWEST) {
 			Messenger.AddListener("CameraDrag", UpdatePedestals);
 		}
 	}
 
 	void Start () {
-		if (AppConfig.Instance.Quality == QualityLevel.Low) {
+		if (AppConfig.Instance.Quality == QualityLevel.LOWEST) {
 			InstantiateAllPedestals();
 		}
 	}

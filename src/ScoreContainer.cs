@@ -68,7 +68,7 @@ public class ScoreContainer : MonoBehaviour {
 		scoreBar.material.SetFloat("_Value", 0f);
 		scoreBar.material.SetFloat("_Glow", 0f);
 		
-		if (AppConfig.Instance.Quality != AppConfig.QualityMode.Potato && IntroTutorial.IsCharacterIntro())
+		if (AppConfig.Instance.Quality != QualityLevel.LOWEST && IntroTutorial.IsCharacterIntro())
 		{
 			introTutorial.ScoreContainerLoaded();
 		}

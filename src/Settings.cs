@@ -6,9 +6,9 @@ public class Settings : MonoBehaviour
 
 	void Start ()
 	{
-        // On the Slow quality level the intro tutorial is never told that the settings have
+        // On the LOWEST quality level the intro tutorial is never told that the settings have
         // loaded.
-        if (AppConfig.QualityLevel.Slow != Singleton<AppConfig>.Instance.Quality)
+        if (QualityLevel.LOWEST != Singleton<AppConfig>.Instance.Quality)
         {
             if (IntroTutorial.IsCharacterIntro())
             {

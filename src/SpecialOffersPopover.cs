@@ -149,7 +149,7 @@ public class SpecialOffersPopover : Popover
 	{
 		showing = false;
 		
-		UIController.PopoverAction(false, Hide, playSound ? UISound.BUTTON : UISound.NONE);
+		UIController.PopoverAction(false, Hide, playSound ? UISound.CLICK : UISound.NONE);
 		
 		// The map button stays visible only when offers are enabled, an offer is stored and it is
 		// still valid.

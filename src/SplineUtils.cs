@@ -1031,7 +1031,7 @@ public static class SplineUtils
     /// where 2d objects like sprites are placed, to generalise functions (one point vs another_if
     /// eg. ).
     /// </summary>
-    public static Vector3 ToPlane(Vector3 vector, SplineBase.Plane plane, bool inverse = false)
+    public static Vector3 ToPlane(this Vector3 vector, SplineBase.Plane plane, bool inverse = false)
     {
         Vector3 result = vector;
 

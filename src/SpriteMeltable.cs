@@ -63,7 +63,7 @@ public class SpriteMeltable : Meltable
 			yield break;
 		}
 		yield return null;
-		if (Singleton<AppConfig>.Instance.Quality >= QualityLevel.Medium)
+		if (Singleton<AppConfig>.Instance.Quality >= QualityLevel.MEDIUM)
 		{
 			GameObject meltSpriteObject = GameController.instance.GetPooledObject(GameController.instance.meltingPrefab);
 			meltSpriteObject.transform.position = base.transform.position;
@@ -146,7 +146,7 @@ public class SpriteMeltable : Meltable
 
 	private void EnableWaterDropParticles()
 	{
-		if (Singleton<AppConfig>.Instance.Quality >= QualityLevel.Medium)
+		if (Singleton<AppConfig>.Instance.Quality >= QualityLevel.MEDIUM)
 		{
 			if (_currentWaterDropParticles != null)
 			{

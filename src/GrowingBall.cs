@@ -160,7 +160,7 @@ public class GrowingBall : Ball
             yield return new WaitForSeconds(.0166666666666667f);
         }
         // A growing score ball keeps its scoring role after shrinking; any other becomes normal.
-        ConvertBall((type == BallType.GROWING_SCORE)? BallType.SCORE : BallType.NORMAL);
+        ConvertBall((type == BallType.GROWING_SCORE)? BallType.SCORE_MULTIPLIER : BallType.NORMAL);
     }
 
     protected override void FallsIntoWater()

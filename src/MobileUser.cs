@@ -347,7 +347,7 @@ public class MobileUser : FacebookUser {
 		}
 	}
 
-	public int GetIntProgressPref(string key, int defaultValue){
+	public int GetIntProgressPref(string key, int defaultValue = 0){
 		int result = defaultValue;
 		if(ProgressPrefsDict == null ){
 			ProgressPrefsDict = new Dictionary<string, object>();

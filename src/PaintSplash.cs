@@ -39,7 +39,7 @@ public class PaintSplash : MonoBehaviour
         spriteMeshRenderer.tint = PaintBucket.GetTintColor(color);
     }
 
-    public void Die(float duration)
+    public void Die(float duration = 0.5f)
     {
         StartCoroutine(DissapearCoroutine(duration));
     }

@@ -382,7 +382,7 @@ public class Snowgie : MortalObject
 		float t = 0f;
 		while (t < 1f)
 		{
-			base.transform.position = curve.GetPoint(jumpCurve.Evaluate(t)) + Vector3.forward * base.transform.position.z;
+			base.transform.position = (Vector3)curve.GetPoint(jumpCurve.Evaluate(t)) + Vector3.forward * base.transform.position.z;
 			// The landing clip starts once progress passes 0.9 so it is under way on touchdown;
 			// landed keeps it from restarting each frame.
 			if ((double)t > 0.9 && !landed)

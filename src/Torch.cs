@@ -71,7 +71,7 @@ public class Torch : MortalObject
 
         if (Singleton<AppConfig>.Instance.Quality > QualityLevel.LOW)
         {
-            GameController.instance.scoreManager.ShowScore(transform.position, GetScore());
+            GameController.instance.scoreManager.ShowScore(transform.position, GetScore(GameController.instance.rebounds));
         }
 
         if (burnWood)

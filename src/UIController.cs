@@ -173,7 +173,7 @@ public class UIController : MonoBehaviour
     /// The overlay argument means true shows the overlay, false hides it, and null leaves it as it
     /// is. The sound plays after the callback.
     /// </summary>
-    public static void PopoverAction( bool? overlay, System.Action callback, UISound sound)
+    public static void PopoverAction( bool? overlay, System.Action callback, UISound sound = UISound.NONE)
     {
         // && binds before ||, so a call with a null overlay is never queued. While
         // showingDailySendLives is set, every call with a non-null overlay is queued. Queued calls

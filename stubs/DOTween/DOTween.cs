@@ -1,0 +1,2 @@
+// Stands in for DOTween: only its namespace is imported.
+namespace DG.Tweening { }

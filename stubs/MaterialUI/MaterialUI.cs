@@ -1,0 +1,2 @@
+// Stands in for MaterialUI: only its namespace is imported.
+namespace MaterialUI { }

@@ -1,0 +1,32 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class SaveTests
+{
+    [Fact]
+    public void InitOnAnEmptyFolderCreatesTheAnonymousUserAndSavedCoinsComeBack()
+    {
+        string dir = Directory.CreateTempSubdirectory("save").FullName;
+        Engine.Reset();
+        Application.SetPersistentDataPath(dir);
+        SaveManager.Instance.User = null;
+        SaveManager.Instance.Init();
+
+        FrozenUser user = SaveManager.Instance.User;
+        Assert.Equal("Anonymous", user.FBUserID);
+        Assert.True(File.Exists(Path.Combine(dir, "UserData_Anonymous.dat")));
+
+        user.Coins += 250;
+        int coins = user.Coins;
+        SaveManager.Instance.SaveUser();
+
+        Engine.Reset();
+        SaveManager.Instance.User = null;
+        SaveManager.Instance.Init();
+        Assert.NotSame(user, SaveManager.Instance.User);
+        Assert.Equal(coins, SaveManager.Instance.User.Coins);
+    }
+}

@@ -71,7 +71,7 @@ public class Torch : MortalObject
 
         if (Singleton<AppConfig>.Instance.Quality > QualityLevel.LOW)
         {
-            GameController.instance.scoreManager.ShowScore(transform.position, GetScore(GameController.instance.rebounds));
+            GameController.instance.scoreManager.ShowScore(transform.position, GetScore(0));
         }
 
         if (burnWood)

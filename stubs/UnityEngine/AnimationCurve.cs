@@ -45,12 +45,6 @@ namespace UnityEngine
 
         public int length { get { return list.Count; } }
 
-        public static AnimationCurve Linear(float t0, float v0, float t1, float v1)
-        {
-            float s = t0 == t1 ? 0f : (v1 - v0) / (t1 - t0);
-            return new AnimationCurve(new Keyframe(t0, v0, s, s), new Keyframe(t1, v1, s, s));
-        }
-
         public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1)
         {
             return t0 == t1 ? new AnimationCurve(new Keyframe(t0, v0)) : new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));

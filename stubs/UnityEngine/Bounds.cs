@@ -12,11 +12,7 @@ namespace UnityEngine
             extents = size * 0.5f;
         }
 
-        public Vector3 size
-        {
-            get { return extents * 2f; }
-            set { extents = value * 0.5f; }
-        }
+        public Vector3 size { get { return extents * 2f; } }
 
         public Vector3 min { get { return center - extents; } }
         public Vector3 max { get { return center + extents; } }

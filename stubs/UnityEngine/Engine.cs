@@ -102,11 +102,28 @@ namespace UnityEngine
             assetDepth++;
             try
             {
-                return build();
+                GameObject go = build();
+                Serialized(go, false);
+                return go;
             }
             finally
             {
                 assetDepth--;
+            }
+        }
+
+        internal static void Serialized(GameObject root, bool before)
+        {
+            foreach (ISerializationCallbackReceiver r in root.GetComponentsInChildren<ISerializationCallbackReceiver>(true))
+            {
+                if (before)
+                {
+                    r.OnBeforeSerialize();
+                }
+                else
+                {
+                    r.OnAfterDeserialize();
+                }
             }
         }
 
@@ -460,6 +477,7 @@ namespace UnityEngine
             try
             {
                 List<Component> pairs = new List<Component>();
+                Serialized(srcGo, true);
                 root = CloneTree(srcGo, map, pairs);
                 for (int i = 0; i < pairs.Count; i += 2)
                 {
@@ -470,6 +488,7 @@ namespace UnityEngine
                         ((Behaviour)pairs[i + 1]).enabledFlag = b.enabledFlag;
                     }
                 }
+                Serialized(root, false);
                 root.name = srcGo.name + "(Clone)";
                 Transform rt = root.transform, st = srcGo.transform;
                 if (position.HasValue)

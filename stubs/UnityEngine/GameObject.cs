@@ -57,11 +57,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
 
-        public Scene scene
-        {
-            get { return tr.root.gameObject.sceneRef; }
-        }
-
         public bool CompareTag(string t)
         {
             return tag == t;
@@ -132,7 +127,7 @@ namespace UnityEngine
             }
             Component c = (Component)Activator.CreateInstance(type, true);
             Attach(c);
-            Engine.Refresh(this);
+            Engine.Refresh(this, false);
             return c;
         }
 

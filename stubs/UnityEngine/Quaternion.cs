@@ -49,7 +49,6 @@ namespace UnityEngine
                 }
                 return new Vector3(Positive(ex), Positive(ey), Positive(ez));
             }
-            set { this = Euler(value); }
         }
 
         static float Positive(double rad)
@@ -98,11 +97,6 @@ namespace UnityEngine
             t = Mathf.Clamp01(t);
             float s = Dot(a, b) < 0f ? -t : t;
             return new Quaternion(a.x * (1f - t) + b.x * s, a.y * (1f - t) + b.y * s, a.z * (1f - t) + b.z * s, a.w * (1f - t) + b.w * s).Normalized();
-        }
-
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-        {
-            return SlerpUnclamped(a, b, Mathf.Clamp01(t));
         }
 
         static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)

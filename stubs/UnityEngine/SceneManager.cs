@@ -129,6 +129,13 @@ namespace UnityEngine.SceneManagement
                 {
                     build();
                 }
+                foreach (GameObject go in Engine.Live())
+                {
+                    if (go.sceneRef.data == scene && go.transform.parentRef == null)
+                    {
+                        Engine.Serialized(go, false);
+                    }
+                }
             }
             catch (Exception e)
             {

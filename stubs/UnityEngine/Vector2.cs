@@ -15,12 +15,6 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public float this[int i]
-        {
-            get { return i == 0 ? x : i == 1 ? y : throw new IndexOutOfRangeException(); }
-            set { if (i == 0) x = value; else if (i == 1) y = value; else throw new IndexOutOfRangeException(); }
-        }
-
         public static Vector2 zero { get { return new Vector2(0f, 0f); } }
         public static Vector2 one { get { return new Vector2(1f, 1f); } }
         public static Vector2 up { get { return new Vector2(0f, 1f); } }
@@ -45,12 +39,6 @@ namespace UnityEngine
         {
             float m = magnitude;
             this = m > 1e-5f ? this / m : zero;
-        }
-
-        public void Scale(Vector2 s)
-        {
-            x *= s.x;
-            y *= s.y;
         }
 
         public static Vector2 Scale(Vector2 a, Vector2 b)
@@ -87,11 +75,6 @@ namespace UnityEngine
         public static Vector2 ClampMagnitude(Vector2 v, float max)
         {
             return v.sqrMagnitude > max * max ? v.normalized * max : v;
-        }
-
-        public static Vector2 Reflect(Vector2 dir, Vector2 normal)
-        {
-            return dir - 2f * Dot(normal, dir) * normal;
         }
 
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }

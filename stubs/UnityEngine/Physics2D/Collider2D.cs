@@ -6,6 +6,8 @@ namespace UnityEngine
 {
     public abstract class Collider2D : Behaviour
     {
+        public PhysicsMaterial2D sharedMaterial;
+        public bool isTrigger;
         Vector2 off;
         Shape2D cache;
         readonly List<Pose> poses = new List<Pose>();
@@ -16,8 +18,6 @@ namespace UnityEngine
             public Vector3 p, s;
             public Quaternion q;
         }
-        public PhysicsMaterial2D sharedMaterial;
-        public bool isTrigger;
 
         protected Collider2D()
         {
@@ -27,7 +27,7 @@ namespace UnityEngine
         public Vector2 offset
         {
             get { return off; }
-            set { off = value; cache = null; }
+            set { off = value; Dirty(); }
         }
 
         public Bounds bounds

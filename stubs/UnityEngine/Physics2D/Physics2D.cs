@@ -209,11 +209,7 @@ namespace UnityEngine
                 q += d * bt;
                 left -= left * bt / len;
                 Add(now, cc, best.col, rb, best.rb, false, bn, bp, V(best.rb) - rb.v);
-                Bounce(rb, cc.sharedMaterial, best.col.sharedMaterial, bn, V(best.rb));
-                if (best.rb != null)
-                {
-                    best.rb.WakeUp();
-                }
+                Bounce(rb, best.rb, cc.sharedMaterial, best.col.sharedMaterial, bn);
             }
             foreach (Item it in items)
             {
@@ -221,12 +217,8 @@ namespace UnityEngine
                 if (Solid(rb, cc, it) && (depth = it.s.Depth(q, r, out n, out pt)) > 0f)
                 {
                     q += n * depth;
-                    float vn = Vector2.Dot(rb.v - V(it.rb), n);
-                    if (vn < 0f)
-                    {
-                        rb.v -= n * vn;
-                    }
                     Add(now, cc, it.col, rb, it.rb, false, n, pt, V(it.rb) - rb.v);
+                    Bounce(rb, it.rb, cc.sharedMaterial, it.col.sharedMaterial, n);
                 }
             }
             rb.position = start + (q - me.c);
@@ -242,24 +234,38 @@ namespace UnityEngine
             return m == null ? (bounce ? 0f : 0.4f) : bounce ? m.bounciness : m.friction;
         }
 
-        // Reflects the normal part of the velocity relative to the other body times the combined bounciness (none under Unity's
-        // 1 unit/s threshold); friction takes at most a third of the tangential part, as a non-spinning disc starts rolling.
-        static void Bounce(Rigidbody2D rb, PhysicsMaterial2D ma, PhysicsMaterial2D mb, Vector2 n, Vector2 other)
+        // Reflects the normal part of the velocity times the combined bounciness (none under Unity's 1 unit/s threshold);
+        // friction takes at most a third of the tangential part, as a non-spinning disc starts rolling. A free body hit
+        // that fast shares the impulse by mass; otherwise the other collider stands still.
+        static void Bounce(Rigidbody2D rb, Rigidbody2D ob, PhysicsMaterial2D ma, PhysicsMaterial2D mb, Vector2 n)
         {
-            Vector2 rel = rb.v - other;
-            float vn = Vector2.Dot(rel, n);
+            Vector2 vo = Vector2.zero;
+            float wb = 0f;
+            if (ob != null && !ob.isKinematic && ob.GetComponent<Joint2D>() == null && Vector2.Dot(rb.v - ob.v, n) <= -1f)
+            {
+                vo = ob.v;
+                wb = 1f / ob.mass;
+            }
+            Vector2 rel = rb.v - vo;
+            float vn = Vector2.Dot(rel, n), wa = 1f / rb.mass;
             if (vn >= 0f)
             {
                 return;
             }
             float e = -vn < 1f ? 0f : Math.Max(Mat(ma, true), Mat(mb, true)), f = (float)Math.Sqrt(Mat(ma, false) * Mat(mb, false));
-            Vector2 vt = rel - n * vn;
+            Vector2 vt = rel - n * vn, dv = n * (-(1f + e) * vn);
             float tl = vt.magnitude;
             if (tl > 0f)
             {
-                vt *= (tl - Math.Min(tl / 3f, f * (1f + e) * -vn)) / tl;
+                dv -= vt * (Math.Min(tl / 3f, f * (1f + e) * -vn) / tl);
             }
-            rb.v = other + vt - n * (e * vn);
+            dv /= wa + wb;
+            rb.v += dv * wa;
+            if (wb > 0f)
+            {
+                ob.v -= dv * wb;
+                ob.WakeUp();
+            }
         }
 
         static void Add(Dictionary<long, Pair> now, Collider2D a, Collider2D b, Rigidbody2D ra, Rigidbody2D rb, bool trigger, Vector2 n, Vector2 pt, Vector2 rel)

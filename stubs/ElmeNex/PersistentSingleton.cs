@@ -3,32 +3,15 @@ using UnityEngine;
 
 namespace ElmeNex.Core
 {
-    public class PersistentSingleton<T> : MonoBehaviour where T : MonoBehaviour
+    public class PersistentSingleton<T> : Singleton<T> where T : MonoBehaviour
     {
-        protected static T _instance;
-
-        public static T Instance
+        public static new T Instance
         {
             get
             {
-                if (_instance == null)
-                {
-                    _instance = FindObjectOfType<T>();
-                    if (_instance == null)
-                    {
-                        _instance = new GameObject(typeof(T).Name).AddComponent<T>();
-                    }
-                    DontDestroyOnLoad(_instance.gameObject);
-                }
-                return _instance;
-            }
-        }
-
-        public virtual void OnDestroy()
-        {
-            if (ReferenceEquals(_instance, this))
-            {
-                _instance = null;
+                T instance = Singleton<T>.Instance;
+                DontDestroyOnLoad(instance.gameObject);
+                return instance;
             }
         }
     }

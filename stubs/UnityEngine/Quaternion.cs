@@ -37,7 +37,7 @@ namespace UnityEngine
             {
                 double m12 = 2.0 * (y * z - x * w), m10 = 2.0 * (x * y + z * w), m11 = 1.0 - 2.0 * (x * x + z * z);
                 double c = Math.Sqrt(m10 * m10 + m11 * m11), ex = Math.Atan2(-m12, c), ey, ez;
-                if (c > 1e-4)
+                if (c > 3e-4)
                 {
                     ey = Math.Atan2(2.0 * (x * z + y * w), 1.0 - 2.0 * (x * x + y * y));
                     ez = Math.Atan2(m10, m11);

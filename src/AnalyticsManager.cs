@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -91,6 +92,8 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 
     public void PlayerInfo()
     {
+        FrozenUser user = Singleton<SaveManager>.Instance.User;
+        Send("PlayerInfo", "player_id", user != null ? user.FBUserID : string.Empty, "max_level", user != null ? user.MaxLevel : 0, "coins", user != null ? user.Coins : 0);
     }
 
     public void UserInfo()
@@ -100,11 +103,12 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
     public void InAppCurrencyAction(string player_id, float amount, string item, int quantity, string context,
                                     string action, float balance, string type, int level, string currency = "coins")
     {
+        Send("InAppCurrencyAction", "player_id", player_id, "amount", amount, "item", item, "quantity", quantity, "context", context, "action", action, "balance", balance, "type", type, "level", level, "currency", currency);
     }  
 
     public void GameAction(string context, string action, string type, string message, int level, string player_id = "")
     {
-
+        Send("GameAction", "context", context, "action", action, "type", type, "message", message, "level", level, "player_id", player_id);
     }
 
     public void PaymentAction(string currency, string locale, string amount_paid, string item, int quantity,
@@ -118,24 +122,24 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 
     public void TestAB(string testABName)
     {
+        Send("TestAB", "test_ab", testABName);
     }
 
     public void Timing(string context, string location, string elapsed_time, string path_name, string result)
     {
+        Send("Timing", "context", context, "location", location, "elapsed_time", elapsed_time, "path_name", path_name, "result", result);
     }
    
     public void PageView(string location, string page_url, string message)
     {
+        Send("PageView", "location", location, "page_url", page_url, "message", message);
     }
 
     public void NavigationAction(string button_pressed, string from_location, string to_location, string target_url = "")
     {
+        Send("NavigationAction", "button_pressed", button_pressed, "from_location", from_location, "to_location", to_location, "target_url", target_url);
     }
 
-    /// <summary>
-    /// These event methods are empty, so calling them records nothing even after Initialize
-    /// succeeds.
-    /// </summary>
     public void LevelStarted(LevelData level)
     {
     }
@@ -183,10 +187,12 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 
     public void LogFTUE(string ftueEvent)
     {
+        Send("LogFTUE", "ftue_event", ftueEvent);
     }
 
     public void CompleteTutorialStep(string tutorialStep)
     {
+        Send("CompleteTutorialStep", "tutorial_step", tutorialStep);
     }   
 
     public void SendInviteUnlockSocialGate(LevelData previousLevel, string fbFriendId)
@@ -219,25 +225,45 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 
     public void Rebounds(LevelData level, string rebounds)
     {
+        Send("Rebounds", "level", level.AnalyticsCodifiedIndex(), "rebounds", rebounds);
     }
 
     public void SpecialShots(LevelData level, string specialShots)
     {
+        Send("SpecialShots", "level", level.AnalyticsCodifiedIndex(), "special_shots", specialShots);
     }
 
     public void Slides(LevelData level, string slides)
     {
+        Send("Slides", "level", level.AnalyticsCodifiedIndex(), "slides", slides);
     }
 
     public void UsedBoosters(LevelData level, string booster_name)
     {
+        Send("UsedBoosters", "level", level.AnalyticsCodifiedIndex(), "booster_name", booster_name);
     }
 
     public void EarnedBoosters(LevelData level, string booster_name)
     {
+        Send("EarnedBoosters", "level", level.AnalyticsCodifiedIndex(), "booster_name", booster_name);
     }     
 
     public void SpendMoney(float amount, string itemName, LevelData level)
     {
+    }
+
+    // Hands one event to the wrapper, its parameters given as name, value pairs.
+    private void Send(string name, params object[] pairs)
+    {
+        if (analytics == null)
+        {
+            return;
+        }
+        Dictionary<string, object> parameters = new Dictionary<string, object>();
+        for (int i = 0; i < pairs.Length; i += 2)
+        {
+            parameters[(string)pairs[i]] = pairs[i + 1];
+        }
+        analytics.LogEvent(name, parameters);
     }
 }

@@ -146,6 +146,13 @@ public void FilterList() {
   /// When the call to retrieve the Facebook user's friends returns, refreshes the 'No Friends' label.
   /// </summary>
   private void OnHandleFriends(bool ok) {
+    // Signed out, the login button shows instead of friends.
+    FacebookButton.SetActive(!FrozenPeggleFacebookManager.IsUserLogged);
+    if (FrozenPeggleFacebookManager.IsUserLogged) {
+      foreach (FacebookUser friend in FacebookSession.Friends) {
+        CreateFriend(friend);
+      }
+    }
     ShowNoFriends();
   }
 
@@ -160,7 +167,9 @@ public void FilterList() {
   // ** Helper Methods
 
   private void CreateFriend(FacebookUser friend) {
-
+    FBFriendProxy row = Instantiate(FB_FriendUI_Prefab, FB_FriendsParentPanel).GetComponent<FBFriendProxy>();
+    row.NameText.text = friend.Name;
+    m_friendList.Add(row);
   }
 
 

@@ -59,11 +59,11 @@ public static class FrozenPeggleFacebookManager
 	}	
 
 	/// <summary>
-	/// Always false, and Init, Login and Logout do nothing.
+	/// Asks the sign-in service; Init, Login and Logout do nothing.
 	/// </summary>
 	public static bool IsUserLogged{
 		get{
-			return false;
+			return FacebookSession.User != null;
 		}
 	}
 	

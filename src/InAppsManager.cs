@@ -64,7 +64,18 @@ public class InAppsManager : Singleton<InAppsManager> {
 
 	// realMoneyInApp is the index of the bundle to buy within AppConfig.cs.InApps
 	public void BuyWithRealMoney(int realMoneyInApp, Action onSuccessCallback, Action onPendingCallback = null, Action onFailCallback = null, bool oldOffer = false) {
-
+		InAppConfig inApp = Singleton<AppConfig>.Instance.InApps[realMoneyInApp];
+		Billing.Purchase(inApp.id, paid => {
+			if (!paid) {
+				onFailCallback?.Invoke();
+				return;
+			}
+			// The pack's coins; the callback then grants the caller's gifts, and all is saved.
+			UpdateCoins(inApp.coins);
+			Singleton<SaveManager>.Instance.User.IsPayer = true;
+			onSuccessCallback();
+			Singleton<SaveManager>.Instance.SaveUser(null);
+		});
 	}
 
 	public void BuyWithVirtualCoin(string virtualCoinInApp, Action<string> purchaseDone, Action purchaseFailed, bool saveUser = true, bool checkDeal = true) {
@@ -105,8 +116,8 @@ public class InAppsManager : Singleton<InAppsManager> {
 				Singleton<SaveManager>.Instance.SaveUser(null);
 			}
 		} else { // Player doesn't have enough coins, show an alert
-			// Only the alert is shown here; purchaseFailed is not called.
 			Messenger.Broadcast<string, Action, Action>("ShowConfirmationMessage", Singleton<Localization>.Instance.Get("purchase_unsuccessful"), null, null);
+			purchaseFailed?.Invoke();
 		}
 	}
 

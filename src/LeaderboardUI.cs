@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -35,6 +36,37 @@ public class LeaderboardUI : MonoBehaviour
     /// </summary>
     public void Load(int levelToLoad)
     {
+        EraseLeaderboard();
+        lastLevelLoaded = levelToLoad;
+        if (!FrozenPeggleFacebookManager.IsUserLogged)
+        {
+            return;
+        }
+        // The player and every friend with a score on this level, best first.
+        List<KeyValuePair<FacebookUser, int>> entries = new List<KeyValuePair<FacebookUser, int>>();
+        entries.Add(new KeyValuePair<FacebookUser, int>(FacebookSession.User, Singleton<SaveManager>.Instance.User.GetScore(levelToLoad)));
+        foreach (MobileUser friend in FacebookSession.Friends)
+        {
+            if (friend.GetScore(levelToLoad) > 0)
+            {
+                entries.Add(new KeyValuePair<FacebookUser, int>(friend, friend.GetScore(levelToLoad)));
+            }
+        }
+        entries.Sort((a, b) => b.Value.CompareTo(a.Value));
+        leaderboardRows = new GameObject[entries.Count];
+        for (int i = 0; i < entries.Count; i++)
+        {
+            leaderboardRows[i] = Instantiate(leaderboardElement, content);
+            LeaderboardElementUI row = leaderboardRows[i].GetComponent<LeaderboardElementUI>();
+            row.firstName.text = entries[i].Key.FirstName;
+            row.position.text = (i + 1).ToString();
+            row.score.text = entries[i].Value.ToString();
+            row.playerBackground.SetActive(entries[i].Key == FacebookSession.User);
+            if (entries[i].Key == FacebookSession.User)
+            {
+                playerPos = i;
+            }
+        }
     }
 
     public void SetScroll()

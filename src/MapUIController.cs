@@ -229,6 +229,15 @@ public class MapUIController : UIController {
     }
 
     public void ShowSpecialOfferPopup() {
+		if (!PlayerPrefs.HasKey("CurrentSpecialOffer")) {
+			return;
+		}
+		// An offer without a fixed start counts its duration from the first time it is shown.
+		SpecialOffer offer = new SpecialOffer(PlayerPrefs.GetString("CurrentSpecialOffer"));
+		if (!PlayerPrefs.HasKey(offer.id + "InitTime")) {
+			offer.SaveInitTimeFromServer();
+		}
+		UIController.PopoverAction(true, specialOffersPopover.Show, UISound.CLICK);
     }
     
     void DailySendLives(bool anyPopupShowed) {

@@ -126,7 +126,7 @@ public class SaveManager : Singleton<SaveManager> {
 			//Guardamos el save
 			User.LastSave = UnbiasedTime.Instance.Now().Ticks / TimeSpan.TicksPerMillisecond;
 			
-			string userJson = User.ToJson();
+			string userJson = User.ToJson(true, true);
 			
 			WriteSavedString(file, userJson);
 			file.Close();

@@ -1,0 +1,296 @@
+// Scene 2, "GameLandscape": the board (walls, ceiling, holes, floor), the cannon and its ball pool, the game
+// controller with its helpers (score, goals, win sequence, final bounce, undo), the HUD and the tutorial manager.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using ElmeNex.Platform.iOS.ReplayKit;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class GameScene
+{
+    // World layout: the board spans x -8..8, the holes lie at y 5, the ceiling at y 18, the cannon at (0, 17).
+    public const float Left = -8f, Right = 8f, Bottom = 5f, Top = 18f, CannonY = 17f;
+    public const int Scenario = 10;
+
+    public static void Register()
+    {
+        SceneManager.RegisterSceneBuilder("GameLandscape", Build);
+        // The project's collision matrix: balls waiting in the pool touch only their track.
+        int pool = LayerMask.NameToLayer("BallPool");
+        for (int i = 0; i < 32; i++)
+        {
+            Physics2D.IgnoreLayerCollision(pool, i, i != Scenario);
+        }
+    }
+
+    public static GameObject Go(string name, Transform parent = null, float x = 0f, float y = 0f, string tag = null)
+    {
+        GameObject go = new GameObject(name);
+        if (parent != null)
+        {
+            go.transform.SetParent(parent, false);
+        }
+        go.transform.localPosition = new Vector3(x, y, 0f);
+        if (tag != null)
+        {
+            go.tag = tag;
+        }
+        return go;
+    }
+
+    public static T Add<T>(string name, Transform parent = null, float x = 0f, float y = 0f) where T : Component
+    {
+        return Go(name, parent, x, y).AddComponent<T>();
+    }
+
+    public static BoxCollider2D Box(string name, Transform parent, float x, float y, float w, float h, string tag = null, int layer = Scenario)
+    {
+        BoxCollider2D box = Go(name, parent, x, y, tag).AddComponent<BoxCollider2D>();
+        box.size = new Vector2(w, h);
+        box.gameObject.layer = layer;
+        return box;
+    }
+
+    // Sets each named serialized field of a component the way the scene would: a child object holding the
+    // field's component type (or a bare child for GameObject, a blank asset for art), returned by name.
+    public static Dictionary<string, object> Wire(object target, string names, Transform parent = null)
+    {
+        Dictionary<string, object> made = new Dictionary<string, object>();
+        Component owner = target as Component;
+        foreach (string name in names.Split(' '))
+        {
+            FieldInfo f = target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            Type t = f.FieldType;
+            object v;
+            if (t == typeof(GameObject))
+            {
+                v = Go(name, parent ?? owner.transform);
+            }
+            else if (typeof(Component).IsAssignableFrom(t))
+            {
+                GameObject go = Go(name, parent ?? owner.transform);
+                v = t == typeof(Transform) ? go.transform : t == typeof(RectTransform) ? go.AddComponent<RectTransform>() : go.AddComponent(t);
+            }
+            else if (t == typeof(AnimationCurve))
+            {
+                v = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f));
+            }
+            else if (t == typeof(List<AudioClip>))
+            {
+                List<AudioClip> clips = new List<AudioClip>();
+                for (int i = 0; i < 8; i++)
+                {
+                    clips.Add(new AudioClip());
+                }
+                v = clips;
+            }
+            else
+            {
+                v = Activator.CreateInstance(t);
+            }
+            f.SetValue(target, v);
+            made[name] = v;
+        }
+        return made;
+    }
+
+    public static void Build()
+    {
+        Camera cam = Add<Camera>("Main Camera", null, 0f, 11.5f);
+        cam.gameObject.tag = "MainCamera";
+        cam.orthographicSize = 7.5f;
+        cam.transform.position = new Vector3(0f, 11.5f, -10f);
+        Add<GesturesHandler>("Gestures");
+        Add<GameSounds>("GameSounds").gameObject.AddComponent<Animator>();
+        Wire(UnityEngine.Object.FindObjectOfType<GameSounds>(), "normalBounces goalBounces starCollectedInGame");
+        BuildBoard();
+
+        GameController gc = Add<GameController>("GameController");
+        gc.gameObject.AddComponent<ReplayKitController>();
+        gc.mainCamera = cam;
+        gc.ballsLayerMask = gc.ballsNoPhysicsObjectsLayerMask = gc.predictionLayerMask = 1 | 1 << Scenario;
+        gc.gameObjectPools = new GameController.GameObjectPool[0];
+        gc.companions = new CompanionDummy[0];
+        gc.goalGlowPrefab = gc.gemGlowPrefab = GamePrefabs.Fx("GoalGlow", typeof(GoalGlow));
+        Wire(gc, "charactersParent sculptureFloor ParticlesReady");
+        gc.sculptureFloor.SetActive(false);
+        gc.ParticlesReady.transform.position = new Vector3(0f, CannonY, 0f);
+        gc.ParticlesReady.SetActive(false);
+
+        GameObject tm = Go("TutorialManager", null, 0f, 0f, "TutorialManager");
+        gc.introTutorial = tm.AddComponent<IntroTutorial>();
+        gc.introTutorial.enableCinemaMode = false;
+        LandscapeTutorialsManager ltm = tm.AddComponent<LandscapeTutorialsManager>();
+        Wire(ltm, "tutorialUi tutorialInfoBg tutorialInfoText uiButtonsCanvasGroup settingsButton continueButton");
+
+        gc.cannon = BuildCannon(gc);
+        BuildCharacters(gc);
+        BuildUI(gc, cam);
+
+        gc.scoreManager = Add<ScoreManager>("ScoreManager", gc.transform);
+        gc.scoreManager.scoreContainer = BuildScore(gc.uIController.gameCanvas.transform);
+        gc.scoreManager.scoreSignPrefab = GamePrefabs.ScoreSign();
+        gc.goalContainer = BuildGoals(gc.uIController.gameCanvas.transform);
+
+        gc.gameWinSequence = Add<GameWinSequence>("GameWinSequence");
+        gc.gameWinSequence.gameObject.AddComponent<Animator>();
+        gc.gameWinSequence.explosionParticles = new ParticleSystem[0];
+        gc.gameWinSequence.snowflakes = new Snowflake[0];
+        gc.gameWinSequence.snowflakesRenderers = new Renderer[0];
+        Wire(gc.gameWinSequence, "bonusIntroAnimator");
+        foreach (string fx in new[] { "hitParticles", "ballParticles", "burstParticles", "finalParty" })
+        {
+            typeof(GameWinSequence).GetField(fx).SetValue(gc.gameWinSequence, GamePrefabs.Fx(fx));
+        }
+
+        gc.undoEffects = gc.gameObject.AddComponent<UndoEffects>();
+        FinalBounceEffect fb = Add<FinalBounceEffect>("FinalBounceEffect");
+        gc.finalBounceEffect = fb;
+        fb.gameController = gc;
+        fb.mainCamera = cam;
+        fb.cameraCanvas = gc.uIController.gameCanvas;
+        fb.boundsBottomLeft = Go("BoundsBottomLeft", fb.transform, Left - 5f, Bottom - 1f).transform;
+        fb.boundsTopRight = Go("BoundsTopRight", fb.transform, Right + 5f, Top + 1f).transform;
+        fb.zoomInPopover = Add<ZoomInPopover>("ZoomInPopover", fb.transform);
+        fb.zoomInPopover.closeUpCamera = Add<Camera>("CloseUpCamera", fb.zoomInPopover.transform);
+        List<ZoomInConfig> configs = new List<ZoomInConfig>();
+        foreach (Character c in Enum.GetValues(typeof(Character)))
+        {
+            configs.Add(new ZoomInConfig { character = c });
+        }
+        fb.zoomInPopover.configs = configs.ToArray();
+    }
+
+    // Walls and ceiling bounce the balls; a row of five holes over the water, then the floor that ends a ball.
+    static void BuildBoard()
+    {
+        Transform board = Go("Board").transform;
+        Limit(Box("LeftWall", board, Left - 0.5f, 11.5f, 1f, 16f, "CollisionableObject"), LevelLimitObject.Limit.leftWall);
+        Limit(Box("RightWall", board, Right + 0.5f, 11.5f, 1f, 16f, "CollisionableObject"), LevelLimitObject.Limit.rightWall);
+        Limit(Box("Ceiling", board, 0f, Top + 0.5f, 18f, 1f, "CollisionableObject"), LevelLimitObject.Limit.ceil);
+        for (int i = 1; i <= 5; i++)
+        {
+            BoxCollider2D hole = Box("Hole" + i, board, Left + 1.6f * (2 * i - 1), Bottom - 0.5f, 3.2f, 1f, "Hole");
+            hole.isTrigger = true;
+            hole.gameObject.AddComponent<Hole>().id = "hole" + i;
+        }
+        Box("Floor", board, 0f, Bottom - 2f, 40f, 1f, "Floor");
+        // The track the pool's balls rest on beside the cannon.
+        Box("BallsTrack", board, 12f, CannonY - 1f, 6f, 0.2f);
+    }
+
+    static void Limit(BoxCollider2D box, LevelLimitObject.Limit limit)
+    {
+        LevelLimitObject l = box.gameObject.AddComponent<LevelLimitObject>();
+        l.limit = limit;
+        l.hitParticles = GamePrefabs.Fx("WallHit");
+        box.gameObject.AddComponent<SpriteRenderer>();
+    }
+
+    static Cannon BuildCannon(GameController gc)
+    {
+        Cannon cannon = Add<Cannon>("Cannon", null, 0f, CannonY);
+        cannon.gameObject.AddComponent<Animator>();
+        cannon.introTutorial = gc.introTutorial;
+        cannon.rotator = Go("Rotator", cannon.transform).transform;
+        cannon.rotator.localRotation = Quaternion.Euler(0f, 0f, 90f);
+        cannon.spawner = Go("Spawner", cannon.rotator, -1.2f).transform;
+        cannon.shootParticle = GamePrefabs.Fx("ShootParticle");
+        Wire(cannon, "superAimFlare sensitivityCurve initialDragCurve screenSizeMultiplierCurve endAnimCurve shotallAcceleration");
+        cannon.sensitivityCurve = new AnimationCurve(new Keyframe(0f, 40f), new Keyframe(1f, 40f));
+
+        TrajectoryDrawer drawer = Add<TrajectoryDrawer>("TrajectoryDrawer", cannon.transform);
+        cannon.drawer = drawer;
+        drawer.cannon = cannon;
+        drawer.origin = cannon.spawner;
+        drawer.ballRadius = 0.2f;
+        Wire(drawer, "hitIndicator superAimParticles defaultMaterial superAimMaterial");
+        drawer.drawerConfigs = new[] { new DrawerConfig { ballType = BallType.NORMAL, indicator = drawer.hitIndicator } };
+
+        BallPool pool = Add<BallPool>("BallPool", null, 10f, CannonY - 0.7f);
+        cannon.pool = pool;
+        pool.spawnPoint = pool.transform;
+        pool.spawnMargin = 0.41f;
+        pool.ball = GamePrefabs.Ball();
+        pool.ballsHideTarget = Go("BallsHideTarget", cannon.transform).transform;
+        Wire(pool, "remainingBallsText ballsLeftScaleCurve");
+        SplineBase track = Add<SplineBase>("BallsSpline", pool.transform);
+        track.bezierCurves.Add(new BezierCurve(track, Vector2.zero, new Vector2(1f, 0f), new Vector2(3f, 0f), new Vector2(5f, 0f)));
+        track.RefreshSplineLength();
+        track.RefreshPoints();
+        pool.spline = track;
+        return cannon;
+    }
+
+    // Elsa and the companions stand beside the board; a companion is made from its prefab by its dummy.
+    static void BuildCharacters(GameController gc)
+    {
+        gc.charactersParent.position = new Vector3(0f, Bottom, 0f);
+        gc.elsaController = GamePrefabs.Character(Character.ELSA, gc.charactersParent);
+        Wire(gc.elsaController, "powerUpActivationParticles magicParent magicDestination");
+        List<CompanionDummy> dummies = new List<CompanionDummy>();
+        foreach (Character c in new[] { Character.ANNA, Character.KRISTOFF, Character.OLAF, Character.SVEN, Character.MARSHMALLOW })
+        {
+            CompanionDummy d = Add<CompanionDummy>(c + "Dummy", gc.charactersParent, -11f, 0f);
+            d.character = c;
+            d.prefab = "OnDemand/Game/Characters/" + c;
+            dummies.Add(d);
+        }
+        gc.companions = dummies.ToArray();
+    }
+
+    static void BuildUI(GameController gc, Camera cam)
+    {
+        GameObject ui = Go("UI");
+        Canvas canvas = Add<Canvas>("GameCanvas", ui.transform);
+        canvas.renderMode = RenderMode.ScreenSpaceCamera;
+        canvas.worldCamera = cam;
+        GameUIController ctrl = canvas.gameObject.AddComponent<GameUIController>();
+        gc.uIController = ctrl;
+        ctrl.gameCanvas = canvas;
+        ctrl.mainCamera = cam;
+        Wire(ctrl, "extraBallSignAnimator bonusScore settingsButton recordingIndicator");
+        ctrl.settingsButton.onClick.AddListener(ctrl.PauseButtonClicked);
+        UndoScreen undo = Add<UndoScreen>("UndoScreen", canvas.transform);
+        ctrl.undoScreen = undo;
+        undo.gameObject.AddComponent<Animator>();
+        Wire(undo, "price undoButtonWithNumber undoButtonForFree undoUIContainer skipButton tutorialLine tutorialText tutorialHand");
+        undo.skipButton.AddComponent<Button>().onClick.AddListener(undo.Skip);
+        undo.undoButtonForFree.AddComponent<Button>().onClick.AddListener(undo.Buy);
+        undo.gameObject.SetActive(false);
+        Add<Canvas>("LevelPopoverCanvas", ui.transform);
+        Add<Canvas>("Popovers", ui.transform);
+        Go("FakeCoins", ui.transform, 0f, 0f, "FakeCoins");
+        Go("Coins", GameObject.FindWithTag("FakeCoins").transform).SetActive(false);
+    }
+
+    static ScoreContainer BuildScore(Transform canvas)
+    {
+        ScoreContainer sc = Add<ScoreContainer>("ScoreContainer", canvas);
+        Wire(sc, "scoreText scoreFrost multiplierText scoreBar scoreBarTransform firstStar secondStar thirdStar firstStarEnabled secondStarEnabled thirdStarEnabled multiplierScale multiplierGlow multiplierGlowSustained");
+        Go("Glow", sc.multiplierText.transform);
+        sc.scoreFrost.AddComponent<Image>();
+        sc.firstStarEnabled.SetActive(false);
+        sc.secondStarEnabled.SetActive(false);
+        sc.thirdStarEnabled.SetActive(false);
+        return sc;
+    }
+
+    // The goal counter: single, double and paint layouts, as in the HUD and the result screen.
+    public static GoalContainer BuildGoals(Transform parent)
+    {
+        GoalContainer g = Add<GoalContainer>("GoalContainer", parent);
+        Wire(g, "singleContainer doubleContainer paintContainer paintLayout paintApectRatio");
+        Wire(g, "singleYellow singleTorch singleHeart singleHoles singleSnow singleTrolls singleLamps singleScore singleSnowgies singleText", g.singleContainer.transform);
+        Wire(g, "doubleFirstText doubleSecondText", g.doubleContainer.transform);
+        for (int i = 1; i <= 4; i++)
+        {
+            Dictionary<string, object> c = Wire(g, "color" + i + "Container", g.paintContainer.transform);
+            Wire(g, "color" + i + "Text color" + i + "Tick", ((GameObject)c["color" + i + "Container"]).transform);
+        }
+        return g;
+    }
+}

@@ -7,31 +7,33 @@ public static class BootScene
 {
     public static void Build()
     {
-        Host.Make("Main Camera", null, "MainCamera").AddComponent<Camera>();
-        BuildOverlay();
-        FacebookInitializer init = Host.Add<FacebookInitializer>("FacebookInitializer");
-        WaitForNextLevelIdx wait = Host.Add<WaitForNextLevelIdx>("WaitForNextLevel", init.transform);
-        init.FacebookDataLoadedEvent.AddListener(wait.LoadNextLevel);
-        init.slider = Host.Add<Slider>("Slider", init.transform);
-        GameObject label = Host.Make("LoadingLabel", init.transform);
-        label.AddComponent<Text>();
+        GameScene.Go("Main Camera", null, 0f, 0f, "MainCamera").AddComponent<Camera>();
+        // The overlay lives for the whole run: child 0 the fade image, child 1 the ray blocker.
+        Overlay overlay = GameScene.Add<Overlay>("Overlay");
+        overlay.gameObject.AddComponent<Canvas>();
+        // Its fade ends before the map's half-second waits that open a level once a popover has closed.
+        overlay.transitionTime = 0.3f;
+        overlay.tooltipPanelPrefabPath = "Overlay/TooltipPanel";
+        overlay.tooltipPanelBonusPrefabPath = "Overlay/TooltipPanelBonus";
+        GameScene.Add<Image>("Fade", overlay.transform).enabled = false;
+        GameScene.Add<CanvasGroup>("LevelRayBlocker", overlay.transform).gameObject.SetActive(false);
+
+        // The config, the save manager and the wheel are kept for the whole run, so what is loaded here stays
+        // the one the map and the game hold.
+        Object.DontDestroyOnLoad(GameScene.Add<AppConfig>("AppConfig").gameObject);
+        Object.DontDestroyOnLoad(GameScene.Add<SaveManager>("SaveManager").gameObject);
+        Object.DontDestroyOnLoad(GameScene.Add<WheelManager>("WheelManager").gameObject);
+
+        // The sound bank kept for the whole run; the clip lists that the code indexes hold blank clips.
+        GameScene.Wire(GameScene.Add<SoundManager>("SoundManager"), "fireworksExplosions buttonAppears starCollectedPopover");
+
+        FacebookInitializer init = GameScene.Add<FacebookInitializer>("FacebookInitializer");
+        GameScene.Wire(init, "slider");
+        init.FacebookDataLoadedEvent.AddListener(GameScene.Add<WaitForNextLevelIdx>("WaitForNextLevel", init.transform).LoadNextLevel);
+        // Shown once the config is read: the loading label, translated.
+        GameObject label = GameScene.Add<Text>("LoadingLabel", init.transform).gameObject;
         label.AddComponent<Localize>().key = "loading";
         label.SetActive(false);
         init.InitAfterConfig = new List<GameObject> { label };
-    }
-
-    // The overlay lives for the whole run: child 0 the fade image, child 1 the ray blocker.
-    static void BuildOverlay()
-    {
-        GameObject go = Host.Make("Overlay");
-        go.AddComponent<Canvas>();
-        Overlay overlay = go.AddComponent<Overlay>();
-        overlay.transitionTime = 0.5f;
-        overlay.tooltipPanelPrefabPath = "Overlay/TooltipPanel";
-        overlay.tooltipPanelBonusPrefabPath = "Overlay/TooltipPanelBonus";
-        overlay.assetBundleSliderPrefabPath = "Overlay/AssetBundleSlider";
-        overlay.connectionErrorPrefabPath = "Overlay/ConnectionError";
-        Host.Add<Image>("Fade", go.transform).enabled = false;
-        Host.Add<CanvasGroup>("LevelRayBlocker", go.transform).gameObject.SetActive(false);
     }
 }

@@ -5,6 +5,6 @@ public static class BufferScene
 {
     public static void Build()
     {
-        Host.Make("Main Camera", null, "MainCamera").AddComponent<Camera>();
+        GameScene.Go("Main Camera", null, 0f, 0f, "MainCamera").AddComponent<Camera>();
     }
 }

@@ -1,7 +1,6 @@
 // The prefabs the game scene loads by path or keeps in its fields: the ball, effects, score signs, characters
 // and the in-game popovers.
 using System;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -9,7 +8,18 @@ public static class GamePrefabs
 {
     public static void Register()
     {
+        // The tutorials' own pieces, each loaded by the name the tutorial manager holds.
+        Tutorial<IntroSecuence>("Intro", "blackText ball handCursor mask arrow arrowposByaspect");
+        Tutorial<SuperAimTutorial>("SuperAim", "aimIcon pointIcon blackTex ballIcon arrowIcon indicatorBallHighlightParticles arrowParticles line");
+        Tutorial<BoostersPackTutorial>("BoostersPack", "aimIcon");
+        // The sun blast's guide marks the middle of the board as where the bomb goes.
+        Tutorial<SunBlastTutorial>("SunBlast", "aimIcon lastClic cursor blackTex sunBlastTutorialTarget", t =>
+        {
+            t.sunBlastTutorialTarget.localPosition = new Vector3(0f, 8f, 0f);
+            GameScene.Wire(GameScene.Add<TutoSunBlastHandMovement>("Hand", t.transform), "moveCurve alphaCurve tutorialParent destination hand cursor");
+        });
         Resources.RegisterPrefab("LevelPopoverLandscape", LevelPopover);
+        Resources.RegisterPrefab("SettingsPopoverLandscape", Settings);
         foreach (Character c in Enum.GetValues(typeof(Character)))
         {
             Character ch = c;
@@ -17,14 +27,31 @@ public static class GamePrefabs
         }
     }
 
+    // A tutorial's prefab: its animator and its script with the pieces it moves.
+    static void Tutorial<T>(string name, string fields, Action<T> more = null) where T : MonoBehaviour
+    {
+        Resources.RegisterPrefab("OnDemand/Game/Tutorial/" + name, () =>
+        {
+            T t = GameScene.Add<T>(name);
+            t.gameObject.AddComponent<Animator>();
+            GameScene.Wire(t, fields);
+            more?.Invoke(t);
+            return t.gameObject;
+        });
+    }
+
     // An effect: a particle system that removes itself, with an optional script of the effect.
-    public static GameObject Fx(string name, Type script = null)
+    public static GameObject Fx(string name, Type script = null, string child = null)
     {
         return Engine.Prefab(() =>
         {
             GameObject go = GameScene.Go(name);
             go.AddComponent<ParticleSystem>();
             go.AddComponent<ParticleSystemRenderer>();
+            if (child != null)
+            {
+                GameScene.Add<ParticleSystem>(child, go.transform);
+            }
             if (script != null)
             {
                 go.AddComponent(script);
@@ -39,18 +66,61 @@ public static class GamePrefabs
 
     public static GameObject Ball()
     {
+        return Ball<Ball>("Ball", BallType.NORMAL).gameObject;
+    }
+
+    // A ball of a kind, with its trail; the kinds it turns into are set by GameScene.BuildBoosters.
+    public static T Ball<T>(string name, BallType type, Action<T> more = null) where T : Ball
+    {
         return Engine.Prefab(() =>
         {
-            GameObject go = GameScene.Go("Ball");
+            GameObject go = GameScene.Go(name);
             go.AddComponent<SpriteRenderer>();
             go.AddComponent<Rigidbody2D>();
             go.AddComponent<CircleCollider2D>().radius = 0.2f;
-            Ball ball = go.AddComponent<Ball>();
+            T ball = go.AddComponent<T>();
+            ball.type = type;
             ball.radius = 0.2f;
+            ball.trail = GameScene.Add<ParticleSystem>("Trail", go.transform).gameObject;
+            ball.trail.AddComponent<ParticleSystemRenderer>();
             ball.splashParticle = Fx("Splash");
             ball.extraBallParticle = Fx("ExtraBall");
             ball.ballInBoxParticle = Fx("BallInBox");
             GameScene.Wire(ball, "extraBallElevationCurve extraBallTravelCurve");
+            more?.Invoke(ball);
+            return go;
+        }).GetComponent<T>();
+    }
+
+    // A booster circle of the board (the kind TileToBooster puts in a tile's place), made ready by its kind.
+    public static GameObject Circle<T>(string name, Action<T> set) where T : BoosterObject
+    {
+        return Engine.Prefab(() =>
+        {
+            T c = LevelScenes.Tile<T>(null, 0f, 0f, false, 0.8f, 0f);
+            c.name = name;
+            c.gameObject.AddComponent<Animator>();
+            c.hitParticles = c.deathParticles = Fx(name + "Hit");
+            c.trail = GameScene.Go("Trail", c.transform);
+            c.trail.SetActive(false);
+            set(c);
+            return c.gameObject;
+        });
+    }
+
+    // A bomb: a trigger on a still body, lighting up the tiles it overlaps until it explodes.
+    public static GameObject Bomb<T>(string name, float radius) where T : Bomb
+    {
+        return Engine.Prefab(() =>
+        {
+            GameObject go = GameScene.Go(name, null, 0f, 0f, "Bomb");
+            go.AddComponent<Rigidbody2D>().isKinematic = true;
+            CircleCollider2D trigger = go.AddComponent<CircleCollider2D>();
+            trigger.isTrigger = true;
+            trigger.radius = radius;
+            T bomb = go.AddComponent<T>();
+            bomb.radius = radius;
+            bomb.explosionParticles = Fx(name + "Explosion");
             return go;
         });
     }
@@ -68,15 +138,6 @@ public static class GamePrefabs
         });
     }
 
-    public static ElsaAnimationController Character(Character c, Transform parent)
-    {
-        GameObject go = GameScene.Go(c.ToString(), parent, 11f);
-        go.AddComponent<Animator>();
-        CharacterAnimationController ctrl = (CharacterAnimationController)go.AddComponent(c == global::Character.ELSA ? typeof(ElsaAnimationController) : typeof(CompanionAnimationController));
-        ctrl.character = c;
-        return ctrl as ElsaAnimationController;
-    }
-
     static GameObject Companion(Character c)
     {
         GameObject go = GameScene.Go(c.ToString());
@@ -87,19 +148,38 @@ public static class GamePrefabs
         }
         else
         {
-            go.AddComponent<CompanionAnimationController>().character = c;
+            CompanionAnimationController ctrl = go.AddComponent<CompanionAnimationController>();
+            ctrl.character = c;
+            ctrl.congratsStates = 3;
         }
         return go;
+    }
+
+    static T Popover<T>(string name) where T : Popover
+    {
+        GameObject go = GameScene.Go(name);
+        go.AddComponent<RectTransform>();
+        go.AddComponent<Animator>();
+        go.AddComponent<CanvasGroup>();
+        return go.AddComponent<T>();
+    }
+
+    // The pause screen: quit, retry, close.
+    static GameObject Settings()
+    {
+        SettingsPopover p = Popover<SettingsPopover>("SettingsPopoverLandscape");
+        GameScene.Wire(p, "quitButton retryButton levelName objetiveText ornament1 ornament2 panelTransform replayKitPanel replayKitPopup");
+        p.quitButton.AddComponent<Button>().onClick.AddListener(p.GiveUp);
+        p.retryButton.AddComponent<Button>().onClick.AddListener(p.Retry);
+        GameScene.Add<Button>("CloseButton", p.transform).onClick.AddListener(p.CloseSettingsPopover);
+        return p.gameObject;
     }
 
     // The result screen: score and stars after a win, the lose panel, and the more-balls offer.
     static GameObject LevelPopover()
     {
-        GameObject go = GameScene.Go("LevelPopoverLandscape");
-        go.AddComponent<RectTransform>();
-        go.AddComponent<Animator>();
-        go.AddComponent<CanvasGroup>();
-        LevelPopoverLandscape p = go.AddComponent<LevelPopoverLandscape>();
+        LevelPopoverLandscape p = Popover<LevelPopoverLandscape>("LevelPopoverLandscape");
+        GameObject go = p.gameObject;
         GameScene.Wire(p, "levelName panelParent ribbon lightAnimator lightestAnimator starEmpty1 star1 starEmpty2 star2 starEmpty3 star3 frameTopFill ribbonImage background backgroundEffect backgroundTopLeft backgroundTopRight snowHeap leaderboard closeButton closeNoHighscoresButton inviteButton playButtonParticles playButtonAnimator");
         GameScene.Wire(p, "continueButton retryButton buyBallsButton closeContinueButton continueText winMessage loseMessage continueMessage bonusLabel normalLabel destinationScore mainScore bonusScoreCounter numBalls cost goalsLeft snowgiesRender ornaments replayKitButton continueDeal continueDiscount continueNormalPrice starFillCurve selectBalls");
         GameScene.Add<RectTransform>("Side", p.panelParent.transform);
@@ -129,6 +209,8 @@ public static class GamePrefabs
             c.gameObject.SetActive(false);
         }
         p.continueMessage.SetActive(false);
+        p.closeButton.AddComponent<Button>().onClick.AddListener(p.CloseButtonClicked);
+        p.closeNoHighscoresButton.AddComponent<Button>().onClick.AddListener(p.CloseButtonClicked);
         p.continueButton.onClick.AddListener(p.ContinueButtonClicked);
         p.retryButton.onClick.AddListener(p.RetryButtonClicked);
         p.buyBallsButton.onClick.AddListener(p.BuyBallsButtonClicked);

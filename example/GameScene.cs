@@ -4,16 +4,16 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using ElmeNex.Platform.iOS.ReplayKit;
-using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static class GameScene
 {
-    // World layout: the board spans x -8..8, the holes lie at y 5, the ceiling at y 18, the cannon at (0, 17).
-    public const float Left = -8f, Right = 8f, Bottom = 5f, Top = 18f, CannonY = 17f;
+    // World layout: the board spans x -8..8, the holes lie at y 5, the ceiling at y 15.2, the cannon at (0, 13.8).
+    public const float Left = -8f, Right = 8f, Bottom = 5f, Top = 15.2f, CannonY = 13.8f;
     public const int Scenario = 10;
+    public static readonly PhysicsMaterial2D Bouncy = new PhysicsMaterial2D { bounciness = 0.6f, friction = 0.1f };
 
     public static void Register()
     {
@@ -51,27 +51,27 @@ public static class GameScene
         BoxCollider2D box = Go(name, parent, x, y, tag).AddComponent<BoxCollider2D>();
         box.size = new Vector2(w, h);
         box.gameObject.layer = layer;
+        box.sharedMaterial = Bouncy;
         return box;
     }
 
     // Sets each named serialized field of a component the way the scene would: a child object holding the
-    // field's component type (or a bare child for GameObject, a blank asset for art), returned by name.
-    public static Dictionary<string, object> Wire(object target, string names, Transform parent = null)
+    // field's component type (or a bare child for GameObject), a flat curve, eight blank clips, a blank asset
+    // or an empty list; returns the last one.
+    public static object Wire(Component target, string names, Transform parent = null)
     {
-        Dictionary<string, object> made = new Dictionary<string, object>();
-        Component owner = target as Component;
+        object v = null;
         foreach (string name in names.Split(' '))
         {
             FieldInfo f = target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             Type t = f.FieldType;
-            object v;
             if (t == typeof(GameObject))
             {
-                v = Go(name, parent ?? owner.transform);
+                v = Go(name, parent ?? target.transform);
             }
             else if (typeof(Component).IsAssignableFrom(t))
             {
-                GameObject go = Go(name, parent ?? owner.transform);
+                GameObject go = Go(name, parent ?? target.transform);
                 v = t == typeof(Transform) ? go.transform : t == typeof(RectTransform) ? go.AddComponent<RectTransform>() : go.AddComponent(t);
             }
             else if (t == typeof(AnimationCurve))
@@ -92,20 +92,18 @@ public static class GameScene
                 v = Activator.CreateInstance(t);
             }
             f.SetValue(target, v);
-            made[name] = v;
         }
-        return made;
+        return v;
     }
 
     public static void Build()
     {
-        Camera cam = Add<Camera>("Main Camera", null, 0f, 11.5f);
+        Camera cam = Add<Camera>("Main Camera");
         cam.gameObject.tag = "MainCamera";
-        cam.orthographicSize = 7.5f;
-        cam.transform.position = new Vector3(0f, 11.5f, -10f);
+        cam.transform.position = new Vector3(0f, 10f, -10f);
+        cam.gameObject.AddComponent<CameraSizeController>().ortographicCamera = cam;
         Add<GesturesHandler>("Gestures");
-        Add<GameSounds>("GameSounds").gameObject.AddComponent<Animator>();
-        Wire(UnityEngine.Object.FindObjectOfType<GameSounds>(), "normalBounces goalBounces starCollectedInGame");
+        Wire(Add<GameSounds>("GameSounds"), "normalBounces goalBounces bouncer snowCovers holeBorders hearts stone snowflakes fireMeltsBlock fallsIntoWater fireballFallsIntoWater fallsIntoBucket snowgiesBoxImpact starCollectedInGame");
         BuildBoard();
 
         GameController gc = Add<GameController>("GameController");
@@ -113,7 +111,6 @@ public static class GameScene
         gc.mainCamera = cam;
         gc.ballsLayerMask = gc.ballsNoPhysicsObjectsLayerMask = gc.predictionLayerMask = 1 | 1 << Scenario;
         gc.gameObjectPools = new GameController.GameObjectPool[0];
-        gc.companions = new CompanionDummy[0];
         gc.goalGlowPrefab = gc.gemGlowPrefab = GamePrefabs.Fx("GoalGlow", typeof(GoalGlow));
         Wire(gc, "charactersParent sculptureFloor ParticlesReady");
         gc.sculptureFloor.SetActive(false);
@@ -122,7 +119,6 @@ public static class GameScene
 
         GameObject tm = Go("TutorialManager", null, 0f, 0f, "TutorialManager");
         gc.introTutorial = tm.AddComponent<IntroTutorial>();
-        gc.introTutorial.enableCinemaMode = false;
         LandscapeTutorialsManager ltm = tm.AddComponent<LandscapeTutorialsManager>();
         Wire(ltm, "tutorialUi tutorialInfoBg tutorialInfoText uiButtonsCanvasGroup settingsButton continueButton");
 
@@ -134,6 +130,26 @@ public static class GameScene
         gc.scoreManager.scoreContainer = BuildScore(gc.uIController.gameCanvas.transform);
         gc.scoreManager.scoreSignPrefab = GamePrefabs.ScoreSign();
         gc.goalContainer = BuildGoals(gc.uIController.gameCanvas.transform);
+        // What the tutorials light up and hand back: the cannon and its ball, the score, Elsa, the power-up buttons, the
+        // continue button; the subtitles they stop; and the tutorial prefabs they load by name.
+        Wire(ltm, "cannonRenderer ballSprite", gc.cannon.transform);
+        Wire(ltm, "elsaDress", gc.elsaController.transform);
+        ltm.elsaObject = gc.elsaController.gameObject;
+        ltm.scoreContainer = gc.scoreManager.scoreContainer.gameObject;
+        ltm.powerUpsButtonsManager = Add<PowerUpsButtonsManager>("PowerUpsButtons", gc.uIController.gameCanvas.transform);
+        ltm.continueButton.AddComponent<RectTransform>();
+        ltm.continueButton.AddComponent<Button>().onClick.AddListener(ltm.NextButtonClicked);
+        ltm.introTutorial = "Intro";
+        ltm.superAimTutorial = "SuperAim";
+        ltm.sunBlastTutorial = "SunBlast";
+        ltm.boostersPackTutorial = ltm.fireballPowerupTutorial = "BoostersPack";
+        foreach (string fake in new[] { "fakeSuperAimButton", "fakeBoostersPackButton", "fakeFireballButton", "fakeSunBlastButton" })
+        {
+            GameObject button = (GameObject)Wire(ltm, fake, gc.uIController.gameCanvas.transform);
+            button.AddComponent<RectTransform>();
+            button.SetActive(false);
+        }
+        Add<SubtitlesController>("Subtitles", gc.uIController.gameCanvas.transform);
 
         gc.gameWinSequence = Add<GameWinSequence>("GameWinSequence");
         gc.gameWinSequence.gameObject.AddComponent<Animator>();
@@ -152,8 +168,8 @@ public static class GameScene
         fb.gameController = gc;
         fb.mainCamera = cam;
         fb.cameraCanvas = gc.uIController.gameCanvas;
-        fb.boundsBottomLeft = Go("BoundsBottomLeft", fb.transform, Left - 5f, Bottom - 1f).transform;
-        fb.boundsTopRight = Go("BoundsTopRight", fb.transform, Right + 5f, Top + 1f).transform;
+        fb.boundsBottomLeft = Go("BoundsBottomLeft", fb.transform, Left - 2.5f, Bottom - 1f).transform;
+        fb.boundsTopRight = Go("BoundsTopRight", fb.transform, Right + 2.5f, Top + 0.6f).transform;
         fb.zoomInPopover = Add<ZoomInPopover>("ZoomInPopover", fb.transform);
         fb.zoomInPopover.closeUpCamera = Add<Camera>("CloseUpCamera", fb.zoomInPopover.transform);
         List<ZoomInConfig> configs = new List<ZoomInConfig>();
@@ -162,14 +178,143 @@ public static class GameScene
             configs.Add(new ZoomInConfig { character = c });
         }
         fb.zoomInPopover.configs = configs.ToArray();
+        BuildBoosters(gc, ltm.powerUpsButtonsManager);
+    }
+
+    // The booster balls and what makes them: the kinds a ball turns into, the trick shots (SpecialShots) and the
+    // booster tiles and balls they earn (TileToBooster), the power-up buttons, Elsa's super aim magic, the undo rewind.
+    static void BuildBoosters(GameController gc, PowerUpsButtonsManager buttons)
+    {
+        GameObject bomb = GamePrefabs.Bomb<Bomb>("Bomb", 2f);
+        Action<Fireball> burning = f =>
+        {
+            f.spreadingFireParticles = Engine.Prefab(() =>
+            {
+                GameObject drop = Go("FlameDrop");
+                drop.AddComponent<Rigidbody2D>();
+                drop.AddComponent<CircleCollider2D>().isTrigger = true;
+                drop.AddComponent<FlameDrop>();
+                return drop;
+            });
+            // The fire around the ball that melts the ice it goes through.
+            FireballIceDetector melt = Add<FireballIceDetector>("IceDetector", f.transform);
+            melt.gameObject.AddComponent<CircleCollider2D>().isTrigger = true;
+            melt.GetComponent<CircleCollider2D>().radius = 0.3f;
+            melt.fireball = f;
+            melt.heat = 1;
+        };
+        Fireball fire = GamePrefabs.Ball("Fireball", BallType.FIRE, burning);
+        GrowingFireball growingFire = GamePrefabs.Ball<GrowingFireball>("GrowingFireball", BallType.GROWING_FIRE, burning);
+        GrowingBall growing = GamePrefabs.Ball<GrowingBall>("GrowingBall", BallType.GROWING);
+        GrowingBall growingScore = GamePrefabs.Ball<GrowingBall>("GrowingScoreBall", BallType.GROWING_SCORE);
+        Sprite[] sizes = { new Sprite(), new Sprite(), new Sprite() };
+        growing.sprites = growingScore.sprites = growingFire.sprites = sizes;
+        growing.maxScaleFactor = growingScore.maxScaleFactor = growingFire.maxScaleFactor = 2f;
+        growing.scaleFactorBounceDelta = growingScore.scaleFactorBounceDelta = growingFire.scaleFactorBounceDelta = 0.25f;
+        growing.scaleFactorGrowSpeed = growingScore.scaleFactorGrowSpeed = growingFire.scaleFactorGrowSpeed = 2f;
+        growing.timeToShrink = growingScore.timeToShrink = growingFire.timeToShrink = 12f;
+        List<Ball> balls = new List<Ball> { gc.cannon.pool.ball.GetComponent<Ball>(), fire, growing, growingFire, growingScore,
+            GamePrefabs.Ball<Ball>("ScoreBall", BallType.SCORE_MULTIPLIER), GamePrefabs.Ball<Ball>("GummyBall", BallType.GUMMY) };
+
+        GameObject shots = Go("SpecialShots", gc.transform);
+        shots.AddComponent<SpecialShotsMessageConfig>();
+        TileToBooster ttb = shots.AddComponent<TileToBooster>();
+        shots.AddComponent<SpecialShots>().tileToBooster = ttb;
+        ttb.cannon = gc.cannon;
+        ttb.timeBetweenSpecialShots = 0.5f;
+        ttb.bouncyBallMessage = ttb.scoreMultiplierMessage = ttb.colorDashMessage = ttb.crackCeilingMessage = ttb.longShotMessage =
+            ttb.rimshotMessage = ttb.superSlideMessage = ttb.wallToWallMessage = Engine.Prefab(() => Add<SpecialShotMessage>("SpecialShotMessage").gameObject);
+        ttb.growingParticle = ttb.fireParticle = ttb.shockwaveParticle = ttb.doubleParticle = ttb.scoreParticle = GamePrefabs.Fx("BoosterAppear");
+        ttb.growingBoosterCircle = GamePrefabs.Circle<BallModifierObject>("GrowingBooster", c => c.ballType = BallType.GROWING);
+        ttb.fireBoosterCircle = GamePrefabs.Circle<BallModifierObject>("FireBooster", c => c.ballType = BallType.FIRE);
+        ttb.doubleBoosterCircle = GamePrefabs.Circle<BallDoublerObject>("DoubleBooster", c => c.exitAngles = new List<float> { 45f, 135f });
+        ttb.scoreBoosterCircle = GamePrefabs.Circle<ScoreMultiplierObject>("ScoreBooster", c => { });
+        ttb.shockwaveBoosterCircle = GamePrefabs.Circle<ShockWaveObject>("ShockwaveBooster", c => c.bombPrefab = bomb);
+        BoosterBall[] boosters = new BoosterBall[6];
+        BallType[] kinds = { BallType.GROWING, BallType.FIRE, BallType.SCORE_MULTIPLIER, BallType.DOUBLE_BALL, BallType.SHOCKWAVE, BallType.GUMMY };
+        for (int i = 0; i < kinds.Length; i++)
+        {
+            boosters[i] = GamePrefabs.Ball<BoosterBall>(kinds[i] + "BoosterBall", kinds[i]);
+            boosters[i].deathParticles = boosters[i].hitParticles = GamePrefabs.Fx("BoosterBallHit");
+            boosters[i].bombPrefab = bomb;
+            balls.Add(boosters[i]);
+        }
+        ttb.growingBoosterBallPrefab = boosters[0].gameObject;
+        ttb.fireBoosterBallPrefab = boosters[1].gameObject;
+        ttb.scoreBoosterBallPrefab = boosters[2].gameObject;
+        ttb.doubleBoosterBallPrefab = boosters[3].gameObject;
+        ttb.shockwaveBoosterBallPrefab = boosters[4].gameObject;
+        ttb.gummyBoosterBallPrefab = boosters[5].gameObject;
+        foreach (Ball b in balls)
+        {
+            b.normalBallPrefab = balls[0].gameObject;
+            b.fireBallPrefab = fire.gameObject;
+            b.growingBallPrefab = growing.gameObject;
+            b.growingFireBallPrefab = growingFire.gameObject;
+            b.growingScoreMultiplierBallPrefab = growingScore.gameObject;
+            b.scoreMultiplierBallPrefab = balls[5].gameObject;
+            b.gummyBallPrefab = balls[6].gameObject;
+        }
+
+        // The buttons sit under the game controller, which finds the boosters pack button among its children.
+        buttons.transform.SetParent(gc.transform, false);
+        Transform bar = Go("Bar", buttons.transform).transform;
+        buttons.superAimButton = PowerUp<SuperAimPowerUpButton>(bar, PowerUpType.SUPER_AIM);
+        SunBlastPowerUpButton sun = PowerUp<SunBlastPowerUpButton>(bar, PowerUpType.SUN_BLAST);
+        buttons.sunBlastButton = sun;
+        sun.draggableBombPrefab = GamePrefabs.Bomb<DraggableBomb>("SunBlast", 1.8f);
+        sun.bombSpawnPoint = Go("BombSpawn", gc.transform, 0f, 12f).transform;
+        sun.maskedBackground = Add<MaskedBackground>("MaskedBackground", gc.transform);
+        sun.maskedBackground.gameObject.AddComponent<MeshRenderer>();
+        sun.maskedBackground.gameObject.SetActive(false);
+        sun.particles = GamePrefabs.Fx("SunBlastParticles");
+        buttons.fireballButton = Pack(bar, PowerUpType.FIREBALL, ttb);
+        buttons.boostersPackButton = Pack(bar, PowerUpType.BOOSTERS_PACK, ttb);
+        PowerUp<UndoPowerUpButton>(gc.uIController.gameCanvas.transform, PowerUpType.UNDO);
+        gc.elsaController.superAimMagic = Engine.Prefab(() => Add<TravelParticle>("SuperAimMagic").gameObject);
+        gc.elsaController.superAimMagic.GetComponent<TravelParticle>().particleInfo = "Magic";
+
+        UndoEffects undo = gc.undoEffects;
+        undo.animationTime = 1.5f;
+        undo.particles = Add<ParticleSystem>("UndoParticles", gc.transform);
+        undo.particles.gameObject.SetActive(false);
+        undo.ballSpawnParticles = GamePrefabs.Fx("BallSpawn").GetComponent<ParticleSystem>();
+        undo.rewindBallParticles = GamePrefabs.Fx("Rewind");
+        undo.ballPrefab = gc.cannon.pool.ball;
+        undo.ballPoolSpline = gc.cannon.pool.spline;
+    }
+
+    static T PowerUp<T>(Transform parent, PowerUpType type) where T : PowerUpButton
+    {
+        GameObject go = Go(type + "Button", parent);
+        go.AddComponent<Button>();
+        go.AddComponent<Image>();
+        T button = go.AddComponent<T>();
+        button.powerUpType = type;
+        button.selectParticles = Go("SelectParticles", go.transform);
+        button.selectParticles.SetActive(false);
+        return button;
+    }
+
+    // The boosters pack (and the fireball power-up, its kind): the booster tiles fly from the board to the balls.
+    static BoostersPackPowerUpButton Pack(Transform parent, PowerUpType type, TileToBooster ttb)
+    {
+        BoostersPackPowerUpButton pack = PowerUp<BoostersPackPowerUpButton>(parent, type);
+        pack.tileToBooster = ttb;
+        pack.explosionCurve = new AnimationCurve(new Keyframe(0f, 5f), new Keyframe(0.3f, 0f));
+        pack.dampingCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f));
+        pack.board = Go("PackBoard", pack.transform, 0f, 12f);
+        pack.board.AddComponent<MeshRenderer>();
+        pack.particles = GamePrefabs.Fx("PackParticles");
+        return pack;
     }
 
     // Walls and ceiling bounce the balls; a row of five holes over the water, then the floor that ends a ball.
     static void BuildBoard()
     {
         Transform board = Go("Board").transform;
-        Limit(Box("LeftWall", board, Left - 0.5f, 11.5f, 1f, 16f, "CollisionableObject"), LevelLimitObject.Limit.leftWall);
-        Limit(Box("RightWall", board, Right + 0.5f, 11.5f, 1f, 16f, "CollisionableObject"), LevelLimitObject.Limit.rightWall);
+        Limit(Box("LeftWall", board, Left - 0.5f, 10.1f, 1f, 11f, "CollisionableObject"), LevelLimitObject.Limit.leftWall);
+        Limit(Box("RightWall", board, Right + 0.5f, 10.1f, 1f, 11f, "CollisionableObject"), LevelLimitObject.Limit.rightWall);
         Limit(Box("Ceiling", board, 0f, Top + 0.5f, 18f, 1f, "CollisionableObject"), LevelLimitObject.Limit.ceil);
         for (int i = 1; i <= 5; i++)
         {
@@ -229,8 +374,11 @@ public static class GameScene
     static void BuildCharacters(GameController gc)
     {
         gc.charactersParent.position = new Vector3(0f, Bottom, 0f);
-        gc.elsaController = GamePrefabs.Character(Character.ELSA, gc.charactersParent);
+        GameObject elsa = Go("Elsa", gc.charactersParent, 11f);
+        elsa.AddComponent<Animator>();
+        gc.elsaController = elsa.AddComponent<ElsaAnimationController>();
         Wire(gc.elsaController, "powerUpActivationParticles magicParent magicDestination");
+        gc.elsaController.congratsStates = 3;
         List<CompanionDummy> dummies = new List<CompanionDummy>();
         foreach (Character c in new[] { Character.ANNA, Character.KRISTOFF, Character.OLAF, Character.SVEN, Character.MARSHMALLOW })
         {
@@ -263,8 +411,7 @@ public static class GameScene
         undo.gameObject.SetActive(false);
         Add<Canvas>("LevelPopoverCanvas", ui.transform);
         Add<Canvas>("Popovers", ui.transform);
-        Go("FakeCoins", ui.transform, 0f, 0f, "FakeCoins");
-        Go("Coins", GameObject.FindWithTag("FakeCoins").transform).SetActive(false);
+        Go("Coins", Go("FakeCoins", ui.transform, 0f, 0f, "FakeCoins").transform).SetActive(false);
     }
 
     static ScoreContainer BuildScore(Transform canvas)
@@ -288,8 +435,8 @@ public static class GameScene
         Wire(g, "doubleFirstText doubleSecondText", g.doubleContainer.transform);
         for (int i = 1; i <= 4; i++)
         {
-            Dictionary<string, object> c = Wire(g, "color" + i + "Container", g.paintContainer.transform);
-            Wire(g, "color" + i + "Text color" + i + "Tick", ((GameObject)c["color" + i + "Container"]).transform);
+            GameObject c = (GameObject)Wire(g, "color" + i + "Container", g.paintContainer.transform);
+            Wire(g, "color" + i + "Text color" + i + "Tick", c.transform);
         }
         return g;
     }

@@ -27,23 +27,26 @@ public static class Host
         GamePrefabs.Register();
     }
 
-    // Static state of the game that a fresh process starts with.
+    // The game's static state that a run changes, back at the value a fresh process starts with.
     static void ResetStatics()
     {
-        CoverCameraAnimation.firstRun = true;
-        CoverCameraAnimation.inCover = true;
-        CoverCameraAnimation.printBtn = true;
+        CoverCameraAnimation.firstRun = CoverCameraAnimation.inCover = CoverCameraAnimation.printBtn = true;
         CoverCameraAnimation.transitioning = false;
-        MapController.comingFromLevelZero = false;
-        MapController.blockMapButtons = false;
-        MapController.levelSummaryClosedWithCloseBtn = false;
-        MenuController.menuShowed = false;
-        LevelPopover.popUpOverlayed = false;
+        MapController.comingFromLevelZero = MapController.levelSummaryClosedWithCloseBtn = false;
+        MenuController.menuShowed = LevelPopover.popUpOverlayed = AnalyticsManager.mainLoading = false;
+        AnalyticsManager.gameStartCounter = Level.lastPlayedLevelCodifiedIndex = 0;
         SpecialOffer.currentSpecialOffer = null;
+        FacebookSession.SignOut();
+        LevelButton.selectedLevelIndex = default(Level.LevelIndex);
+        GameController.playWithSnowgies = GameController.consumeSnowgies = GameController.generateLevelWithoutWaiting = false;
+        GameController.startingPowerUps.Clear();
+        PowerUpButton.buttonsDeactivated = true;
+        PowerUpButton.oneButtonActiveAtThisTime = false;
         SetStatic(typeof(SaveManager), "_frozenUser", null);
         SetStatic(typeof(Level), "instance", null);
-        SetStatic(typeof(MapController), "indicatorPosition", null);
-        SetStatic(typeof(MapController), "levelWon", null);
+        SetStatic(typeof(GameController), "attemptsNeeded", 0);
+        SetStatic(typeof(GameController), "lastLevelCodifiedNumber", -1);
+        SetStatic(typeof(GameMode), "_gameWon", false);
     }
 
     static void SetStatic(Type type, string field, object value)
@@ -74,24 +77,5 @@ public static class Host
     public static void Log(string line)
     {
         Console.WriteLine("[host] " + line);
-    }
-
-    public static GameObject Make(string name, Transform parent = null, string tag = null)
-    {
-        GameObject go = new GameObject(name);
-        if (parent != null)
-        {
-            go.transform.SetParent(parent, false);
-        }
-        if (tag != null)
-        {
-            go.tag = tag;
-        }
-        return go;
-    }
-
-    public static T Add<T>(string name, Transform parent = null) where T : Component
-    {
-        return Make(name, parent).AddComponent<T>();
     }
 }

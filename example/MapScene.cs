@@ -8,113 +8,131 @@ public static class MapScene
     public static void Build()
     {
         // The controller first: its Start indexes the nodes that the camera rig's Start reads.
-        MapController map = Host.Add<MapController>("MapController");
-        GameObject rig = Host.Make("CameraRig");
-        rig.transform.position = new Vector3(0f, 10f, 0f);
-        Camera camera = Host.Make("Main Camera", rig.transform, "MainCamera").AddComponent<Camera>();
-        Host.Make("ModelsParent");
-
-        GameObject scroll = Host.Make("CameraScrollCanvas");
-        scroll.AddComponent<Canvas>();
-        ScrollRect scrollRect = scroll.AddComponent<ScrollRect>();
-        scrollRect.content = Host.Make("Content", scroll.transform).AddComponent<RectTransform>();
+        MapController map = GameScene.Add<MapController>("MapController");
+        GameObject rig = GameScene.Go("CameraRig", null, 0f, 10f);
+        Camera camera = GameScene.Go("Main Camera", rig.transform, 0f, 0f, "MainCamera").AddComponent<Camera>();
+        GameScene.Go("ModelsParent");
+        ScrollRect scroll = GameScene.Add<ScrollRect>("CameraScrollCanvas");
+        scroll.gameObject.AddComponent<Canvas>();
+        GameScene.Wire(scroll, "content");
         MapDragLinear drag = rig.AddComponent<MapDragLinear>();
         drag.minPos = -20f;
         drag.maxPos = 100f;
-        drag.scrollRect = scrollRect;
+        drag.scrollRect = scroll;
 
+        GameScene.Wire(map, "OakenLowPoly");
         map.mapCamera = camera;
-        map.cameraScrollCanvas = scroll;
-        map.OakenLowPoly = Host.Make("OakenLowPoly", map.transform);
+        map.cameraScrollCanvas = scroll.gameObject;
         map.friendIndicatorPrefab = Engine.Prefab(Indicator);
         map.firstIndicatorScale = map.secondIndicatorScale = map.thirdIndicatorScale = 1f;
+        // The sparkle that flies from the marker to the menu when the next level unlocks a power-up.
+        map.congratulationsParticlePrefab = Engine.Prefab(() => GameScene.Add<TravelParticle>("CongratulationsParticle").gameObject);
+        map.congratulationsParticleDestination = GameScene.Go("CongratulationsDestination", rig.transform, 0f, 5f).transform;
         GameObject button = Engine.Prefab(LevelButtonPrefab);
-        for (int n = 1; n <= 13; n++)
+        for (int n = 1; n <= 14; n++)
         {
-            Node(map.transform, button, n, 0, new Vector3(0f, 0f, 50f + LevelNode.SEPARATION * n));
+            // Branch 0 holds levels 1 to 13 (13 is "coming soon"); the last node is branch 5's first level.
+            LevelNode node = GameScene.Add<LevelNode>("Node" + n, map.transform);
+            node.transform.position = new Vector3(n < 14 ? 0f : 8f, 0f, 50f + LevelNode.SEPARATION * (n < 14 ? n : 5));
+            node.buttonPrefab = button;
+            node.number = n < 14 ? n : 1;
+            node.branch = n < 14 ? 0 : 5;
         }
-        Node(map.transform, button, 1, 5, new Vector3(8f, 0f, 50f + LevelNode.SEPARATION * 5));
-        PedestalsManager pedestals = Host.Add<PedestalsManager>("PedestalsManager");
-        pedestals.roadblockPedestalPrefab = Engine.Prefab(() => new GameObject("RoadblockPedestal"));
+        GameScene.Add<PedestalsManager>("PedestalsManager").roadblockPedestalPrefab = Engine.Prefab(RoadblockPedestalPrefab);
 
-        GameObject ui = Host.Make("MapUI");
-        Host.Add<EventSystem>("EventSystem", ui.transform);
-        Host.Add<Canvas>("Popovers", ui.transform);
-        Host.Add<Canvas>("RoadblockPopoverCanvas", ui.transform);
-        MapUIController mapUI = Host.Add<MapUIController>("MapUIController", ui.transform);
+        Transform ui = GameScene.Go("MapUI").transform;
+        GameScene.Add<EventSystem>("EventSystem", ui);
+        GameScene.Add<Canvas>("Popovers", ui);
+        GameScene.Add<Canvas>("RoadblockPopoverCanvas", ui);
+        MapUIController mapUI = GameScene.Add<MapUIController>("MapUIController", ui);
         mapUI.mainCamera = camera;
-        MenuController menu = Host.Add<MenuController>("Menu", mapUI.transform);
+        MenuController menu = GameScene.Add<MenuController>("Menu", mapUI.transform);
         menu.gameObject.AddComponent<CanvasGroup>();
-        menu.LivesBtn = Host.Make("LivesBtn", menu.transform);
-        menu.CoinsBtn = Host.Make("CoinsBtn", menu.transform);
-        menu.OfferIcon = Host.Make("OfferIcon", menu.transform);
-        menu.WheelBtn = Host.Make("WheelBtn", menu.transform);
+        GameScene.Wire(menu, "LivesBtn CoinsBtn OfferIcon WheelBtn Others villagersParent sizeCurveX sizeCurveY");
         menu.WheelBtn.SetActive(false);
-        menu.Others = Host.Make("Others", menu.transform);
-        menu.villagersParent = Host.Make("Villagers", menu.transform);
-        menu.sizeCurveX = menu.sizeCurveY = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
+        // The lives count with its infinite sign, refill timer and plus button; the wheel's countdown and signs.
+        menu.LivesBtn.AddComponent<TMPro.TextMeshProUGUI>();
+        GameScene.Wire(menu.LivesBtn.AddComponent<LivesLabel>(), "nextLiveInText infiniteSymbol plusBtn");
+        GameScene.Wire(menu.WheelBtn.AddComponent<WheelButton>(), "numSpinsText SignFree SignLocked");
         menu.timeAnimation = 0.3f;
         mapUI.menuParent = menu.gameObject;
         mapUI.menuController = map.menuController = menu;
 
-        CoverCameraAnimation cover = Host.Add<CoverCameraAnimation>("Cover", ui.transform);
+        CoverCameraAnimation cover = GameScene.Add<CoverCameraAnimation>("Cover", ui);
+        GameScene.Wire(cover, "FacebookButton animationCurve");
         cover.mainCamera = camera;
-        cover.cameraScrollCanvas = scroll;
-        cover.animationCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
+        cover.cameraScrollCanvas = scroll.gameObject;
         cover.endAngle = 20f;
-        cover.FacebookButton = Host.Make("FacebookButton", cover.transform);
-        Button play = Host.Add<Button>("PlayButton", cover.transform);
+        Button play = GameScene.Add<Button>("PlayButton", cover.transform);
         play.onClick.AddListener(cover.PlayButtonClicked);
         cover.PlayButton = play.gameObject;
 
-        TreasureChest chest = Host.Add<TreasureChest>("TreasureChest", Host.Make("TreasureChestContainer").transform);
+        TreasureChest chest = GameScene.Add<TreasureChest>("TreasureChest", GameScene.Go("TreasureChestContainer").transform);
         chest.transform.position = new Vector3(4f, 0f, 50f + LevelNode.SEPARATION * 6);
         chest.id = "chest_1";
         chest.animator = chest.gameObject.AddComponent<Animator>();
-        chest.idleParticles = Host.Make("IdleParticles", chest.transform);
-        chest.readyParticles = Host.Make("ReadyParticles", chest.transform);
-        chest.clickParticles = Host.Make("ClickParticles", chest.transform);
-        chest.openParticles = Host.Make("OpenParticles", chest.transform);
-        chest.OpenedElements = Host.Make("OpenedElements", chest.transform);
-        CastleTutorialsManager tutorials = Host.Add<CastleTutorialsManager>("CastleTutorialsManager", ui.transform);
+        GameScene.Wire(chest, "idleParticles readyParticles clickParticles openParticles OpenedElements");
+        chest.boxChestRenderer = chest.gameObject.AddComponent<MeshRenderer>();
+        GameScene.Add<Chest>("Chest", chest.transform);
+        // The chest's reward panel: the message, the slots for one to three rewards and each reward's prefab.
+        TreasureChestController rewards = GameScene.Add<TreasureChestController>("TreasureChestController", ui);
+        GameScene.Wire(rewards, "Treasure Shine ElementsAnimator Message Anim1Center Anim2Left Anim2Right Anim3Left Anim3Center Anim3Right ElemParticlesIdle ElemParticlesOff");
+        rewards.Treasure.SetActive(false);
+        rewards.Shine.AddComponent<RawImage>();
+        foreach (string e in "Coins Snowgies SuperAim Undo AirDrop SunBlast Fireball GrowingBall DoubleBall InfiniteLives".Split(' '))
+        {
+            typeof(TreasureChestController).GetField(e + "Element").SetValue(rewards, Engine.Prefab(() => GameScene.Add<Text>(e + "Element").gameObject));
+        }
+        CastleTutorialsManager tutorials = GameScene.Add<CastleTutorialsManager>("CastleTutorialsManager", ui);
         tutorials.mapUIController = mapUI;
-        tutorials.scrollRectCamera = scrollRect;
+        tutorials.scrollRectCamera = scroll;
         tutorials.cofre = chest;
+        // The map tutorials' popover (its background image, and the mask over the focused pedestal), texts and icons.
+        Transform tutorialCanvas = GameScene.Add<Canvas>("TutorialCanvas", ui).gameObject.AddComponent<RectTransform>();
+        GameScene.Wire(tutorials, "tutorialPopover info chestIcon pedestalTap playButton selectSnowgiesIcon snowgiesSelectedIcon zoomAnimation", tutorialCanvas);
+        tutorials.tutorialPopover.gameObject.AddComponent<Image>();
+        GameScene.Wire(tutorials.tutorialPopover, "maskedBackground");
+        tutorials.tutorialPopover.maskedBackground.gameObject.AddComponent<MeshRenderer>();
+        tutorials.tutorialPopover.maskedBackground.gameObject.SetActive(false);
+        // The snowgies hint sits over the level popover's snowgies power-up, found by its tag.
+        tutorials.selectSnowgiesIcon.AddComponent<RectTransform>();
+        tutorials.selectSnowgiesIcon.AddComponent<SetPosAndScaleUIByTagRect>().tagName = MapPrefabs.SnowgiesTag;
+        tutorials.selectSnowgiesIcon.SetActive(false);
+        tutorials.selectSnowgiesIcon.AddComponent<Button>().onClick.AddListener(tutorials.SnowgiesSelected);
+        tutorials.pedestalTap.AddComponent<Button>().onClick.AddListener(tutorials.BranchesTutorialLevelClicked);
+        tutorials.playButton.AddComponent<Button>().onClick.AddListener(tutorials.PlayBranchLevel);
     }
 
-    static void Node(Transform parent, GameObject button, int number, int branch, Vector3 position)
+    // The roadblock that stands on its level's node until it is unlocked.
+    static GameObject RoadblockPedestalPrefab()
     {
-        LevelNode node = Host.Add<LevelNode>("Node_" + branch + "_" + number, parent);
-        node.transform.position = position;
-        node.buttonPrefab = button;
-        node.number = number;
-        node.branch = branch;
+        RoadblockPedestal r = GameScene.Add<RoadblockPedestal>("RoadblockPedestal");
+        GameScene.Wire(r, "pivot destroyParticle particleSpawnPoint");
+        GameScene.Go("Markers", r.pivot);
+        return r.gameObject;
     }
 
     // A level pedestal: the button with its pivot (child 0 holds the markers), states and stars.
     static GameObject LevelButtonPrefab()
     {
-        LevelButton b = Host.Add<LevelButton>("LevelButton");
-        b.pivot = Host.Make("Pivot", b.transform).transform;
-        Host.Make("Markers", b.pivot);
-        b.activeObject = Host.Make("Active", b.transform);
-        b.inactiveObject = Host.Make("Inactive", b.transform);
-        b.star1 = Host.Make("Star1", b.transform);
-        b.star2 = Host.Make("Star2", b.transform);
-        b.star3 = Host.Make("Star3", b.transform);
-        b.hollowStar1 = Host.Make("HollowStar1", b.transform);
-        b.hollowStar2 = Host.Make("HollowStar2", b.transform);
-        b.hollowStar3 = Host.Make("HollowStar3", b.transform);
+        LevelButton b = GameScene.Add<LevelButton>("LevelButton");
+        GameScene.Wire(b, "pivot activeObject inactiveObject star1 star2 star3 hollowStar1 hollowStar2 hollowStar3 digitXOO digitOXO digitOOX digitXO digitOX questionMark");
+        b.numbers = new Sprite[10];
+        for (int i = 0; i < 10; i++)
+        {
+            b.numbers[i] = new Sprite { name = "Digit" + i };
+        }
+        GameScene.Go("Markers", b.pivot);
         return b.gameObject;
     }
 
     // The player's and friends' marker: five children toggled by PedestalsManager.
     static GameObject Indicator()
     {
-        GameObject go = Host.Make("Indicator", null, "UserIndicator");
+        GameObject go = GameScene.Go("Indicator", null, 0f, 0f, "UserIndicator");
         for (int i = 0; i < 5; i++)
         {
-            Host.Make("Part" + i, go.transform);
+            GameScene.Go("Part" + i, go.transform);
         }
         return go;
     }

@@ -1,7 +1,6 @@
 // The player's part in a level, given the way the game receives it: touches and FingerGestures' drag and tap
 // messages to the gestures handler (a drag turns the cannon, a tap shoots), clicks on the popovers' buttons,
 // and the events of the animations that the stand-in does not play.
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,30 +8,20 @@ using UnityEngine.UI;
 public static class Player
 {
     static readonly Vector3 finger = new Vector3(0f, 8f, 0f);
+    // The side (-1 left, 1 right, 0 either) the ball should leave the target for; a shot turned to the left
+    // (angle under 90) glances off to the left.
+    static float side;
+    static int shots;
 
     static GameController Gc
     {
         get { return GameController.instance; }
     }
 
-    static void Frames(int n)
-    {
-        Engine.RunFrames(n);
-    }
-
-    static bool Until(Func<bool> done, int max)
-    {
-        for (int i = 0; i < max && !done(); i++)
-        {
-            Engine.RunFrame();
-        }
-        return done();
-    }
-
     static void Send(string message, Gesture gesture)
     {
         gesture.Position = Camera.main.WorldToScreenPoint(finger);
-        UnityEngine.Object.FindObjectOfType<GesturesHandler>().gameObject.SendMessage(message, gesture);
+        Object.FindObjectOfType<GesturesHandler>().gameObject.SendMessage(message, gesture);
     }
 
     static void Touch(bool down)
@@ -60,11 +49,12 @@ public static class Player
             }
             float px = Mathf.Clamp(error * gain, -300f, 300f);
             Touch(true);
+            Engine.RunFrame();
             Send("OnDrag", new DragGesture { State = GestureRecognitionState.Started, DeltaMove = new Vector2(px, 0f) });
             Engine.RunFrame();
             Send("OnDrag", new DragGesture { State = GestureRecognitionState.Ended });
             Touch(false);
-            Until(() => Gc.cannon.RotatorAngularSpeed == 0f, 30);
+            Host.RunUntil(() => Gc.cannon.RotatorAngularSpeed == 0f, 30);
             float turned = Mathf.DeltaAngle(before, Angle);
             if (Mathf.Abs(turned) > 0.01f && Mathf.Sign(turned) == Mathf.Sign(px))
             {
@@ -83,7 +73,7 @@ public static class Player
         for (float a = Cannon.MIN_ANGLE_USER; a <= Cannon.MAX_ANGLE_USER; a += 0.25f)
         {
             Vector2 dir = new Vector2(-Mathf.Cos(a * Mathf.Deg2Rad), -Mathf.Sin(a * Mathf.Deg2Rad));
-            if (FirstHit((Vector2)pivot + dir * arm, dir * Cannon.FIREPOWER) == target)
+            if ((side == 0f || (a < 90f) == (side < 0f)) && FirstHit((Vector2)pivot + dir * arm, dir * Cannon.FIREPOWER) == target)
             {
                 hits.Add(a);
             }
@@ -127,11 +117,17 @@ public static class Player
 
     public static bool Aim(Vector3 worldTarget)
     {
+        side = 0f;
         Collider2D target = null;
         foreach (Collider2D c in Physics2D.OverlapCircleAll(worldTarget, 0.1f))
         {
             target = c.isTrigger ? target : c;
         }
+        return AimAt(target);
+    }
+
+    static bool AimAt(Collider2D target)
+    {
         float angle = target == null ? float.NaN : AngleFor(target);
         if (!float.IsNaN(angle))
         {
@@ -147,24 +143,67 @@ public static class Player
 
     static bool Ended
     {
-        get { return Gc == null || Gc.GameWon || UnityEngine.Object.FindObjectOfType<LevelPopoverLandscape>() != null; }
+        get { return Gc == null || Gc.GameWon || Object.FindObjectOfType<LevelPopoverLandscape>() != null; }
     }
 
-    // Where the next shot goes: a live goal that a shot can reach first.
-    static Vector3? NextTarget()
+    // Where the next shot goes: the first wanted goal that a shot can reach first, else any breakable tile.
+    static Collider2D NextTarget()
     {
-        foreach (GameObject goal in Gc.goals)
+        List<GameObject> goals = new List<GameObject>(Gc.goals);
+        foreach (Snowgie s in Object.FindObjectsOfType<Snowgie>())
         {
-            if (goal != null && goal.activeInHierarchy)
+            goals.Add(s.gameObject);
+        }
+        foreach (MortalObject m in Object.FindObjectsOfType<MortalObject>())
+        {
+            goals.Add(m.gameObject);
+        }
+        foreach (GameObject goal in goals)
+        {
+            side = 0f;
+            Collider2D c = TargetOf(goal, goals.IndexOf(goal) >= Gc.goals.Count);
+            if (c != null && !float.IsNaN(AngleFor(c)))
             {
-                Collider2D c = goal.GetComponentInChildren<Collider2D>();
-                if (c != null && !c.isTrigger && !float.IsNaN(AngleFor(c)))
-                {
-                    return c.bounds.center;
-                }
+                return c;
             }
         }
         return null;
+    }
+
+    // What to hit for a goal: the goal itself while it still counts (a troll gem, to knock it off), a snowgie's
+    // tile, the paint bucket on the canvas's side, the sculpture's next piece in order; with any, a plain tile.
+    static Collider2D TargetOf(GameObject goal, bool any)
+    {
+        if (goal == null || !goal.activeInHierarchy)
+        {
+            return null;
+        }
+        CollisionableObject co = goal.GetComponent<CollisionableObject>();
+        BuildingObject part = co as BuildingObject;
+        if (co is Snowgie)
+        {
+            co = ((Snowgie)co).dead ? null : ((Snowgie)co).tile;
+        }
+        else if (any && (co.isGoal || co.IsCovered) || co is Troll && ((Troll)co).isIlluminated || co is TrollCrystal && ((TrollCrystal)co).GetActualHits > 0)
+        {
+            co = null;
+        }
+        else if (part != null && part.order != Object.FindObjectsOfType<BuildingObject>().Length - Gc.gameMode.GetRemainingGoals() + 1)
+        {
+            co = null;
+        }
+        else if (co is CanvasObject)
+        {
+            side = Mathf.Sign(co.transform.position.x);
+            co = ((CanvasObject)co).IsPainted ? null : Object.FindObjectOfType<PaintBucket>();
+        }
+        else if (co == null)
+        {
+            return goal.GetComponent<Collider2D>();
+        }
+        MortalObject m = co as MortalObject;
+        Collider2D c = co == null || !co.IsAlive || m != null && m.IsDying ? null : co.GetComponent<Collider2D>();
+        return c != null && c.enabled ? c : null;
     }
 
     // The transition panel's animation ends with its event, which starts the board's reveal.
@@ -179,24 +218,28 @@ public static class Player
 
     // Plays the level until it ends: aims at the goals and shoots, then, after a win, lets the win sequence
     // play out; after the last ball, declines the undo and the more-balls offers. Returns how it ended.
-    public static string PlayLevel(int maxShots = 10)
+    public static string PlayLevel(int maxShots = 10, bool aim = true)
     {
-        Until(() => Gc != null && Gc.gameMode != null && GameObject.FindWithTag("Level") != null && Gc.transform.Find(GameObject.FindWithTag("Level").name) != null, 300);
-        Frames(15);
+        Host.RunUntil(() => Gc != null && Gc.gameMode != null && GameObject.FindWithTag("Level") != null && Gc.transform.Find(GameObject.FindWithTag("Level").name) != null, 300);
+        Engine.RunFrames(15);
         EndTransition();
-        Until(() => Gc.cannon.RemainingBalls() > 0 && Gc.cannon.pool.GetFirstBall() != null, 300);
-        Frames(90);
-        for (int shots = 0; shots < maxShots && !Ended && Gc.cannon.RemainingBalls() > 0; shots++)
+        Host.RunUntil(() => Gc.cannon.RemainingBalls() > 0 && Gc.cannon.pool.GetFirstBall() != null, 300);
+        Engine.RunFrames(90);
+        for (shots = 0; shots < maxShots && !Ended && Gc.cannon.RemainingBalls() > 0; shots++)
         {
-            Vector3? target = NextTarget();
-            if (target.HasValue)
+            Collider2D target = aim ? NextTarget() : null;
+            if (!AimAt(target) && !aim)
             {
-                Aim(target.Value);
+                TurnTo(Cannon.MIN_ANGLE_USER);
             }
-            Until(() => Gc.numBallsAlive == 0, 600);
-            Shoot();
-            Frames(5);
-            Until(() => Gc.numBallsAlive == 0 || Ended, 1500);
+            Host.RunUntil(() => Gc.numBallsAlive == 0, 600);
+            // A tap while the game holds the controls back (a snowgie moving, say) is tapped again.
+            for (int left = Gc.cannon.RemainingBalls(), i = 0; i < 60 && left == Gc.cannon.RemainingBalls() && !Ended; i++)
+            {
+                Shoot();
+                Engine.RunFrames(5);
+            }
+            Host.RunUntil(() => Gc.numBallsAlive == 0 || Ended, 1500);
         }
         return Finish();
     }
@@ -205,38 +248,40 @@ public static class Player
     {
         if (Gc != null && Gc.GameWon)
         {
-            // The "Let it roll" pop-up ends by restoring the time scale and releasing the rest of the balls.
-            Frames(30);
+            // The "Let it roll" pop-up, shown in slow motion, ends by restoring the time scale and releasing
+            // the rest of the balls.
+            Host.RunUntil(() => Gc.gameWinSequence.bonusIntroAnimator.gameObject.activeSelf, 900);
+            Engine.RunFrames(45);
             Gc.gameWinSequence.SendMessage("RestoreTimeScale");
             Gc.gameWinSequence.SendMessage("GameWinSequenceFinished");
         }
         else
         {
-            Until(() => UnityEngine.Object.FindObjectOfType<UndoScreen>() != null || UnityEngine.Object.FindObjectOfType<LevelPopoverLandscape>() != null, 900);
-            UndoScreen undo = UnityEngine.Object.FindObjectOfType<UndoScreen>();
+            Host.RunUntil(() => Object.FindObjectOfType<UndoScreen>() != null || Object.FindObjectOfType<LevelPopoverLandscape>() != null, 900);
+            UndoScreen undo = Object.FindObjectOfType<UndoScreen>();
             if (undo != null)
             {
                 Host.Click(undo.skipButton.GetComponent<Button>());
             }
-            Until(() => UnityEngine.Object.FindObjectOfType<LevelPopoverLandscape>() != null, 600);
-            LevelPopoverLandscape offer = UnityEngine.Object.FindObjectOfType<LevelPopoverLandscape>();
+            Host.RunUntil(() => Object.FindObjectOfType<LevelPopoverLandscape>() != null, 600);
+            LevelPopoverLandscape offer = Object.FindObjectOfType<LevelPopoverLandscape>();
             if (offer != null && offer.closeContinueButton.gameObject.activeSelf)
             {
                 Host.Click(offer.closeContinueButton);
             }
         }
-        Until(() => Result() != null, 3000);
-        Frames(120);
+        Host.RunUntil(() => Result() != null, 3000);
+        Engine.RunFrames(120);
         return Result() ?? "unfinished";
     }
 
     static string Result()
     {
-        LevelPopoverLandscape p = UnityEngine.Object.FindObjectOfType<LevelPopoverLandscape>();
+        LevelPopoverLandscape p = Object.FindObjectOfType<LevelPopoverLandscape>();
         if (p == null || !p.continueButton.gameObject.activeSelf)
         {
             return null;
         }
-        return Gc.GameWon ? "won with " + Gc.scoreManager.Score + " points, " + Level.Instance.SelectedLevel.numStars + " stars" : "lost with " + Gc.scoreManager.Score + " points";
+        return (Gc.GameWon ? "won with " + Gc.scoreManager.Score + " points, " + Level.Instance.SelectedLevel.numStars + " stars" : "lost with " + Gc.scoreManager.Score + " points") + " after " + shots + " shots";
     }
 }

@@ -1,38 +1,30 @@
-// The start: plays the host's part (data folder, scene list and scene builders, prefabs, input) and runs frames.
-using System;
+// The start: boots a fresh install from scene 0, plays the first level to its end and goes back to the map.
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public static class Program
 {
-    public static void Main(string[] args)
-    {
-        Run(args); Run(args);
-    }
-    static void Run(string[] args)
+    public static int Main(string[] args)
     {
         Host.Setup(Directory.CreateTempSubdirectory("game").FullName);
-        if (args.Length > 0) PlayerPrefs.SetInt("LevelZeroCompleted", 1);
         Host.Boot();
-        Host.RunUntil(() => SceneManager.GetActiveScene().name == "Castle_Zone_Water", 600);
-        Host.Log("scene " + SceneManager.GetActiveScene().name);
-        if (args.Length > 1)
+        Host.RunUntil(() => GameController.instance != null || MapController.instance != null, 900);
+        Host.Log("scene " + SceneManager.GetActiveScene().name + ", level " + Level.Instance.SelectedLevel.name);
+        Host.Log(Player.PlayLevel(10));
+        // A win continues to the map; after a loss, continue would retry, so the result screen is closed.
+        LevelPopoverLandscape result = Object.FindObjectOfType<LevelPopoverLandscape>();
+        if (result == null)
         {
-            MapController.comingFromLevelZero = true;
-            CoverCameraAnimation.firstRun = false;
-            Level.Instance.SelectedLevel = Level.Instance.GetLevel(1, -2);
-            Overlay.Instance.LoadLevel("Castle_Zone_Water", GameObject.Find("MapUI"));
-            Host.RunUntil(() => SceneManager.GetActiveScene().name == "BufferScene", 600);
-            Host.Log("scene " + SceneManager.GetActiveScene().name);
-            Host.RunUntil(() => SceneManager.GetActiveScene().name == "Castle_Zone_Water", 600);
-            Host.Log("scene " + SceneManager.GetActiveScene().name);
+            return 1;
         }
-        if (args.Length == 1) { Engine.RunSeconds(1); Host.Click(GameObject.Find("PlayButton").GetComponent<UnityEngine.UI.Button>()); }
-        Engine.RunSeconds(8);
-        Host.Log("menu " + MenuController.menuShowed + " overlay " + Overlay.Instance.IsShowed);
-        LevelPopoverMap pop = UIController.Instance.levelPopover as LevelPopoverMap; if (pop != null) Host.Log("popover " + pop.gameObject.activeSelf + " " + pop.levelName.text + " / " + pop.objetiveMessage.text);
-        foreach (LevelButton b in UnityEngine.Object.FindObjectsOfType<LevelButton>()) Host.Log(b.number + "/" + b.branch + " " + b.activeObject.activeSelf);
-        Host.Log("exceptions " + Engine.exceptions.Count);
+        Host.Click(GameMode.GameWon() ? result.continueButton : result.closeButton.GetComponent<Button>());
+        bool map = Host.RunUntil(() => SceneManager.GetActiveScene().name == "Castle_Zone_Water" && MenuController.menuShowed, 900);
+        Host.Log("scene " + SceneManager.GetActiveScene().name + ", coins " + SaveManager.Instance.User.Coins + ", lives " + LivesSystem.Instance.Lives);
+        // The map opens with its intro, which ends on the next level's summary.
+        map = map && Host.RunUntil(() => UIController.Instance.levelPopover.IsShowed, 600);
+        Host.Log("next: " + ((LevelPopoverMap)UIController.Instance.levelPopover).levelName.text + ", exceptions " + Engine.exceptions.Count);
+        return map && Engine.exceptions.Count == 0 ? 0 : 1;
     }
 }

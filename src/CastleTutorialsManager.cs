@@ -115,7 +115,7 @@ public class CastleTutorialsManager : MonoBehaviour
 
 	public bool ShowChestTutorial()
 	{
-		// Runs once per chest, only after level 5 of branch 0 has a score.
+		// Runs once per chest, only after the bonus level before it (number 0 of branch 5) has a score.
 		return SaveManager.Instance.User.GetIntProgressPref(cofre.id) == 0
 				&& SaveManager.Instance.User.GetScore(new Level.LevelIndex(0, 5).CodifiedIndex) > 0;
 	}

@@ -180,8 +180,8 @@ public class FTUELogsManager : Singleton<FTUELogsManager>
 	public void LogFTUE(string action, LevelData level = null)
 	{
 		// A MaxFTUELevel of zero or less skips the level check. A positive value limits logging to
-		// levels that compare at or below it.
-		if ((Singleton<AppConfig>.Instance.MaxFTUELevel <= 0) || (level.CompareToMaxFTUELevel() <= 0))
+		// levels that compare at or below it; a step without a level always logs.
+		if ((Singleton<AppConfig>.Instance.MaxFTUELevel <= 0) || level == null || (level.CompareToMaxFTUELevel() <= 0))
 		{
 			// Logging needs either the "Anonymous" user ID or the "LogFTUE" pref set to 1. A
 			// missing pref reads as -1 and counts as off.

@@ -69,7 +69,6 @@ public class FinalBounceEffect : MonoBehaviour
 			Messenger.AddListener<CollisionableObject, Ball> ("BigAreaLeft", OnBigAreaLeft);
 			Messenger.AddListener<CollisionableObject, Ball> ("SmallAreaLeft", OnSmallAreaLeft);
 			Messenger.AddListener<Ball> ("BallInTheBox", OnBallInTheBox);
-			// BallShot is added here but not removed in OnDestroy.
 			Messenger.AddListener<GameObject>("BallShot", OnBallShot);
 		}
 
@@ -92,6 +91,7 @@ public class FinalBounceEffect : MonoBehaviour
 		Messenger.RemoveListener<CollisionableObject, Ball> ("BigAreaLeft", OnBigAreaLeft);
 		Messenger.RemoveListener<CollisionableObject, Ball> ("SmallAreaLeft", OnSmallAreaLeft);
 		Messenger.RemoveListener<Ball>("BallInTheBox", OnBallInTheBox);
+		Messenger.RemoveListener<GameObject>("BallShot", OnBallShot);
 	}
 
 	private void OnGameWon ()

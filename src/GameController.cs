@@ -642,7 +642,7 @@ public class GameController : Originator, ITargetFrameRateDefiner {
         // Enable control
         Tutorials levelTutorial = Level.Instance.GetTutorialByLevel(Level.Instance.SelectedLevel.codifiedIndex);
         // For these listed tutorials control is not enabled here.
-        if (levelTutorial != Tutorials.NONE && levelTutorial != Tutorials.SUPER_AIM && levelTutorial != Tutorials.BOOSTERS_PACK && levelTutorial != Tutorials.SUN_BLAST && levelTutorial != Tutorials.FIRE_BALL_POWERUP)
+        if (levelTutorial != Tutorials.SUPER_AIM && levelTutorial != Tutorials.BOOSTERS_PACK && levelTutorial != Tutorials.SUN_BLAST && levelTutorial != Tutorials.FIRE_BALL_POWERUP)
         {
             Messenger.Broadcast("EnableControl", true);
         }

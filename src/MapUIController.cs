@@ -359,6 +359,10 @@ public class MapUIController : UIController {
     }
     
     public void LivesButtonClicked() {
+		InAppsManager.context = "main_map_store";
+		UIController.PopoverAction(true, delegate {
+			livesPopover.ShowLivesPopUp(false, null, null);
+		}, UISound.CLICK);
     }
 
 	public void RoadblockButtonClicked(string[] flowersSenders = null) {

@@ -42,6 +42,10 @@ public class PreLevelPowerUpElement : MonoBehaviour
         {
             owner.powerUpsSelected.Add(powerUpType);
         }
+        if (powerUpType == PowerUpType.SNOWGIES)
+        {
+            GameController.consumeSnowgies = owner.powerUpsSelected.Contains(powerUpType);
+        }
         Show();
     }
 

@@ -6,8 +6,8 @@ public class ConfigTests
 {
     static AppConfig Load(string dir)
     {
-        Engine.Reset();
-        Application.SetPersistentDataPath(dir);
+        Host.Setup(dir);
+        PlayerPrefs.SetInt("ActualSegment", 3);
         AppConfig config = AppConfig.Instance;
         config.LoadConfig();
         return config;

@@ -10,9 +10,7 @@ public class SaveTests
     public void InitOnAnEmptyFolderCreatesTheAnonymousUserAndSavedCoinsComeBack()
     {
         string dir = Directory.CreateTempSubdirectory("save").FullName;
-        Engine.Reset();
-        Application.SetPersistentDataPath(dir);
-        SaveManager.Instance.User = null;
+        Host.Setup(dir);
         SaveManager.Instance.Init();
 
         FrozenUser user = SaveManager.Instance.User;
@@ -23,8 +21,7 @@ public class SaveTests
         int coins = user.Coins;
         SaveManager.Instance.SaveUser();
 
-        Engine.Reset();
-        SaveManager.Instance.User = null;
+        Host.Setup(dir);
         SaveManager.Instance.Init();
         Assert.NotSame(user, SaveManager.Instance.User);
         Assert.Equal(coins, SaveManager.Instance.User.Coins);

@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-static class Fresh
+static class ShopSave
 {
     // A fresh install: an empty data folder, the bundled config and a new anonymous user.
     public static FrozenUser User()
@@ -24,12 +24,121 @@ static class Fresh
     }
 }
 
+// A returning player's install booted into the map scene, through the start's scenes.
+static class ShopMap
+{
+    // A data folder whose save has won the main branch's first levels and the given (number, branch) ones.
+    public static string Install(int levels, bool offers = false, params (int number, int branch)[] more)
+    {
+        string dir = Directory.CreateTempSubdirectory("map").FullName;
+        Host.Setup(dir);
+        PlayerPrefs.SetInt("LevelZeroCompleted", 1);
+        if (!offers)
+        {
+            PlayerPrefs.SetString("TimeWithoutSpecialOffers", DateTime.MaxValue.ToString());
+        }
+        AppConfig.Instance.LoadConfig();
+        SaveManager.Instance.Init();
+        for (int n = 0; n < levels; n++)
+        {
+            SaveManager.Instance.User.SetScore(new Level.LevelIndex(n, 0).CodifiedIndex, 1000);
+        }
+        foreach (var level in more)
+        {
+            SaveManager.Instance.User.SetScore(new Level.LevelIndex(level.number, level.branch).CodifiedIndex, 1000);
+        }
+        SaveManager.Instance.SaveUser();
+        return dir;
+    }
+
+    // Boots the install and leaves the cover for the map, as the player does with the cover's play button.
+    public static void Open(string dir)
+    {
+        Host.Setup(dir);
+        Host.Boot();
+        Assert.True(Host.RunUntil(() => MapController.instance != null, 900));
+        Host.Click(GameObject.Find("PlayButton").GetComponent<UnityEngine.UI.Button>());
+        Assert.True(Host.RunUntil(() => MenuController.menuShowed, 900));
+    }
+
+    // Opens a level of the main branch from its pedestal and plays it; returns when the cannon can shoot.
+    public static void Play(int number)
+    {
+        foreach (LevelButton b in UnityEngine.Object.FindObjectsOfType<LevelButton>())
+        {
+            if (b.number == number && b.branch == 0)
+            {
+                b.OnClick(false);
+            }
+        }
+        Showed<LevelPopoverMap>().PlayButtonClicked(false);
+        GameController game = null;
+        Assert.True(Host.RunUntil(() => (game = GameController.instance) != null && game.gameMode != null && GameObject.FindWithTag("Level") != null && game.transform.Find(GameObject.FindWithTag("Level").name) != null, 900));
+        Engine.RunFrames(15);
+        Player.EndTransition();
+        Assert.True(Host.RunUntil(() => game.cannon.RemainingBalls() > 0 && game.cannon.pool.GetFirstBall() != null, 300));
+        Engine.RunFrames(90);
+    }
+
+    public static T Showed<T>() where T : Popover
+    {
+        T popover = null;
+        Host.RunUntil(() => (popover = UnityEngine.Object.FindObjectOfType<T>()) != null && popover.IsShowed, 300);
+        Assert.True(popover != null && popover.IsShowed, typeof(T).Name + " is not showing");
+        return popover;
+    }
+}
+
 public class ShopTests
 {
     [Fact]
+    public void TheFirstShotOfALevelCostsALife()
+    {
+        string dir = ShopMap.Install(3);
+        LivesSystem.HasInfiteLivesForever = false;
+        try
+        {
+            ShopMap.Open(dir);
+            ShopMap.Play(4);
+            Player.Shoot();
+            Assert.True(Host.RunUntil(() => GameController.instance.numBallsAlive == 0, 1500));
+            Assert.Equal(4, LivesSystem.Instance.Lives);
+            Player.Shoot();
+            Assert.True(Host.RunUntil(() => GameController.instance.numBallsAlive == 0, 1500));
+            Assert.Equal(8, GameController.instance.cannon.RemainingBalls());
+            Assert.Equal(4, LivesSystem.Instance.Lives);
+            Assert.Equal(4, ShopSave.Load().Lives);
+        }
+        finally
+        {
+            LivesSystem.HasInfiteLivesForever = true;
+        }
+    }
+
+    [Fact]
+    public void MoreBallsAfterTheLastOneAreBoughtForTheConfigsDealPrice()
+    {
+        ShopMap.Open(ShopMap.Install(3));
+        ShopMap.Play(4);
+        GameController game = GameController.instance;
+        for (int i = 0; i < 40 && game.cannon.RemainingBalls() > 0; i++)
+        {
+            Player.Shoot();
+            Engine.RunFrames(5);
+            Host.RunUntil(() => game.numBallsAlive == 0, 1500);
+        }
+        LevelPopoverLandscape offer = null;
+        Assert.True(Host.RunUntil(() => (offer = UnityEngine.Object.FindObjectOfType<LevelPopoverLandscape>()) != null && offer.buyBallsButton.gameObject.activeSelf, 900));
+        offer.BuyBallsButtonClicked();
+        Engine.RunFrames(30);
+        Assert.Equal(3, game.cannon.RemainingBalls());
+        Assert.Equal(455, ShopSave.Load().Coins);
+    }
+
+    [Fact]
     public void ALostLifeComesBackThirtyMinutesAfterTheSavedTime()
     {
-        Fresh.User();
+        ShopSave.User();
         LivesSystem.HasInfiteLivesForever = false;
         try
         {
@@ -42,7 +151,7 @@ public class ShopTests
 
             lives.WaitTime = lives.TimeSeconds() - 1800;
             Engine.RunSeconds(2);
-            Assert.Equal(5, Fresh.Load().Lives);
+            Assert.Equal(5, ShopSave.Load().Lives);
         }
         finally
         {
@@ -53,7 +162,7 @@ public class ShopTests
     [Fact]
     public void LivesComingBackAfterALongWaitStopAtFive()
     {
-        Fresh.User();
+        ShopSave.User();
         LivesSystem.HasInfiteLivesForever = false;
         try
         {
@@ -74,7 +183,7 @@ public class ShopTests
     [Fact]
     public void InfiniteLivesKeepEveryLifeUntilTheyExpire()
     {
-        Fresh.User();
+        ShopSave.User();
         LivesSystem.HasInfiteLivesForever = false;
         try
         {
@@ -96,25 +205,133 @@ public class ShopTests
     }
 
     [Fact]
-    public void TooFewCoinsShowTheMessageTakeNothingAndReportTheFailure()
+    public void TheLivesLabelFollowsAndTheMenuPopoverRefillsLivesForTheConfigPrice()
     {
-        FrozenUser user = Fresh.User();
-        user.Coins = 99;
-        string message = null;
-        Callback<string, Action, Action> heard = (text, accept, cancel) => message = text;
-        Messenger.AddListener("ShowConfirmationMessage", heard);
+        string dir = ShopMap.Install(3);
+        LivesSystem.HasInfiteLivesForever = false;
         try
         {
-            bool done = false, failed = false;
-            InAppsManager.Instance.BuyWithVirtualCoin("refillLives", id => done = true, () => failed = true);
-            Assert.Equal("You don't have enough coins", message);
-            Assert.False(done);
-            Assert.True(failed);
-            Assert.Equal(99, user.Coins);
+            ShopMap.Open(dir);
+            LivesLabel label = UnityEngine.Object.FindObjectOfType<LivesLabel>();
+            TMPro.TextMeshProUGUI text = label.GetComponent<TMPro.TextMeshProUGUI>();
+            Assert.Equal("5", text.text);
+            Assert.False(label.plusBtn.activeSelf);
+            LivesSystem.Instance.LoseLive();
+            LivesSystem.Instance.LoseLive();
+            Assert.Equal("3", text.text);
+            Assert.True(label.plusBtn.activeSelf);
+
+            ((MapUIController)UIController.Instance).LivesButtonClicked();
+            LivesPopover popover = ShopMap.Showed<LivesPopover>();
+            Assert.True(popover.refillButton.gameObject.activeSelf);
+            Assert.Equal("100", popover.priceTexts[0].text);
+            popover.Buy("refillLives");
+            Assert.False(popover.IsShowed);
+            Assert.Equal("5", text.text);
+            FrozenUser user = ShopSave.Load();
+            Assert.Equal(400, user.Coins);
+            Assert.Equal(5, user.Lives);
         }
         finally
         {
-            Messenger.RemoveListener("ShowConfirmationMessage", heard);
+            LivesSystem.HasInfiteLivesForever = true;
         }
+    }
+
+    [Fact]
+    public void WithTooFewCoinsTheRefillShowsTheMessageAndCanBeTriedAgain()
+    {
+        string dir = ShopMap.Install(3);
+        LivesSystem.HasInfiteLivesForever = false;
+        try
+        {
+            ShopMap.Open(dir);
+            FrozenUser user = SaveManager.Instance.User;
+            user.Coins = 99;
+            LivesSystem.Instance.LoseLive();
+            ((MapUIController)UIController.Instance).LivesButtonClicked();
+            LivesPopover popover = ShopMap.Showed<LivesPopover>();
+            popover.Buy("refillLives");
+            Assert.Equal("You don't have enough coins", UIController.Instance.alertsLoadingPopover.infoText.text);
+            Assert.Equal(99, user.Coins);
+            Assert.Equal(4, LivesSystem.Instance.Lives);
+
+            user.Coins = 100;
+            popover.Buy("refillLives");
+            Assert.Equal(0, user.Coins);
+            Assert.Equal(5, LivesSystem.Instance.Lives);
+        }
+        finally
+        {
+            LivesSystem.HasInfiteLivesForever = true;
+        }
+    }
+
+    [Fact]
+    public void TheCoinsShopListsThePacksAndAddsCoinsAndGiftsOnlyWhenPaid()
+    {
+        ShopMap.Open(ShopMap.Install(3));
+        CoinsPopover shop = UIController.Instance.coinsPopover;
+        bool? bought = null;
+        shop.ShowCoinsPopUp(true, result => bought = result);
+        CoinsShopElement[] packs = shop.scrollContent.GetComponentsInChildren<CoinsShopElement>();
+        Assert.Equal(new[] { "coins_1", "coins_2", "coins_3" }, Array.ConvertAll(packs, p => p.inApp.id));
+
+        packs[2].Buy();
+        Assert.Contains("The purchase was not completed", shop.paymentsWarnings.text);
+        Assert.True(shop.IsShowed);
+        Assert.Null(bought);
+        Assert.Equal(500, SaveManager.Instance.User.Coins);
+
+        Billing.payNext = true;
+        packs[2].Buy();
+        Assert.True(bought);
+        Assert.False(shop.IsShowed);
+        Assert.True(LivesSystem.Instance.HasInfiteLives);
+        Assert.InRange(PlayerPrefs.GetInt("infinite_lives_expiration") - AppConfig.Instance.TotalSecondsFromBaseDate, 7190, 7200);
+        Assert.Equal(4000, ShopSave.Load().Coins);
+    }
+}
+
+
+public class SpecialOfferTests
+{
+    [Fact]
+    public void TheMapOffersTheStarterPackWhichIsGrantedOnlyWhenPaid()
+    {
+        ShopMap.Open(ShopMap.Install(3, true));
+        SpecialOffersPopover offer = ShopMap.Showed<SpecialOffersPopover>();
+        Assert.Equal("starter_offer", PlayerPrefs.GetString("CurrentSpecialOffer"));
+        Assert.Equal("$1.99", offer.price.text);
+        Assert.Equal(2, offer.itemsParent.childCount);
+
+        FrozenUser user = SaveManager.Instance.User;
+        offer.Buy();
+        Assert.Equal(500, user.Coins);
+        Assert.Equal(3, user.SuperAimPowerUps);
+        Assert.True(offer.IsShowed);
+
+        Billing.payNext = true;
+        offer.Buy();
+        Assert.False(offer.IsShowed);
+        Assert.False(PlayerPrefs.HasKey("CurrentSpecialOffer"));
+        user = ShopSave.Load();
+        Assert.Equal(1500, user.Coins);
+        Assert.Equal(5, user.SuperAimPowerUps);
+        Assert.Null(SpecialOffer.SelectSpecialOffer());
+    }
+
+    [Fact]
+    public void AtLevelEightTheLivesOfferWinsByPriorityAndExpiresAfterItsDay()
+    {
+        ShopMap.Open(ShopMap.Install(8, true));
+        SpecialOffersPopover offer = ShopMap.Showed<SpecialOffersPopover>();
+        Assert.Equal("lives_offer", PlayerPrefs.GetString("CurrentSpecialOffer"));
+
+        DateTime shown = DateTime.Parse(PlayerPrefs.GetString("lives_offerInitTime"));
+        Assert.True(offer.limitedTime.activeSelf);
+        PlayerPrefs.SetString("lives_offerInitTime", shown.AddDays(-1).ToString());
+        offer.Close(false);
+        Assert.False(PlayerPrefs.HasKey("CurrentSpecialOffer"));
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for Unity UI's ScrollRect: it keeps its normalized position and reports each change.
+// Stands in for Unity UI's ScrollRect: it keeps its normalized position and reports a change in its LateUpdate.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -10,21 +10,23 @@ namespace UnityEngine.UI
         {
         }
 
-        Vector2 m_Position;
+        Vector2 m_Position, m_Reported;
         public RectTransform content;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 
         public Vector2 normalizedPosition
         {
             get { return m_Position; }
-            set
+            set { m_Position = value; }
+        }
+
+        // As Unity's, once a frame after the scripts' Update, so listeners see what followed the move.
+        void LateUpdate()
+        {
+            if (m_Reported != m_Position)
             {
-                if (m_Position == value)
-                {
-                    return;
-                }
-                m_Position = value;
-                onValueChanged.Invoke(value);
+                m_Reported = m_Position;
+                onValueChanged.Invoke(m_Position);
             }
         }
 

@@ -1,0 +1,340 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class TutorialTests
+{
+    static Button ButtonOf(GameObject go)
+    {
+        return go.GetComponent<Button>();
+    }
+
+    [Fact]
+    public void TheBranchesTutorialPointsAtTheBonusLevelAndItsPlayButtonStartsIt()
+    {
+        string dir = MapRun.Install(MapRun.Won(5));
+        PlayerPrefs.SetInt("LastLevelWon", new Level.LevelIndex(4, 0).CodifiedIndex);
+        MapRun.Boot(dir);
+        CastleTutorialsManager tutorials = CastleTutorialsManager.Instance;
+        MapRun.PlayCover();
+        Assert.True(Host.RunUntil(() => CastleTutorialsManager.anyMapTutorialActive && tutorials.tutorialPopover.IsShowed, 60));
+        Assert.Equal(Localization.Instance.Get("branches_tuto_step1"), tutorials.info.text);
+        Assert.True(tutorials.tutorialPopover.maskedBackground.gameObject.activeSelf);
+        Assert.False(tutorials.scrollRectCamera.enabled);
+        Assert.Equal(tutorials.branchZoomPosition + tutorials.ipadZoomOffset, MapController.instance.mapCamera.transform.localPosition);
+        // The rest of the map waits.
+        Assert.False(MapRun.Button(3, 0).OnClick(false));
+        Assert.True(Host.RunUntil(() => tutorials.pedestalTap.activeSelf, 120));
+
+        Host.Click(ButtonOf(tutorials.pedestalTap));
+        LevelPopoverMap popover = (LevelPopoverMap)UIController.Instance.levelPopover;
+        Assert.True(Host.RunUntil(() => popover.IsShowed && tutorials.playButton.activeSelf, 120));
+        Assert.Equal("Bonus 1", popover.levelName.text);
+        Assert.False(popover.closeButton.activeSelf);
+
+        Host.Click(ButtonOf(tutorials.playButton));
+        Assert.False(CastleTutorialsManager.anyMapTutorialActive);
+        Assert.True(Host.RunUntil(() => GameController.instance != null, 600));
+        Assert.Equal("Level_B5_1", Level.Instance.SelectedLevel.name);
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void TheSnowgiesTutorialOnTheMapHasTheSnowgiesTakenIntoTheirLevel()
+    {
+        MapRun.Boot(MapRun.Install(new[] { ("Level_B0_7", Tutorials.SNOWGIES) }, MapRun.Won(6)));
+        CastleTutorialsManager tutorials = CastleTutorialsManager.Instance;
+        MapRun.PlayCover();
+        LevelPopoverMap popover = MapRun.Tap(7);
+        Assert.True(CastleTutorialsManager.anyMapTutorialActive);
+        Assert.False(popover.playButton.enabled);
+        Assert.False(popover.closeButton.activeSelf);
+        Assert.True(Host.RunUntil(() => tutorials.selectSnowgiesIcon.activeSelf && tutorials.tutorialPopover.IsShowed, 120));
+        Assert.Equal(Localization.Instance.Get("branches_tuto_step2"), tutorials.info.text);
+        Assert.False(tutorials.playButton.activeSelf);
+        Engine.RunSeconds(0.5f);
+
+        Host.Click(ButtonOf(tutorials.selectSnowgiesIcon));
+        Assert.True(tutorials.playButton.activeSelf && tutorials.snowgiesSelectedIcon.activeSelf);
+        Assert.Equal(new[] { PowerUpType.SNOWGIES }, popover.preLevelPowerUps.powerUpsSelected);
+        Host.Click(ButtonOf(tutorials.playButton));
+        Assert.True(Host.RunUntil(() => GameController.instance != null && GameObject.FindWithTag("Level") != null && GameObject.FindWithTag("Level").transform.parent == GameController.instance.transform, 600));
+        Assert.Equal("Level_B0_7", Level.Instance.SelectedLevel.name);
+        Assert.True(GameController.playWithSnowgies);
+
+        // In the level the snowgies come in and their tutorial explains them; it is kept as seen.
+        Engine.RunFrames(15);
+        Player.EndTransition();
+        LandscapeTutorialsManager guide = UnityEngine.Object.FindObjectOfType<LandscapeTutorialsManager>();
+        Assert.True(Tip(guide, "snowgies_tuto_step1"));
+        bool finished = false;
+        Messenger.AddListener("SnowgiesTutorialFinished", () => finished = true);
+        Engine.RunSeconds(0.5f);
+        Player.Shoot();
+        Assert.True(finished);
+        Assert.False(guide.tutorialUi.activeSelf);
+        Assert.Equal(1, SaveManager.Instance.User.GetIntProgressPref("SnowgiesTutorial"));
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void TheChestTutorialAfterTheBonusLevelZoomsOnTheChestAndEndsWithTheNextLevelOnceCollected()
+    {
+        List<(int, int, int)> won = new List<(int, int, int)>(MapRun.Won(5));
+        won.Add((5, 1, 600));
+        string dir = MapRun.Install(won.ToArray());
+        SaveManager.Instance.User.SetIntProgressPref("BranchesTutorial", 1);
+        SaveManager.Instance.SaveUser();
+        MapRun.Boot(dir);
+        CastleTutorialsManager tutorials = CastleTutorialsManager.Instance;
+        MapRun.PlayCover();
+        Assert.True(Host.RunUntil(() => CastleTutorialsManager.anyMapTutorialActive && tutorials.tutorialPopover.IsShowed, 60));
+        Assert.True(tutorials.chestIcon.activeSelf && !tutorials.pedestalTap.activeSelf);
+        Assert.Equal(Localization.Instance.Get("open_chest_tuto_step1"), tutorials.info.text);
+        Assert.Equal(tutorials.chestZoomPosition + tutorials.ipadZoomOffset, MapController.instance.mapCamera.transform.localPosition);
+        Assert.False(MapRun.Button(6, 0).OnClick(false));
+
+        Assert.True(tutorials.cofre.OnClick(true));
+        TreasureChestController panel = TreasureChestController.instance;
+        Assert.True(Host.RunUntil(() => panel.Treasure.activeSelf, 300));
+        panel.Collect();
+        Assert.True(Host.RunUntil(() => !CastleTutorialsManager.anyMapTutorialActive, 300));
+        Assert.True(tutorials.scrollRectCamera.enabled);
+        Assert.True(Host.RunUntil(() => UIController.Instance.levelPopover.IsShowed, 120));
+        Assert.Equal("Level 6", UIController.Instance.levelPopover.levelName.text);
+        Assert.Equal(1, SaveManager.Instance.User.GetIntProgressPref("chest_1"));
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void NoChestTutorialWhileTheBonusLevelBeforeTheChestIsUnplayed()
+    {
+        MapRun.Boot(MapRun.Install(MapRun.Won(6)));
+        MapRun.PlayCover();
+        Engine.RunSeconds(2f);
+        Assert.False(CastleTutorialsManager.anyMapTutorialActive);
+        Assert.True(MapRun.Tap(7).IsShowed);
+    }
+
+    // The funnel steps the analytics service was sent, in order.
+    static List<string> Funnel(AnalyticsWrapper analytics)
+    {
+        List<string> steps = new List<string>();
+        foreach (var e in analytics.Events)
+        {
+            if (e.Name == "LogFTUE")
+            {
+                steps.Add((string)e.Parameters["ftue_event"]);
+            }
+        }
+        return steps;
+    }
+
+    [Fact]
+    public void TheFunnelLogsEachStepOnceAfterTheStepsBeforeIt()
+    {
+        MapRun.Boot(MapRun.Install(MapRun.Won(1)));
+        AnalyticsWrapper analytics = new AnalyticsWrapper();
+        AnalyticsManager.Instance.Initialize(analytics);
+        MapRun.PlayCover();
+        LevelPopoverMap popover = MapRun.Tap(2);
+        popover.CloseButtonClickedMap();
+        Assert.True(Host.RunUntil(() => !Overlay.Instance.IsShowed, 300));
+        MapRun.EndHide(popover);
+        popover = MapRun.Tap(2);
+        popover.PlayButtonClicked(false);
+        Assert.True(Host.RunUntil(() => GameController.instance != null, 600));
+
+        List<string> steps = Funnel(analytics);
+        Assert.Equal(21, steps.Count);
+        Assert.Equal("1_age_gate_displayed", steps[0]);
+        Assert.Equal(new[] { "19_level2_preview_displayed", "20_level2_play_pressed", "21_level2_loading_displayed" }, steps.GetRange(18, 3));
+        Assert.Equal(steps.Count, new HashSet<string>(steps).Count);
+        Assert.True(PlayerPrefs.HasKey("21_level2_loading_displayed"));
+    }
+
+    [Fact]
+    public void LevelsPastTheFunnelsLastLevelLogNoStep()
+    {
+        MapRun.Boot(MapRun.Install(MapRun.Won(6)));
+        AnalyticsWrapper analytics = new AnalyticsWrapper();
+        AnalyticsManager.Instance.Initialize(analytics);
+        MapRun.PlayCover();
+        MapRun.Tap(7).PlayButtonClicked(false);
+        Assert.True(Host.RunUntil(() => GameController.instance != null, 600));
+        Assert.Empty(Funnel(analytics));
+    }
+
+    // The cannon's first ball is ready to shoot.
+    static void Ready()
+    {
+        Assert.True(Host.RunUntil(() => GameController.instance.cannon.RemainingBalls() > 0 && GameController.instance.cannon.pool.GetFirstBall() != null, 900));
+        Engine.RunFrames(90);
+    }
+
+    // A swipe across the screen: one drag message a frame, as the gestures arrive.
+    static void Swipe(int moves)
+    {
+        GesturesHandler gestures = UnityEngine.Object.FindObjectOfType<GesturesHandler>();
+        gestures.SendMessage("OnDrag", new DragGesture { State = GestureRecognitionState.Started, DeltaMove = new Vector2(5f, 0f) });
+        for (int i = 0; i < moves; i++)
+        {
+            Engine.RunFrame();
+            gestures.SendMessage("OnDrag", new DragGesture { State = GestureRecognitionState.InProgress, DeltaMove = new Vector2(5f, 0f) });
+        }
+        Engine.RunFrame();
+        gestures.SendMessage("OnDrag", new DragGesture { State = GestureRecognitionState.Ended });
+    }
+
+    [Fact]
+    public void TheFirstLevelsGuideWaitsForASwipeAShotAndATapAndLogsItsStepsThatHaveNoLevel()
+    {
+        string dir = MapRun.Install(new[] { ("Level_Intro", Tutorials.INTRO) });
+        Host.Setup(dir);
+        PlayerPrefs.DeleteKey("LevelZeroCompleted");
+        Host.Boot();
+        Assert.True(Host.RunUntil(() => GameController.instance != null, 900));
+        AnalyticsWrapper analytics = new AnalyticsWrapper();
+        AnalyticsManager.Instance.Initialize(analytics);
+        LandscapeTutorialsManager guide = UnityEngine.Object.FindObjectOfType<LandscapeTutorialsManager>();
+        Cannon cannon = GameController.instance.cannon;
+        Assert.True(Host.RunUntil(() => guide.tutorialInfoText.text == Localization.Instance.Get("intro0_step1"), 600));
+
+        Swipe(12);
+        Assert.True(Host.RunUntil(() => guide.tutorialInfoText.text == Localization.Instance.Get("intro0_step2"), 60));
+        Ready();
+        Player.Shoot();
+        Assert.Equal(9, cannon.RemainingBalls());
+        Assert.True(Host.RunUntil(() => guide.tutorialInfoText.text == Localization.Instance.Get("intro0_step3") && guide.continueButton.activeSelf, 900));
+        // The tap that ends the guide shoots nothing; the next one does.
+        Engine.RunSeconds(0.5f);
+        Player.Shoot();
+        Assert.False(guide.tutorialUi.activeSelf);
+        Engine.RunSeconds(0.5f);
+        Player.Shoot();
+        Assert.Equal(8, cannon.RemainingBalls());
+
+        Assert.Equal(new[] { "1_age_gate_displayed", "2_age_entered", "3_level0_anna_elsa_animation_started", "4_level0_swipe_tutorial_displayed",
+            "5_level0_swipe_tutorial_completed", "6_level0_tap_tutorial_displayed", "7_level0_tap_tutorial_completed", "8_level0_break_tutorial_displayed",
+            "9_level0_break_tutorial_completed" }, Funnel(analytics));
+        Assert.Empty(Engine.exceptions);
+    }
+
+    // A level whose served data names a tutorial, played from the map until its board is shown.
+    static LandscapeTutorialsManager Play(string level, Tutorials tutorial, int number)
+    {
+        MapRun.Boot(MapRun.Install(new[] { (level, tutorial) }, MapRun.Won(number - 1)));
+        MapRun.PlayCover();
+        // A level that unlocks a power-up is first announced, then opened.
+        Engine.RunSeconds(3f);
+        PowerUpUnlockedPopover unlocked = UnityEngine.Object.FindObjectOfType<PowerUpUnlockedPopover>();
+        if (unlocked != null && unlocked.IsShowed)
+        {
+            unlocked.ContinueButtonClicked();
+            Assert.True(Host.RunUntil(() => UIController.Instance.levelPopover.IsShowed, 120));
+        }
+        LevelPopoverMap popover = (LevelPopoverMap)UIController.Instance.levelPopover;
+        (popover.IsShowed ? popover : MapRun.Tap(number)).PlayButtonClicked(false);
+        Assert.True(Host.RunUntil(() => GameController.instance != null && GameObject.FindWithTag("Level") != null && GameObject.FindWithTag("Level").transform.parent == GameController.instance.transform, 600));
+        Engine.RunFrames(15);
+        Player.EndTransition();
+        return UnityEngine.Object.FindObjectOfType<LandscapeTutorialsManager>();
+    }
+
+    static bool Tip(LandscapeTutorialsManager guide, string key)
+    {
+        return Host.RunUntil(() => guide.tutorialUi.activeSelf && guide.tutorialInfoText.text == Localization.Instance.Get(key), 600);
+    }
+
+    [Fact]
+    public void ATapTutorialShowsItsTipAndItsTapHandsTheCannonBack()
+    {
+        LandscapeTutorialsManager guide = Play("Level_B0_2", Tutorials.TORCH, 2);
+        Cannon cannon = GameController.instance.cannon;
+        Assert.True(Tip(guide, "torch_tuto_step1"));
+        Ready();
+        Player.Shoot();
+        Assert.False(guide.tutorialUi.activeSelf);
+        Assert.Equal(10, cannon.RemainingBalls());
+        Engine.RunSeconds(0.5f);
+        Player.Shoot();
+        Assert.Equal(9, cannon.RemainingBalls());
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void TheBoostersPackTutorialHoldsTheCannonUntilItsButtonIsPressed()
+    {
+        LandscapeTutorialsManager guide = Play("Level_B0_3", Tutorials.BOOSTERS_PACK, 3);
+        PowerUpsButtonsManager buttons = guide.powerUpsButtonsManager;
+        Cannon cannon = GameController.instance.cannon;
+        Assert.True(Tip(guide, "airdrop_1"));
+        Assert.True(guide.fakeBoostersPackButton.activeSelf && buttons.boostersPackButton.free);
+        Ready();
+        Player.Shoot();
+        Assert.Equal(10, cannon.RemainingBalls());
+
+        Host.Click(buttons.boostersPackButton.button);
+        Assert.False(guide.tutorialUi.activeSelf || guide.fakeBoostersPackButton.activeSelf);
+        Engine.RunSeconds(3f);
+        Player.Shoot();
+        Assert.Equal(9, cannon.RemainingBalls());
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void TheSuperAimTutorialTurnsTheCannonShowsThePathAndEndsWithTheShot()
+    {
+        LandscapeTutorialsManager guide = Play("Level_B0_3", Tutorials.SUPER_AIM, 3);
+        Cannon cannon = GameController.instance.cannon;
+        Assert.True(Tip(guide, "superaim_tuto_step1"));
+        Assert.True(guide.fakeSuperAimButton.activeSelf);
+        Ready();
+        Player.Shoot();
+        Assert.Equal(10, cannon.RemainingBalls());
+
+        Host.Click(guide.powerUpsButtonsManager.superAimButton.button);
+        Assert.True(Tip(guide, "superaim_tuto_step1b"));
+        Assert.True(Host.RunUntil(() => Mathf.Abs(Mathf.DeltaAngle(cannon.rotator.eulerAngles.z, 41.61302f)) < 0.01f, 60));
+        Engine.RunSeconds(1f);
+        Player.Shoot();
+        Assert.Equal(10, cannon.RemainingBalls());
+        Assert.Equal(Localization.Instance.Get("superaim_tuto_step2"), guide.tutorialInfoText.text);
+        Assert.False(guide.tutorialUi.activeSelf);
+        Engine.RunSeconds(1.5f);
+        Player.Shoot();
+        Assert.Equal(9, cannon.RemainingBalls());
+        // The shot ends the tutorial; its funnel steps are kept.
+        Assert.True(Host.RunUntil(() => PlayerPrefs.HasKey("31_level3_super_aim_shot_used"), 60));
+        Assert.True(PlayerPrefs.HasKey("29_level3_super_aim_activation_displayed") && PlayerPrefs.HasKey("30_level3_super_aim_activated"));
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void TheSunBlastTutorialHasTheBombDroppedOnTheBoardAndBlownUp()
+    {
+        LandscapeTutorialsManager guide = Play("Level_B0_3", Tutorials.SUN_BLAST, 3);
+        Assert.True(Tip(guide, "sunblast_1"));
+        Ready();
+        Host.Click(guide.powerUpsButtonsManager.sunBlastButton.button);
+        Assert.True(Tip(guide, "sunblast_2"));
+        // A tap where the guide points drops the bomb there.
+        Engine.RunSeconds(0.5f);
+        Player.Shoot();
+        Assert.True(Tip(guide, "sunblast_3"));
+        // A tap on the bomb itself, as the engine sends it to the bomb's collider.
+        GameObject bomb = GameObject.FindWithTag("Bomb");
+        bomb.SendMessage("OnMouseDown");
+        Engine.RunFrame();
+        bomb.SendMessage("OnMouseUpAsButton");
+        Assert.True(Tip(guide, "sunblast_4"));
+        Assert.True(bomb == null && guide.continueButton.activeSelf);
+        Engine.RunSeconds(0.5f);
+        Player.Shoot();
+        Assert.False(guide.tutorialUi.activeSelf);
+        Assert.Empty(Engine.exceptions);
+    }
+}

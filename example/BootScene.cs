@@ -5,6 +5,9 @@ using UnityEngine.UI;
 
 public static class BootScene
 {
+    // The analytics service's stand-in of this run, which records the events the game sends it.
+    public static AnalyticsWrapper Analytics;
+
     public static void Build()
     {
         GameScene.Go("Main Camera", null, 0f, 0f, "MainCamera").AddComponent<Camera>();
@@ -20,9 +23,16 @@ public static class BootScene
 
         // The config, the save manager and the wheel are kept for the whole run, so what is loaded here stays
         // the one the map and the game hold.
-        Object.DontDestroyOnLoad(GameScene.Add<AppConfig>("AppConfig").gameObject);
+        AppConfig config = GameScene.Add<AppConfig>("AppConfig");
+        // Its quality benchmark too: the map's measure is read when the buffer scene loads.
+        config.gameObject.AddComponent<QualityBenchmark>();
+        Object.DontDestroyOnLoad(config.gameObject);
         Object.DontDestroyOnLoad(GameScene.Add<SaveManager>("SaveManager").gameObject);
         Object.DontDestroyOnLoad(GameScene.Add<WheelManager>("WheelManager").gameObject);
+
+        // Analytics, started with the service's stand-in.
+        Analytics = new AnalyticsWrapper();
+        GameScene.Add<AnalyticsManager>("AnalyticsManager").Initialize(Analytics);
 
         // The sound bank kept for the whole run; the clip lists that the code indexes hold blank clips.
         GameScene.Wire(GameScene.Add<SoundManager>("SoundManager"), "fireworksExplosions buttonAppears starCollectedPopover");

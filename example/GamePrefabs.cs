@@ -169,6 +169,8 @@ public static class GamePrefabs
     {
         SettingsPopover p = Popover<SettingsPopover>("SettingsPopoverLandscape");
         GameScene.Wire(p, "quitButton retryButton levelName objetiveText ornament1 ornament2 panelTransform replayKitPanel replayKitPopup");
+        p.replayKitPanel.SetActive(false);
+        p.replayKitPopup.SetActive(false);
         p.quitButton.AddComponent<Button>().onClick.AddListener(p.GiveUp);
         p.retryButton.AddComponent<Button>().onClick.AddListener(p.Retry);
         GameScene.Add<Button>("CloseButton", p.transform).onClick.AddListener(p.CloseSettingsPopover);

@@ -12,6 +12,10 @@ public static class MapPrefabs
         Resources.RegisterPrefab("Overlay/TooltipPanelBonus", () => Panel("TooltipPanelBonus"));
         Resources.RegisterPrefab("AlertsLoadingPopover", () => Popover<AlertsLoadingPopover>("genericLoading messagePanel conflictPanel waitingImage acceptButton closeButton okButton infoText").gameObject);
         Resources.RegisterPrefab("LevelPopoverMap", LevelPopoverMap);
+        Resources.RegisterPrefab("SettingsPopoverMap", Settings);
+        Resources.RegisterPrefab("AboutTheGamePopover", () => Popover<AboutTheGamePopover>("userIdText buildText").gameObject);
+        Resources.RegisterPrefab("HowToPlayPopover", HowToPlay);
+        Resources.RegisterPrefab("QuitPopover", () => GameScene.Add<QuitPopover>("QuitPopover").gameObject);
         Resources.RegisterPrefab("SpecialOfferPopover", SpecialOffer);
         Resources.RegisterPrefab("LivesPopover", LivesPopover);
         Resources.RegisterPrefab("CoinsShop", CoinsShop);
@@ -111,6 +115,31 @@ public static class MapPrefabs
             GameScene.Wire(e, "backgroundOptions icons offer1 offer2_5 offer3 offer4 offer6 rim bestValueFlag bestValueParticles mostPopularFlag offerFlag coinsText highlight freeCoins freeCoinsText unlimitedLives unlimitedLivesText coinsAndLives coinsAndLivesCoinsText coinsAndLivesText icon priceText");
             return e.gameObject;
         });
+        return p.gameObject;
+    }
+
+    // The settings: the music and sound switches, each showing its "off" image; the recording panel stays hidden.
+    static GameObject Settings()
+    {
+        SettingsPopover p = Popover<SettingsPopover>("quitButton retryButton levelName objetiveText ornament1 ornament2 panelTransform replayKitPanel replayKitPopup");
+        p.replayKitPanel.SetActive(false);
+        p.replayKitPopup.SetActive(false);
+        foreach (SoundSettings.SoundType type in new[] { SoundSettings.SoundType.music, SoundSettings.SoundType.fx })
+        {
+            SoundSettings s = GameScene.Add<SoundSettings>(type + "Switch", p.transform);
+            s.soundType = type;
+            s._image = GameScene.Go("Off", s.transform);
+        }
+        return p.gameObject;
+    }
+
+    // How to play: the boosters' labels, whose translations hold the quantity to fill in.
+    static GameObject HowToPlay()
+    {
+        HowToPlayPopover p = Popover<HowToPlayPopover>("multiplier1 growing1 double1");
+        p.multiplier1.gameObject.AddComponent<Localize>().key = "score_tuto_step3";
+        p.growing1.gameObject.AddComponent<Localize>().key = "growing_tuto_step3";
+        p.double1.gameObject.AddComponent<Localize>().key = "doubleball_tuto_step3";
         return p.gameObject;
     }
 }

@@ -60,6 +60,7 @@ public static class MapScene
 
         CoverCameraAnimation cover = GameScene.Add<CoverCameraAnimation>("Cover", ui);
         GameScene.Wire(cover, "FacebookButton animationCurve");
+        GameScene.Wire(cover.FacebookButton.AddComponent<FacebookButton>(), "buttonText");
         cover.mainCamera = camera;
         cover.cameraScrollCanvas = scroll.gameObject;
         cover.endAngle = 20f;

@@ -77,9 +77,9 @@ public class FacebookTests
         Host.Boot();
         Assert.True(Host.RunUntil(() => MapController.instance != null && Object.FindObjectOfType<CoverCameraAnimation>() != null, 900));
         Engine.RunFrame();
-        /*FacebookButton login = Object.FindObjectOfType<CoverCameraAnimation>().FacebookButton.GetComponent<FacebookButton>();
+        FacebookButton login = Object.FindObjectOfType<CoverCameraAnimation>().FacebookButton.GetComponent<FacebookButton>();
         Assert.True(login.gameObject.activeSelf);
-        Assert.Equal("Log in", login.buttonText.text);*/
+        Assert.Equal("Log in", login.buttonText.text);
         Run.Map(dir);
 
         FacebookSelectableFriendList list = FriendList();

@@ -75,11 +75,15 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (GameObject go in Live())
+            // What an OnDestroy makes on the way (a singleton asked for) goes too.
+            for (int pass = 0; pass < 3 && objects.Count > 0; pass++)
             {
-                if (!go.destroyed && go.transform.parentRef == null)
+                foreach (GameObject go in Live())
                 {
-                    DestroyNow(go);
+                    if (!go.destroyed && go.transform.parentRef == null)
+                    {
+                        DestroyNow(go);
+                    }
                 }
             }
             objects.Clear();

@@ -146,6 +146,10 @@ namespace UnityEngine.SceneManagement
                 building = null;
                 Engine.EndDefer();
             }
+            foreach (GameObject go in Engine.Live())
+            {
+                Engine.Send(go, "OnLevelWasLoaded", scene.buildIndex);
+            }
         }
 
         internal static void ResetAll()

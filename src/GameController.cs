@@ -464,7 +464,7 @@ public class GameController : Originator, ITargetFrameRateDefiner {
         level.SetActive(false);
         level.GetComponent<TilesToBend>().Init();
 
-        CollisionableObject[] colObjects = level.GetComponentsInChildren<CollisionableObject>();
+        CollisionableObject[] colObjects = level.GetComponentsInChildren<CollisionableObject>(true);
         foreach (CollisionableObject colObject in colObjects)
         {
             colObject.InitializeRenderers();

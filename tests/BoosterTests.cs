@@ -14,13 +14,7 @@ public static class BoosterRun
         MapRun.PlayCover();
         MapRun.Tap(number).PlayButtonClicked(false);
         Assert.True(Host.RunUntil(() => GameController.instance != null, 600));
-        GameController gc = GameController.instance;
-        Assert.True(Host.RunUntil(() => gc.gameMode != null && GameObject.FindWithTag("Level") != null, 300));
-        Engine.RunFrames(15);
-        Player.EndTransition();
-        Assert.True(Host.RunUntil(() => gc.cannon.RemainingBalls() > 0 && gc.cannon.pool.GetFirstBall() != null, 300));
-        Engine.RunFrames(90);
-        return gc;
+        return Run.Ready();
     }
 
     public static Transform Board()

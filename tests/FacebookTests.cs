@@ -43,19 +43,6 @@ public class FacebookTests
         return rows;
     }
 
-    static LevelPopoverMap OpenLevel(int number)
-    {
-        foreach (LevelButton b in Object.FindObjectsOfType<LevelButton>())
-        {
-            if (b.number == number && b.branch == 0)
-            {
-                b.OnClick(false);
-            }
-        }
-        Engine.RunSeconds(0.5f);
-        return (LevelPopoverMap)UIController.Instance.levelPopover;
-    }
-
     static MobileUser Friend(string id, string name, int levelOneScore)
     {
         MobileUser friend = new MobileUser { FBUserID = id, Name = name, FirstName = name.Split(' ')[0] };
@@ -85,7 +72,7 @@ public class FacebookTests
         FacebookSelectableFriendList list = FriendList();
         Assert.True(list.FacebookButton.activeSelf && list.NoFriendsText.activeSelf);
         Assert.Empty(Names(list));
-        LevelPopoverMap popover = OpenLevel(1);
+        LevelPopoverMap popover = MapRun.Tap(1);
         Assert.True(popover.IsShowed);
         Assert.Empty(Rows(popover));
         popover.CloseButtonClickedMap();
@@ -100,7 +87,7 @@ public class FacebookTests
             Assert.False(list.FacebookButton.activeSelf || list.NoFriendsText.activeSelf);
 
             popover.gameObject.SetActive(false);
-            popover = OpenLevel(1);
+            popover = MapRun.Tap(1);
             Assert.Equal(new[] { "1 Ana 900", "2 Kai 600 *", "3 Cy 300" }, Rows(popover));
             Assert.Empty(Engine.exceptions);
         }

@@ -21,13 +21,8 @@ public class GameModeTests
     // The same, until the board is in and the cannon can shoot.
     static GameController Ready(int number)
     {
-        GameController gc = Start(number);
-        Assert.True(Host.RunUntil(() => gc.gameMode != null && GameObject.FindWithTag("Level") != null && gc.transform.Find(GameObject.FindWithTag("Level").name) != null, 300));
-        Engine.RunFrames(15);
-        Player.EndTransition();
-        Assert.True(Host.RunUntil(() => gc.cannon.RemainingBalls() > 0 && gc.cannon.pool.GetFirstBall() != null, 300));
-        Engine.RunFrames(90);
-        return gc;
+        Start(number);
+        return Run.Ready();
     }
 
     // A shot that touches the target first, played until its ball is gone.

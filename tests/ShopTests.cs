@@ -72,12 +72,8 @@ static class ShopMap
             }
         }
         Showed<LevelPopoverMap>().PlayButtonClicked(false);
-        GameController game = null;
-        Assert.True(Host.RunUntil(() => (game = GameController.instance) != null && game.gameMode != null && GameObject.FindWithTag("Level") != null && game.transform.Find(GameObject.FindWithTag("Level").name) != null, 900));
-        Engine.RunFrames(15);
-        Player.EndTransition();
-        Assert.True(Host.RunUntil(() => game.cannon.RemainingBalls() > 0 && game.cannon.pool.GetFirstBall() != null, 300));
-        Engine.RunFrames(90);
+        Assert.True(Host.RunUntil(() => GameController.instance != null, 900));
+        Run.Ready();
     }
 
     public static T Showed<T>() where T : Popover
@@ -91,12 +87,25 @@ static class ShopMap
 
 public class ShopTests
 {
+    // The body run with lives counted, not the test build's infinite lives.
+    static void WithLives(Action body)
+    {
+        LivesSystem.HasInfiteLivesForever = false;
+        try
+        {
+            body();
+        }
+        finally
+        {
+            LivesSystem.HasInfiteLivesForever = true;
+        }
+    }
+
     [Fact]
     public void TheFirstShotOfALevelCostsALife()
     {
         string dir = ShopMap.Install(3);
-        LivesSystem.HasInfiteLivesForever = false;
-        try
+        WithLives(() =>
         {
             ShopMap.Open(dir);
             ShopMap.Play(4);
@@ -108,11 +117,7 @@ public class ShopTests
             Assert.Equal(8, GameController.instance.cannon.RemainingBalls());
             Assert.Equal(4, LivesSystem.Instance.Lives);
             Assert.Equal(4, ShopSave.Load().Lives);
-        }
-        finally
-        {
-            LivesSystem.HasInfiteLivesForever = true;
-        }
+        });
     }
 
     [Fact]
@@ -139,8 +144,7 @@ public class ShopTests
     public void ALostLifeComesBackThirtyMinutesAfterTheSavedTime()
     {
         ShopSave.User();
-        LivesSystem.HasInfiteLivesForever = false;
-        try
+        WithLives(() =>
         {
             LivesSystem lives = LivesSystem.Instance;
             lives.LoseLive();
@@ -152,19 +156,14 @@ public class ShopTests
             lives.WaitTime = lives.TimeSeconds() - 1800;
             Engine.RunSeconds(2);
             Assert.Equal(5, ShopSave.Load().Lives);
-        }
-        finally
-        {
-            LivesSystem.HasInfiteLivesForever = true;
-        }
+        });
     }
 
     [Fact]
     public void LivesComingBackAfterALongWaitStopAtFive()
     {
         ShopSave.User();
-        LivesSystem.HasInfiteLivesForever = false;
-        try
+        WithLives(() =>
         {
             LivesSystem lives = LivesSystem.Instance;
             lives.LoseLive();
@@ -173,19 +172,14 @@ public class ShopTests
             lives.WaitTime = lives.TimeSeconds() - 10 * 1800;
             Engine.RunSeconds(2);
             Assert.Equal(5, lives.Lives);
-        }
-        finally
-        {
-            LivesSystem.HasInfiteLivesForever = true;
-        }
+        });
     }
 
     [Fact]
     public void InfiniteLivesKeepEveryLifeUntilTheyExpire()
     {
         ShopSave.User();
-        LivesSystem.HasInfiteLivesForever = false;
-        try
+        WithLives(() =>
         {
             LivesSystem lives = LivesSystem.Instance;
             lives.LoseLive();
@@ -197,19 +191,14 @@ public class ShopTests
             PlayerPrefs.SetInt("infinite_lives_expiration", AppConfig.Instance.TotalSecondsFromBaseDate - 1);
             lives.LoseLive();
             Assert.Equal(4, lives.Lives);
-        }
-        finally
-        {
-            LivesSystem.HasInfiteLivesForever = true;
-        }
+        });
     }
 
     [Fact]
     public void TheLivesLabelFollowsAndTheMenuPopoverRefillsLivesForTheConfigPrice()
     {
         string dir = ShopMap.Install(3);
-        LivesSystem.HasInfiteLivesForever = false;
-        try
+        WithLives(() =>
         {
             ShopMap.Open(dir);
             LivesLabel label = UnityEngine.Object.FindObjectOfType<LivesLabel>();
@@ -231,19 +220,14 @@ public class ShopTests
             FrozenUser user = ShopSave.Load();
             Assert.Equal(400, user.Coins);
             Assert.Equal(5, user.Lives);
-        }
-        finally
-        {
-            LivesSystem.HasInfiteLivesForever = true;
-        }
+        });
     }
 
     [Fact]
     public void WithTooFewCoinsTheRefillShowsTheMessageAndCanBeTriedAgain()
     {
         string dir = ShopMap.Install(3);
-        LivesSystem.HasInfiteLivesForever = false;
-        try
+        WithLives(() =>
         {
             ShopMap.Open(dir);
             FrozenUser user = SaveManager.Instance.User;
@@ -260,11 +244,7 @@ public class ShopTests
             popover.Buy("refillLives");
             Assert.Equal(0, user.Coins);
             Assert.Equal(5, LivesSystem.Instance.Lives);
-        }
-        finally
-        {
-            LivesSystem.HasInfiteLivesForever = true;
-        }
+        });
     }
 
     [Fact]

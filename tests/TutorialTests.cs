@@ -72,8 +72,7 @@ public class TutorialTests
         Assert.True(Tip(guide, "snowgies_tuto_step1"));
         bool finished = false;
         Messenger.AddListener("SnowgiesTutorialFinished", () => finished = true);
-        Engine.RunSeconds(0.5f);
-        Player.Shoot();
+        ShootAfter(0.5f);
         Assert.True(finished);
         Assert.False(guide.tutorialUi.activeSelf);
         Assert.Equal(1, SaveManager.Instance.User.GetIntProgressPref("SnowgiesTutorial"));
@@ -175,6 +174,13 @@ public class TutorialTests
         Engine.RunFrames(90);
     }
 
+    // A tap on the screen once the game has run that long.
+    static void ShootAfter(float seconds)
+    {
+        Engine.RunSeconds(seconds);
+        Player.Shoot();
+    }
+
     // A swipe across the screen: one drag message a frame, as the gestures arrive.
     static void Swipe(int moves)
     {
@@ -210,11 +216,9 @@ public class TutorialTests
         Assert.Equal(9, cannon.RemainingBalls());
         Assert.True(Host.RunUntil(() => guide.tutorialInfoText.text == Localization.Instance.Get("intro0_step3") && guide.continueButton.activeSelf, 900));
         // The tap that ends the guide shoots nothing; the next one does.
-        Engine.RunSeconds(0.5f);
-        Player.Shoot();
+        ShootAfter(0.5f);
         Assert.False(guide.tutorialUi.activeSelf);
-        Engine.RunSeconds(0.5f);
-        Player.Shoot();
+        ShootAfter(0.5f);
         Assert.Equal(8, cannon.RemainingBalls());
 
         Assert.Equal(new[] { "1_age_gate_displayed", "2_age_entered", "3_level0_anna_elsa_animation_started", "4_level0_swipe_tutorial_displayed",
@@ -259,8 +263,7 @@ public class TutorialTests
         Player.Shoot();
         Assert.False(guide.tutorialUi.activeSelf);
         Assert.Equal(10, cannon.RemainingBalls());
-        Engine.RunSeconds(0.5f);
-        Player.Shoot();
+        ShootAfter(0.5f);
         Assert.Equal(9, cannon.RemainingBalls());
         Assert.Empty(Engine.exceptions);
     }
@@ -279,8 +282,7 @@ public class TutorialTests
 
         Host.Click(buttons.boostersPackButton.button);
         Assert.False(guide.tutorialUi.activeSelf || guide.fakeBoostersPackButton.activeSelf);
-        Engine.RunSeconds(3f);
-        Player.Shoot();
+        ShootAfter(3f);
         Assert.Equal(9, cannon.RemainingBalls());
         Assert.Empty(Engine.exceptions);
     }
@@ -299,13 +301,11 @@ public class TutorialTests
         Host.Click(guide.powerUpsButtonsManager.superAimButton.button);
         Assert.True(Tip(guide, "superaim_tuto_step1b"));
         Assert.True(Host.RunUntil(() => Mathf.Abs(Mathf.DeltaAngle(cannon.rotator.eulerAngles.z, 41.61302f)) < 0.01f, 60));
-        Engine.RunSeconds(1f);
-        Player.Shoot();
+        ShootAfter(1f);
         Assert.Equal(10, cannon.RemainingBalls());
         Assert.Equal(Localization.Instance.Get("superaim_tuto_step2"), guide.tutorialInfoText.text);
         Assert.False(guide.tutorialUi.activeSelf);
-        Engine.RunSeconds(1.5f);
-        Player.Shoot();
+        ShootAfter(1.5f);
         Assert.Equal(9, cannon.RemainingBalls());
         // The shot ends the tutorial; its funnel steps are kept.
         Assert.True(Host.RunUntil(() => PlayerPrefs.HasKey("31_level3_super_aim_shot_used"), 60));
@@ -322,8 +322,7 @@ public class TutorialTests
         Host.Click(guide.powerUpsButtonsManager.sunBlastButton.button);
         Assert.True(Tip(guide, "sunblast_2"));
         // A tap where the guide points drops the bomb there.
-        Engine.RunSeconds(0.5f);
-        Player.Shoot();
+        ShootAfter(0.5f);
         Assert.True(Tip(guide, "sunblast_3"));
         // A tap on the bomb itself, as the engine sends it to the bomb's collider.
         GameObject bomb = GameObject.FindWithTag("Bomb");
@@ -332,8 +331,7 @@ public class TutorialTests
         bomb.SendMessage("OnMouseUpAsButton");
         Assert.True(Tip(guide, "sunblast_4"));
         Assert.True(bomb == null && guide.continueButton.activeSelf);
-        Engine.RunSeconds(0.5f);
-        Player.Shoot();
+        ShootAfter(0.5f);
         Assert.False(guide.tutorialUi.activeSelf);
         Assert.Empty(Engine.exceptions);
     }

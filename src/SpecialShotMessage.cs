@@ -49,7 +49,7 @@ public class SpecialShotMessage : MonoBehaviour
 
         if (ball != null)
         {
-            tileToBooster.ReplaceBall(ball, BallTypeOf(booster));
+            tileToBooster.ReplaceBall(ball, Cannon.GetBallType(booster));
         }
         Destroy(gameObject);
     }
@@ -58,24 +58,5 @@ public class SpecialShotMessage : MonoBehaviour
     private static float Evaluate(AnimationCurve curve, float t)
     {
         return curve != null && curve.length > 0 ? curve.Evaluate(t) : t;
-    }
-
-    private static BallType BallTypeOf(Booster booster)
-    {
-        switch (booster)
-        {
-            case Booster.fireBall:
-                return BallType.FIRE;
-            case Booster.doubleBall:
-                return BallType.DOUBLE_BALL;
-            case Booster.scoreMultBall:
-                return BallType.SCORE_MULTIPLIER;
-            case Booster.shockWaveBall:
-                return BallType.SHOCKWAVE;
-            case Booster.gummyBall:
-                return BallType.GUMMY;
-            default:
-                return BallType.GROWING;
-        }
     }
 }

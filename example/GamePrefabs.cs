@@ -18,6 +18,7 @@ public static class GamePrefabs
             t.sunBlastTutorialTarget.localPosition = new Vector3(0f, 8f, 0f);
             GameScene.Wire(GameScene.Add<TutoSunBlastHandMovement>("Hand", t.transform), "moveCurve alphaCurve tutorialParent destination hand cursor");
         });
+        Resources.RegisterPrefab("OnDemand/Game/Snowgies", Snowgies);
         Resources.RegisterPrefab("LevelPopoverLandscape", LevelPopover);
         Resources.RegisterPrefab("SettingsPopoverLandscape", Settings);
         foreach (Character c in Enum.GetValues(typeof(Character)))
@@ -75,6 +76,7 @@ public static class GamePrefabs
         return Engine.Prefab(() =>
         {
             GameObject go = GameScene.Go(name);
+            go.layer = LayerMask.NameToLayer("Ball");
             go.AddComponent<SpriteRenderer>();
             go.AddComponent<Rigidbody2D>();
             go.AddComponent<CircleCollider2D>().radius = 0.2f;
@@ -136,6 +138,19 @@ public static class GamePrefabs
             sign.animationDuration = 1f;
             return sign.gameObject;
         });
+    }
+
+    // The snowgies of the pre-level power-up: they carry a box over the middle hole; a ball that falls in
+    // goes back to the cannon.
+    static GameObject Snowgies()
+    {
+        GameSnowgies s = GameScene.Add<GameSnowgies>("Snowgies", null, 0f, GameScene.Bottom + 0.6f);
+        s.gameObject.AddComponent<Animator>();
+        GameScene.Wire(s, "rotationReference appearSound snowgiesRunning");
+        GameScene.Box("Box", s.transform, -1.5f, 0.4f, 0.2f, 0.8f, "Box");
+        GameScene.Box("Box", s.transform, 1.5f, 0.4f, 0.2f, 0.8f, "Box");
+        GameScene.Box("BoxBottom", s.transform, 0f, 0f, 3f, 0.2f, "BoxBottom");
+        return s.gameObject;
     }
 
     static GameObject Companion(Character c)
@@ -211,6 +226,7 @@ public static class GamePrefabs
             c.gameObject.SetActive(false);
         }
         p.continueMessage.SetActive(false);
+        p.replayKitButton.SetActive(false);
         p.closeButton.AddComponent<Button>().onClick.AddListener(p.CloseButtonClicked);
         p.closeNoHighscoresButton.AddComponent<Button>().onClick.AddListener(p.CloseButtonClicked);
         p.continueButton.onClick.AddListener(p.ContinueButtonClicked);

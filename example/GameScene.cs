@@ -110,7 +110,9 @@ public static class GameScene
         gc.gameObject.AddComponent<ReplayKitController>();
         gc.mainCamera = cam;
         gc.ballsLayerMask = gc.ballsNoPhysicsObjectsLayerMask = gc.predictionLayerMask = 1 | 1 << Scenario;
-        gc.gameObjectPools = new GameController.GameObjectPool[0];
+        // The pooled sheets a melting tile fades through at medium quality and above (its renderer is added as it melts).
+        gc.meltingPrefab = Engine.Prefab(() => Go("Melting"));
+        gc.gameObjectPools = new[] { new GameController.GameObjectPool { prefab = gc.meltingPrefab } };
         gc.goalGlowPrefab = gc.gemGlowPrefab = GamePrefabs.Fx("GoalGlow", typeof(GoalGlow));
         Wire(gc, "charactersParent sculptureFloor ParticlesReady");
         gc.sculptureFloor.SetActive(false);
@@ -268,8 +270,8 @@ public static class GameScene
         sun.maskedBackground.gameObject.AddComponent<MeshRenderer>();
         sun.maskedBackground.gameObject.SetActive(false);
         sun.particles = GamePrefabs.Fx("SunBlastParticles");
-        buttons.fireballButton = Pack(bar, PowerUpType.FIREBALL, ttb);
-        buttons.boostersPackButton = Pack(bar, PowerUpType.BOOSTERS_PACK, ttb);
+        buttons.fireballButton = Pack<FireballPowerUpButton>(bar, PowerUpType.FIREBALL, ttb);
+        buttons.boostersPackButton = Pack<BoostersPackPowerUpButton>(bar, PowerUpType.BOOSTERS_PACK, ttb);
         PowerUp<UndoPowerUpButton>(gc.uIController.gameCanvas.transform, PowerUpType.UNDO);
         gc.elsaController.superAimMagic = Engine.Prefab(() => Add<TravelParticle>("SuperAimMagic").gameObject);
         gc.elsaController.superAimMagic.GetComponent<TravelParticle>().particleInfo = "Magic";
@@ -297,9 +299,9 @@ public static class GameScene
     }
 
     // The boosters pack (and the fireball power-up, its kind): the booster tiles fly from the board to the balls.
-    static BoostersPackPowerUpButton Pack(Transform parent, PowerUpType type, TileToBooster ttb)
+    static T Pack<T>(Transform parent, PowerUpType type, TileToBooster ttb) where T : BoostersPackPowerUpButton
     {
-        BoostersPackPowerUpButton pack = PowerUp<BoostersPackPowerUpButton>(parent, type);
+        T pack = PowerUp<T>(parent, type);
         pack.tileToBooster = ttb;
         pack.explosionCurve = new AnimationCurve(new Keyframe(0f, 5f), new Keyframe(0.3f, 0f));
         pack.dampingCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f));
@@ -402,6 +404,7 @@ public static class GameScene
         ctrl.mainCamera = cam;
         Wire(ctrl, "extraBallSignAnimator bonusScore settingsButton recordingIndicator");
         ctrl.settingsButton.onClick.AddListener(ctrl.PauseButtonClicked);
+        ctrl.recordingIndicator.SetActive(false);
         UndoScreen undo = Add<UndoScreen>("UndoScreen", canvas.transform);
         ctrl.undoScreen = undo;
         undo.gameObject.AddComponent<Animator>();

@@ -50,6 +50,7 @@ public static class MapScene
         menu.gameObject.AddComponent<CanvasGroup>();
         GameScene.Wire(menu, "LivesBtn CoinsBtn OfferIcon WheelBtn Others villagersParent sizeCurveX sizeCurveY");
         menu.WheelBtn.SetActive(false);
+        menu.CoinsBtn.AddComponent<Button>().onClick.AddListener(mapUI.CoinsButtonClicked);
         // The lives count with its infinite sign, refill timer and plus button; the wheel's countdown and signs.
         menu.LivesBtn.AddComponent<TMPro.TextMeshProUGUI>();
         GameScene.Wire(menu.LivesBtn.AddComponent<LivesLabel>(), "nextLiveInText infiniteSymbol plusBtn");

@@ -15,8 +15,8 @@ public class FacebookButton : MonoBehaviour
 	}
 
 	private void Start() {
-		// Shown only while nobody is signed in; a logout shows it again.
-		gameObject.SetActive(!FrozenPeggleFacebookManager.IsUserLogged);
+		// Always hidden at start. The shown code reactivates it only on logout.
+		gameObject.SetActive(false);
 	}
 
 	private void Update() {

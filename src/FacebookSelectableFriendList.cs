@@ -146,8 +146,6 @@ public void FilterList() {
   /// When the call to retrieve the Facebook user's friends returns, refreshes the 'No Friends' label.
   /// </summary>
   private void OnHandleFriends(bool ok) {
-    // Signed out, the login button shows instead of friends.
-    FacebookButton.SetActive(!FrozenPeggleFacebookManager.IsUserLogged);
     if (FrozenPeggleFacebookManager.IsUserLogged) {
       foreach (FacebookUser friend in FacebookSession.Friends) {
         CreateFriend(friend);

@@ -365,6 +365,13 @@ public class MapUIController : UIController {
 		}, UISound.CLICK);
     }
 
+    public void CoinsButtonClicked() {
+		InAppsManager.context = "main_map_store";
+		UIController.PopoverAction(true, delegate {
+			coinsPopover.ShowCoinsPopUp(true, null);
+		}, UISound.CLICK);
+    }
+
 	public void RoadblockButtonClicked(string[] flowersSenders = null) {
         UIController.PopoverAction(true, delegate {
             roadblockPopover.ShowWithFlowersSenders(flowersSenders);

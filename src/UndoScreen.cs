@@ -135,7 +135,7 @@ public class UndoScreen : Popover
 		string productId = "undoPowerUp_" + attempts.ToString();
         int price = Singleton<InAppsManager>.Instance.GetVirtualInAppPrice(productId, false);
 
-        if (price > Singleton<SaveManager>.Instance.User.Coins)
+        if (!undoButtonForFree.activeSelf && price > Singleton<SaveManager>.Instance.User.Coins)
         {
 			Messenger.Broadcast<string, Action, Action>("ShowConfirmationMessage", 
                                                         Singleton<Localization>.Instance.Get("purchase_unsuccessful"), 

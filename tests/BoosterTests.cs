@@ -92,6 +92,8 @@ public class BoosterTests
     {
         Enter(1);
         MortalObject tile = LevelScenes.Tile<MortalObject>(Board(), 0f, 11.5f);
+        // As the level's load does for each of its tiles.
+        tile.InitializeRenderers();
         SpriteMeltable ice = tile.gameObject.AddComponent<SpriteMeltable>();
         ice.meltSprite = new Sprite();
         ice.meltParticles = GamePrefabs.Fx("Melt");
@@ -155,6 +157,17 @@ public class BoosterTests
         GameController gc = Enter(1);
         ShootAt(Circle<BallDoublerObject>(Ttb.doubleBoosterCircle, 0f, 11.5f), 1);
         Assert.Equal(2, Watch(30).Count);
+        Assert.Equal(2, gc.numBallsAlive);
+    }
+
+    [Fact]
+    public void ADoubleBoosterBallMakesOneCopyOnItsFirstHit()
+    {
+        GameController gc = Enter(1);
+        Load(BallType.DOUBLE_BALL);
+        ShootAt(gc.goals[2].transform, 1);
+        // The booster ball gives way to a plain one as it splits; the two in play are all there is.
+        Assert.Equal(2, Watch(60).FindAll(b => b != null).Count);
         Assert.Equal(2, gc.numBallsAlive);
     }
 

@@ -54,7 +54,7 @@ public class FacebookTests
     }
 
     [Fact]
-    public void SignedOutTheLoginButtonShowsWithNoFriendsAndSignedInTheFriendsAndTheLevelsLeaderboardShow()
+    public void SignedOutTheCoverHidesTheLoginButtonAndNoFriendsShowAndSignedInTheFriendsAndTheLevelsLeaderboardShow()
     {
         string dir = Run.Install();
         SaveManager.Instance.Init();
@@ -65,12 +65,11 @@ public class FacebookTests
         Assert.True(Host.RunUntil(() => MapController.instance != null && Object.FindObjectOfType<CoverCameraAnimation>() != null, 900));
         Engine.RunFrame();
         FacebookButton login = Object.FindObjectOfType<CoverCameraAnimation>().FacebookButton.GetComponent<FacebookButton>();
-        Assert.True(login.gameObject.activeSelf);
-        Assert.Equal("Log in", login.buttonText.text);
+        Assert.False(login.gameObject.activeSelf);
         Run.Map(dir);
 
         FacebookSelectableFriendList list = FriendList();
-        Assert.True(list.FacebookButton.activeSelf && list.NoFriendsText.activeSelf);
+        Assert.True(list.NoFriendsText.activeSelf);
         Assert.Empty(Names(list));
         LevelPopoverMap popover = MapRun.Tap(1);
         Assert.True(popover.IsShowed);
@@ -84,7 +83,7 @@ public class FacebookTests
                 new List<MobileUser> { Friend("f1", "Ana Ruiz", 900), Friend("f2", "Bo Chen", 0), Friend("f3", "Cy Dale", 300) });
             list.ReloadList();
             Assert.Equal(new[] { "Ana Ruiz", "Bo Chen", "Cy Dale" }, Names(list));
-            Assert.False(list.FacebookButton.activeSelf || list.NoFriendsText.activeSelf);
+            Assert.False(list.NoFriendsText.activeSelf);
 
             popover.gameObject.SetActive(false);
             popover = MapRun.Tap(1);

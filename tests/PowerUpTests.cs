@@ -115,6 +115,19 @@ public class PowerUpTests
         Assert.Equal(2, Count(PowerUpType.BOOSTERS_PACK));
     }
 
+    [Fact]
+    public void TheFireballPowerUpTurnsThePlainBallsIntoFireballsOnlyAndUsesOne()
+    {
+        GameController gc = Enter(1);
+        int before = Count(PowerUpType.FIREBALL);
+        Host.Click(Buttons.fireballButton.button);
+        Engine.RunSeconds(4f);
+        List<BallType> types = gc.cannon.pool.GetBalls().ConvertAll(b => b.GetComponent<Ball>().type);
+        Assert.Equal(new[] { BallType.FIRE, BallType.FIRE, BallType.FIRE, BallType.FIRE }, types.GetRange(0, 4).ToArray());
+        Assert.Equal(6, types.FindAll(t => t == BallType.NORMAL).Count);
+        Assert.Equal(before - 1, Count(PowerUpType.FIREBALL));
+    }
+
     sealed class TypeSet : IEqualityComparer<BallType[]>
     {
         public bool Equals(BallType[] a, BallType[] b) { return new HashSet<BallType>(a).SetEquals(b); }
@@ -145,6 +158,29 @@ public class PowerUpTests
         Assert.Equal(balls, gc.cannon.RemainingBalls());
         Assert.Equal(2, Count(PowerUpType.UNDO));
         Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
+    public void TheFreeUndoOfferedOutOfBallsRewindsTheLastShotWhateverTheCoins()
+    {
+        GameController gc = Enter(1);
+        SaveManager.Instance.User.Coins = 12;
+        ShootAt(gc.goals[2].GetComponent<MortalObject>(), 1);
+        Assert.True(Host.RunUntil(() => gc.numBallsAlive == 0, 900));
+        // The last ball, away from the goal left: out of balls where one more shot could win, the undo is
+        // offered free.
+        gc.cannon.pool.RemoveBalls(gc.cannon.RemainingBalls() - 1);
+        int score = gc.scoreManager.Score;
+        ShootAt(Tiles(m => m.transform.position == new Vector3(3f, 7.5f, 0f))[0], 1);
+        UndoScreen undo = null;
+        Assert.True(Host.RunUntil(() => (undo = Object.FindObjectOfType<UndoScreen>()) != null, 1500));
+        Assert.NotEqual(score, gc.scoreManager.Score);
+        Assert.True(undo.undoButtonForFree.activeSelf);
+        Host.Click(undo.undoButtonForFree.GetComponent<Button>());
+        Engine.RunSeconds(4f);
+        Assert.Equal(1, gc.cannon.RemainingBalls());
+        Assert.Equal(score, gc.scoreManager.Score);
+        Assert.Equal(12, SaveManager.Instance.User.Coins);
     }
 
     [Fact]
@@ -209,6 +245,7 @@ public class PowerUpTests
         Assert.True(Host.RunUntil(() => gc.cannon.RemainingBalls() == 10, 600));
         Engine.RunSeconds(1f);
         Assert.True(GameController.playWithSnowgies);
+        Assert.True(Host.RunUntil(() => gc.charactersParent.GetComponentInChildren<GameSnowgies>() != null, 600));
         List<GameObject> balls = gc.cannon.pool.GetBalls();
         Assert.Equal(new[] { BallType.GROWING, BallType.FIRE, BallType.DOUBLE_BALL, BallType.NORMAL }, balls.GetRange(0, 4).ConvertAll(b => b.GetComponent<Ball>().type).ToArray());
         Player.TurnTo(10f);

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -24,28 +23,18 @@ public class QualityTests
     [Fact]
     public void TheMapsFrameRateSetsTheQualityKeptForTheNextRunsAndTheGameFollowsIt()
     {
-        // The benchmark presets of the settings asset the build keeps in Resources.
-        QualityBenchmarkSettings.BenchmarkPresetsIds = new List<string> { "Map", "Win" };
-        QualityBenchmarkSettings.BenchmarkPresets = new List<BenchmarkPreset> { new BenchmarkPreset { zeroFramerate = 15f, oneFramerate = 25f }, new BenchmarkPreset { zeroFramerate = 15f, oneFramerate = 25f, duration = 3f } };
-        try
-        {
-            string dir = Run.Install();
-            Assert.Equal(QualityLevel.LOW, AppConfig.Instance.Quality);
-            Cannon cannon = MeasureOnTheMapAndPlay(dir, 60f);
-            Assert.Equal(QualityLevel.HIGH, AppConfig.Instance.Quality);
-            Assert.Equal(1f / 30f, cannon.lineRefreshPeriod, 5);
-            Run.Map(dir);
-            Assert.Equal(QualityLevel.HIGH, AppConfig.Instance.Quality);
+        // The "Map" preset of the settings the build ships in Resources scores the map's frame rate.
+        string dir = Run.Install();
+        Assert.Equal(QualityLevel.LOW, AppConfig.Instance.Quality);
+        Cannon cannon = MeasureOnTheMapAndPlay(dir, 60f);
+        Assert.Equal(QualityLevel.HIGH, AppConfig.Instance.Quality);
+        Assert.Equal(1f / 30f, cannon.lineRefreshPeriod, 5);
+        Run.Map(dir);
+        Assert.Equal(QualityLevel.HIGH, AppConfig.Instance.Quality);
 
-            cannon = MeasureOnTheMapAndPlay(dir, 12f);
-            Assert.Equal(QualityLevel.LOW, AppConfig.Instance.Quality);
-            Assert.Equal((int)QualityLevel.LOW, PlayerPrefs.GetInt("LastQualityBenchmark"));
-            Assert.Equal(1.5f / 30f, cannon.lineRefreshPeriod, 5);
-        }
-        finally
-        {
-            QualityBenchmarkSettings.BenchmarkPresetsIds = new List<string>();
-            QualityBenchmarkSettings.BenchmarkPresets = new List<BenchmarkPreset>();
-        }
+        cannon = MeasureOnTheMapAndPlay(dir, 12f);
+        Assert.Equal(QualityLevel.LOW, AppConfig.Instance.Quality);
+        Assert.Equal((int)QualityLevel.LOW, PlayerPrefs.GetInt("LastQualityBenchmark"));
+        Assert.Equal(1.5f / 30f, cannon.lineRefreshPeriod, 5);
     }
 }

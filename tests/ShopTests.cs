@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 static class ShopSave
@@ -251,21 +252,20 @@ public class ShopTests
     public void TheCoinsShopListsThePacksAndAddsCoinsAndGiftsOnlyWhenPaid()
     {
         ShopMap.Open(ShopMap.Install(3));
+        Host.Click(((MapUIController)UIController.Instance).menuController.CoinsBtn.GetComponent<Button>());
         CoinsPopover shop = UIController.Instance.coinsPopover;
-        bool? bought = null;
-        shop.ShowCoinsPopUp(true, result => bought = result);
+        Assert.True(shop.IsShowed);
+        Assert.Equal("main_map_store", InAppsManager.context);
         CoinsShopElement[] packs = shop.scrollContent.GetComponentsInChildren<CoinsShopElement>();
         Assert.Equal(new[] { "coins_1", "coins_2", "coins_3" }, Array.ConvertAll(packs, p => p.inApp.id));
 
         packs[2].Buy();
         Assert.Contains("The purchase was not completed", shop.paymentsWarnings.text);
         Assert.True(shop.IsShowed);
-        Assert.Null(bought);
         Assert.Equal(500, SaveManager.Instance.User.Coins);
 
         Billing.payNext = true;
         packs[2].Buy();
-        Assert.True(bought);
         Assert.False(shop.IsShowed);
         Assert.True(LivesSystem.Instance.HasInfiteLives);
         Assert.InRange(PlayerPrefs.GetInt("infinite_lives_expiration") - AppConfig.Instance.TotalSecondsFromBaseDate, 7190, 7200);

@@ -1,7 +1,10 @@
-// Stand-in for UnityEngine.Resources: text files beside the assembly, prefabs registered by the start, blank art.
+// Stand-in for UnityEngine.Resources: text files beside the assembly, ScriptableObject assets (a .asset file: JSON
+// naming its class in m_Script, with the serialized fields it sets), prefabs registered by the start, blank art.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -45,7 +48,8 @@ namespace UnityEngine
             }
             if (type == typeof(Object))
             {
-                type = prefabs.ContainsKey(path) || FindFile(path) == null ? typeof(GameObject) : typeof(TextAsset);
+                string found = FindFile(path);
+                type = prefabs.ContainsKey(path) || found == null ? typeof(GameObject) : found.EndsWith(".asset") ? typeof(ScriptableObject) : typeof(TextAsset);
             }
             string key = path + "|" + type;
             Object asset;
@@ -68,12 +72,35 @@ namespace UnityEngine
                 }
                 asset = new TextAsset { bytes = File.ReadAllBytes(file), name = leaf };
             }
+            else if (typeof(ScriptableObject).IsAssignableFrom(type) && FindFile(path) != null)
+            {
+                asset = ReadAsset(FindFile(path));
+                asset.name = leaf;
+            }
             else
             {
                 asset = (Object)Activator.CreateInstance(type, true);
                 asset.name = leaf;
             }
             loaded[key] = asset;
+            return asset;
+        }
+
+        // A ScriptableObject of the class that m_Script names, its serialized fields set from the file's other keys.
+        static Object ReadAsset(string file)
+        {
+            JsonElement root = JsonDocument.Parse(File.ReadAllText(file)).RootElement;
+            Type type = typeof(Resources).Assembly.GetType(root.GetProperty("m_Script").GetString(), true);
+            Object asset = (Object)Activator.CreateInstance(type, true);
+            JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
+            foreach (JsonProperty p in root.EnumerateObject())
+            {
+                FieldInfo f = type.GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (f != null)
+                {
+                    f.SetValue(asset, p.Value.Deserialize(f.FieldType, options));
+                }
+            }
             return asset;
         }
 

@@ -18,6 +18,21 @@ public static class GamePrefabs
             t.sunBlastTutorialTarget.localPosition = new Vector3(0f, 8f, 0f);
             GameScene.Wire(GameScene.Add<TutoSunBlastHandMovement>("Hand", t.transform), "moveCurve alphaCurve tutorialParent destination hand cursor");
         });
+        // The guides that only show and play their animation; the blizzard's shows its eleventh part at its second step.
+        foreach (string guide in "Colored Torch Heart Holes Blizzard Paint PullSnowgies GrowingBall Snowgies".Split(' '))
+        {
+            string name = guide;
+            Resources.RegisterPrefab("OnDemand/Game/Tutorial/" + name, () =>
+            {
+                GameObject go = GameScene.Go(name);
+                go.AddComponent<Animator>();
+                for (int i = 0; name == "Blizzard" && i < 11; i++)
+                {
+                    GameScene.Go("Part" + i, go.transform).SetActive(false);
+                }
+                return go;
+            });
+        }
         Resources.RegisterPrefab("OnDemand/Game/Snowgies", Snowgies);
         Resources.RegisterPrefab("LevelPopoverLandscape", LevelPopover);
         Resources.RegisterPrefab("SettingsPopoverLandscape", Settings);

@@ -145,6 +145,15 @@ public static class GameScene
         ltm.superAimTutorial = "SuperAim";
         ltm.sunBlastTutorial = "SunBlast";
         ltm.boostersPackTutorial = ltm.fireballPowerupTutorial = "BoostersPack";
+        ltm.coloredTutorial = "Colored";
+        ltm.torchTutorial = "Torch";
+        ltm.heartTutorial = "Heart";
+        ltm.holesTutorial = "Holes";
+        ltm.fightBlizzardTutorial = "Blizzard";
+        ltm.paintTutorial = "Paint";
+        ltm.pullSnowgiesTutorial = "PullSnowgies";
+        ltm.growingBallTutorial = "GrowingBall";
+        ltm.snowgiesTutorial = "Snowgies";
         foreach (string fake in new[] { "fakeSuperAimButton", "fakeBoostersPackButton", "fakeFireballButton", "fakeSunBlastButton" })
         {
             GameObject button = (GameObject)Wire(ltm, fake, gc.uIController.gameCanvas.transform);

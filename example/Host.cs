@@ -30,6 +30,8 @@ public static class Host
     // The game's static state that a run changes, back at the value a fresh process starts with.
     static void ResetStatics()
     {
+        // The listeners of the objects just destroyed; the services' permanent ones stay.
+        Messenger.Cleanup();
         CoverCameraAnimation.firstRun = CoverCameraAnimation.inCover = CoverCameraAnimation.printBtn = true;
         CoverCameraAnimation.transitioning = false;
         MapController.comingFromLevelZero = MapController.levelSummaryClosedWithCloseBtn = false;

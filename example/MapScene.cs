@@ -103,6 +103,12 @@ public static class MapScene
         tutorials.selectSnowgiesIcon.AddComponent<Button>().onClick.AddListener(tutorials.SnowgiesSelected);
         tutorials.pedestalTap.AddComponent<Button>().onClick.AddListener(tutorials.BranchesTutorialLevelClicked);
         tutorials.playButton.AddComponent<Button>().onClick.AddListener(tutorials.PlayBranchLevel);
+        // The chest hint, tapped while the chest tutorial covers the map, opens the chest.
+        TutorialChest chestHint = tutorials.chestIcon.AddComponent<TutorialChest>();
+        chestHint.cofre = chest;
+        chestHint.tutorialPopover = tutorials.tutorialPopover;
+        tutorials.chestIcon.AddComponent<Button>().onClick.AddListener(chestHint.ChestClic);
+        tutorials.chestIcon.SetActive(false);
     }
 
     // The roadblock that stands on its level's node until it is unlocked.

@@ -206,6 +206,73 @@ public static class Player
         return c != null && c.enabled ? c : null;
     }
 
+    // A swipe across the screen: one drag message a frame, as the gestures arrive.
+    public static void Swipe(int moves)
+    {
+        GesturesHandler gestures = Object.FindObjectOfType<GesturesHandler>();
+        gestures.SendMessage("OnDrag", new DragGesture { State = GestureRecognitionState.Started, DeltaMove = new Vector2(5f, 0f) });
+        for (int i = 0; i < moves; i++)
+        {
+            Engine.RunFrame();
+            gestures.SendMessage("OnDrag", new DragGesture { State = GestureRecognitionState.InProgress, DeltaMove = new Vector2(5f, 0f) });
+        }
+        Engine.RunFrame();
+        gestures.SendMessage("OnDrag", new DragGesture { State = GestureRecognitionState.Ended });
+    }
+
+    static LandscapeTutorialsManager Guide
+    {
+        get { return Object.FindObjectOfType<LandscapeTutorialsManager>(); }
+    }
+
+    // The guide shows a step that waits for the player.
+    static bool GuideShows
+    {
+        get { return Guide != null && Guide.tutorialUi.activeSelf && Guide.tutorialInfoText.text != ""; }
+    }
+
+    // Does what the level's guide asks while it shows, as a player follows it: the swipe that teaches aiming,
+    // the super aim button it points at with the tap and the shot it lines up, else a tap; it returns when
+    // the guide hands the cannon back or waits for a shot. On the level's start it first waits for the guide.
+    public static void FollowGuide(bool start = false)
+    {
+        LandscapeTutorialsManager guide = Guide;
+        Tutorials tutorial = Level.Instance.GetTutorialByLevel(Level.Instance.SelectedLevel.codifiedIndex);
+        if (guide == null || start && (tutorial == Tutorials.NONE || tutorial == Tutorials.SNOWGIES) || start && !Host.RunUntil(() => GuideShows, 600))
+        {
+            return;
+        }
+        for (int step = 0; step < 10 && GuideShows; step++)
+        {
+            string text = guide.tutorialInfoText.text;
+            if (text == Localization.Instance.Get("intro0_step2"))
+            {
+                return;
+            }
+            if (text == Localization.Instance.Get("intro0_step1"))
+            {
+                Swipe(12);
+            }
+            else if (guide.fakeSuperAimButton.activeSelf)
+            {
+                Host.Click(guide.powerUpsButtonsManager.superAimButton.button);
+                Host.RunUntil(() => GuideShows, 300);
+                Engine.RunSeconds(1f);
+                Shoot();
+                Engine.RunSeconds(1.5f);
+                Shoot();
+            }
+            else
+            {
+                Engine.RunSeconds(0.5f);
+                Shoot();
+            }
+            Host.RunUntil(() => !GuideShows || guide.tutorialInfoText.text != text, 300);
+        }
+        // The guide hands the controls back a moment after its last step.
+        Engine.RunSeconds(0.5f);
+    }
+
     // The transition panel's animation ends with its event, which starts the board's reveal.
     public static void EndTransition()
     {
@@ -225,8 +292,11 @@ public static class Player
         EndTransition();
         Host.RunUntil(() => Gc.cannon.RemainingBalls() > 0 && Gc.cannon.pool.GetFirstBall() != null, 300);
         Engine.RunFrames(90);
+        FollowGuide(true);
         for (shots = 0; shots < maxShots && !Ended && Gc.cannon.RemainingBalls() > 0; shots++)
         {
+            FollowGuide();
+            Host.RunUntil(() => Gc.numBallsAlive == 0 || Ended, 1500);
             Collider2D target = aim ? NextTarget() : null;
             if (!AimAt(target) && !aim)
             {
@@ -239,7 +309,7 @@ public static class Player
                 Shoot();
                 Engine.RunFrames(5);
             }
-            Host.RunUntil(() => Gc.numBallsAlive == 0 || Ended, 1500);
+            Host.RunUntil(() => Gc.numBallsAlive == 0 || Ended || GuideShows, 1500);
         }
         return Finish();
     }

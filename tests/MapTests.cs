@@ -65,15 +65,30 @@ public static class MapRun
         return scores;
     }
 
-    public static void PlayCover()
+    // The cover's play button; a next level that unlocks a power-up is announced first, and the announcement's
+    // continue opens that level's summary.
+    public static void PlayCover(bool continueUnlock = true)
     {
         Host.Click(GameObject.Find("PlayButton").GetComponent<Button>());
         Assert.True(Host.RunUntil(() => MenuController.menuShowed && !CoverCameraAnimation.inCover, 600));
+        PowerUpUnlockedPopover unlocked = null;
+        if (continueUnlock && MapController.instance.NextLevelUnlockPowerUp() && Host.RunUntil(() => (unlocked = UnityEngine.Object.FindObjectOfType<PowerUpUnlockedPopover>()) != null && unlocked.IsShowed, 300))
+        {
+            unlocked.ContinueButtonClicked();
+            Assert.True(Host.RunUntil(() => UIController.Instance.levelPopover.IsShowed, 120));
+        }
     }
 
-    // A tap on a level's pedestal, and the popover it opens.
+    // A tap on a level's pedestal, and the popover it opens; a summary already open is closed first.
     public static LevelPopoverMap Tap(int number, int branch = 0)
     {
+        LevelPopoverMap open = (LevelPopoverMap)UIController.Instance.levelPopover;
+        if (open.IsShowed)
+        {
+            open.CloseButtonClickedMap();
+            Assert.True(Host.RunUntil(() => !Overlay.Instance.IsShowed, 300));
+            EndHide(open);
+        }
         Assert.True(Button(number, branch).OnClick(false));
         Engine.RunSeconds(0.5f);
         return (LevelPopoverMap)UIController.Instance.levelPopover;
@@ -304,10 +319,10 @@ public class MapTests
     [Fact]
     public void OnTheWayToALevelThatUnlocksAPowerUpTheMarkerShowsTheUnlockAndThenTheLevel()
     {
-        string dir = MapRun.Install(new[] { ("Level_B0_3", Tutorials.SUPER_AIM) }, MapRun.Won(2));
+        string dir = MapRun.Install(MapRun.Won(2));
         PlayerPrefs.SetInt("LastLevelWon", new Level.LevelIndex(1, 0).CodifiedIndex);
         MapRun.Boot(dir);
-        MapRun.PlayCover();
+        MapRun.PlayCover(false);
         PowerUpUnlockedPopover unlocked = null;
         Assert.True(Host.RunUntil(() => (unlocked = UnityEngine.Object.FindObjectOfType<PowerUpUnlockedPopover>()) != null && unlocked.IsShowed, 300));
         Assert.True(unlocked.powerUpPanels[(int)PowerUpType.SUPER_AIM].activeSelf && !unlocked.powerUpPanels[(int)PowerUpType.SUN_BLAST].activeSelf);

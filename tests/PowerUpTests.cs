@@ -225,14 +225,15 @@ public class PowerUpTests
     [Fact]
     public void PreLevelPowerUpsChosenOnTheMapReachTheCannonAndAreTakenFromTheCounts()
     {
-        // The levels before the fifth teach snowgies and the growing, double and fire balls, which unlocks them.
-        MapRun.Boot(MapRun.Install(new[] { ("Level_B0_1", Tutorials.SNOWGIES), ("Level_B0_2", Tutorials.GROWING_BALL), ("Level_B0_3", Tutorials.DOUBLE_BALL), ("Level_B0_4", Tutorials.FIRE_BALL_POWERUP) }, MapRun.Won(4)));
+        // The shipped levels teach the snowgies on the seventh and the growing ball on the twelfth; the fire and
+        // double balls are taught on none of them.
+        MapRun.Boot(MapRun.Install(MapRun.Won(12)));
         MapRun.PlayCover();
-        LevelPopoverMap popover = MapRun.Tap(5);
-        PowerUpType[] chosen = { PowerUpType.SNOWGIES, PowerUpType.GROWING_BALL_PRE_LEVEL, PowerUpType.FIREBALL_PRE_LEVEL, PowerUpType.DOUBLE_BALL_PRE_LEVEL };
+        LevelPopoverMap popover = MapRun.Tap(12);
+        PowerUpType[] chosen = { PowerUpType.SNOWGIES, PowerUpType.GROWING_BALL_PRE_LEVEL };
         foreach (PreLevelPowerUpElement e in popover.preLevelPowerUps.GetComponentsInChildren<PreLevelPowerUpElement>())
         {
-            Assert.False(e.lockedMark.activeSelf);
+            Assert.Equal(System.Array.IndexOf(chosen, e.powerUpType) < 0, e.lockedMark.activeSelf);
             Host.Click(e.GetComponent<Button>());
         }
         Assert.Equal(chosen, popover.preLevelPowerUps.powerUpsSelected.ToArray());
@@ -243,15 +244,15 @@ public class PowerUpTests
         Engine.RunFrames(15);
         Player.EndTransition();
         Assert.True(Host.RunUntil(() => gc.cannon.RemainingBalls() == 10, 600));
-        Engine.RunSeconds(1f);
+        Player.FollowGuide(true);
         Assert.True(GameController.playWithSnowgies);
         Assert.True(Host.RunUntil(() => gc.charactersParent.GetComponentInChildren<GameSnowgies>() != null, 600));
         List<GameObject> balls = gc.cannon.pool.GetBalls();
-        Assert.Equal(new[] { BallType.GROWING, BallType.FIRE, BallType.DOUBLE_BALL, BallType.NORMAL }, balls.GetRange(0, 4).ConvertAll(b => b.GetComponent<Ball>().type).ToArray());
+        Assert.Equal(new[] { BallType.GROWING, BallType.NORMAL }, balls.GetRange(0, 2).ConvertAll(b => b.GetComponent<Ball>().type).ToArray());
         Player.TurnTo(10f);
         Player.Shoot();
         Engine.RunFrames(10);
-        Assert.Equal(new[] { 2, 0, 0, 0 }, System.Array.ConvertAll(chosen, Count));
+        Assert.Equal(new[] { 2, 0 }, System.Array.ConvertAll(chosen, Count));
     }
 
     [Fact]

@@ -44,7 +44,7 @@ public static class Run
         return Ready();
     }
 
-    // Returns when the level's board is revealed and the cannon can shoot.
+    // Returns when the level's board is revealed, its guide followed, and the cannon can shoot.
     public static GameController Ready()
     {
         GameController game = GameController.instance;
@@ -53,6 +53,7 @@ public static class Run
         Player.EndTransition();
         Assert.True(Host.RunUntil(() => game.cannon.RemainingBalls() > 0 && game.cannon.pool.GetFirstBall() != null && !Overlay.Instance.IsShowed, 300));
         Engine.RunFrames(90);
+        Player.FollowGuide(true);
         return game;
     }
 }

@@ -247,8 +247,13 @@ public static class Player
             string text = guide.tutorialInfoText.text;
             if (text == Localization.Instance.Get("intro0_step2"))
             {
+                if (start)
+                {
+                    Host.Log("guide: " + text);
+                }
                 return;
             }
+            Host.Log("guide: " + text);
             if (text == Localization.Instance.Get("intro0_step1"))
             {
                 Swipe(12);

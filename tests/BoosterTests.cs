@@ -346,17 +346,22 @@ public class BoosterTests
     }
 
     [Fact]
-    public void ABallKeptInPlayLongEnoughIsABouncyBall()
+    public void ABallKeptInPlayLongEnoughIsABouncyBallWhichEarnsAGrowingBallOnceTheLevelTeachingItIsPassed()
     {
-        GameController gc = Enter(1);
+        // The shipped levels teach the growing ball on the twelfth, here played again.
+        GameController gc = Enter(12);
         // The board of the start is small: a ball is in play for a second or two, so the time is cut to match.
         gc.specialShotsManager.timeColossalBall = 1f;
         int bouncy = 0;
         Callback<Ball, int, int> shot = (b, i, n) => bouncy++;
         Messenger.AddListener("BouncyBall", shot);
-        ShootAt(gc.goals[1].GetComponent<Collider2D>(), 60);
+        ShootAt(new List<MortalObject>(Object.FindObjectsOfType<MortalObject>()).Find(m => m.transform.position == new Vector3(0f, 10.5f, 0f)), 60);
         Messenger.RemoveListener("BouncyBall", shot);
         Assert.Equal(1, bouncy);
+        Assert.True(Host.RunUntil(() => gc.numBallsAlive == 0, 900));
+        Engine.RunSeconds(2f);
+        Assert.Equal(1, gc.earnedBoosters);
+        Assert.Equal(BallType.GROWING, gc.cannon.pool.GetFirstBall().type);
     }
 }
 

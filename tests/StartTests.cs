@@ -5,13 +5,17 @@ using Xunit;
 public class StartTests
 {
     [Fact]
-    public void AFreshInstallBootsFromSceneZeroIntoTheFirstLevelWhereAShotScoresAndTheLevelIsWon()
+    public void AFreshInstallBootsIntoTheFirstLevelsGuideWhereAShotScoresTheLevelIsWonAndTheNextLaunchOpensTheMap()
     {
-        Host.Setup(System.IO.Directory.CreateTempSubdirectory("start").FullName);
+        string dir = System.IO.Directory.CreateTempSubdirectory("start").FullName;
+        Host.Setup(dir);
         Host.Boot();
         Assert.True(Host.RunUntil(() => GameController.instance != null || MapController.instance != null, 900));
         Assert.Equal("GameLandscape", SceneManager.GetActiveScene().name);
         Assert.Equal("Level_Intro", Level.Instance.SelectedLevel.name);
+        // The shipped levels give the first one its guide, which first asks for a swipe.
+        LandscapeTutorialsManager guide = Object.FindObjectOfType<LandscapeTutorialsManager>();
+        Assert.True(Host.RunUntil(() => guide.tutorialUi.activeSelf && guide.tutorialInfoText.text == Localization.Instance.Get("intro0_step1"), 900));
 
         // The score when the first ball is gone.
         int first = -1;
@@ -24,5 +28,11 @@ public class StartTests
         Assert.True(GameController.instance.GameWon);
         Assert.NotNull(Object.FindObjectOfType<LevelPopoverLandscape>());
         Assert.Empty(Engine.exceptions);
+
+        // The next launch opens the map.
+        Host.Setup(dir);
+        Host.Boot();
+        Assert.True(Host.RunUntil(() => GameController.instance != null || MapController.instance != null, 900));
+        Assert.Equal("Castle_Zone_Water", SceneManager.GetActiveScene().name);
     }
 }

@@ -13,6 +13,21 @@ public class TutorialTests
     }
 
     [Fact]
+    public void TheShippedLevelsGiveTheFirstLevelTheModesAndThePowerUpsTheirGuidesAndTheGuidesUnlockThePowerUps()
+    {
+        Run.Install();
+        Level levels = Level.Instance;
+        Tutorials[] main = { Tutorials.COLORED, Tutorials.TORCH, Tutorials.SUPER_AIM, Tutorials.HEART, Tutorials.NONE, Tutorials.NONE, Tutorials.SNOWGIES,
+            Tutorials.BLIZZARD, Tutorials.HOLES, Tutorials.PULL_SNOWGIES, Tutorials.PAINT, Tutorials.GROWING_BALL };
+        Assert.Equal(Tutorials.INTRO, levels.GetTutorialByLevel(new Level.LevelIndex(0, -2).CodifiedIndex));
+        Assert.Equal(main, Array.ConvertAll(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 }, n => levels.GetTutorialByLevel(levels.GetLevel(n).codifiedIndex)));
+        Assert.Equal(Tutorials.NONE, levels.GetTutorialByLevel(levels.GetLevel(1, 5).codifiedIndex));
+        Assert.True(levels.IsPowerUpUnlocked(PowerUpType.SUPER_AIM, levels.GetLevel(3).codifiedIndex) && !levels.IsPowerUpUnlocked(PowerUpType.SUPER_AIM, levels.GetLevel(2).codifiedIndex));
+        Assert.True(levels.IsPowerUpUnlocked(PowerUpType.SNOWGIES, levels.GetLevel(7).codifiedIndex) && !levels.IsPowerUpUnlocked(PowerUpType.SNOWGIES, levels.GetLevel(6).codifiedIndex));
+        Assert.True(levels.IsBoosterUnlocked(Booster.growingBall, 12) && !levels.IsBoosterUnlocked(Booster.growingBall, 11));
+    }
+
+    [Fact]
     public void TheBranchesTutorialPointsAtTheBonusLevelAndItsPlayButtonStartsIt()
     {
         string dir = MapRun.Install(MapRun.Won(5));
@@ -45,7 +60,7 @@ public class TutorialTests
     [Fact]
     public void TheSnowgiesTutorialOnTheMapHasTheSnowgiesTakenIntoTheirLevel()
     {
-        MapRun.Boot(MapRun.Install(new[] { ("Level_B0_7", Tutorials.SNOWGIES) }, MapRun.Won(6)));
+        MapRun.Boot(MapRun.Install(MapRun.Won(6)));
         CastleTutorialsManager tutorials = CastleTutorialsManager.Instance;
         MapRun.PlayCover();
         LevelPopoverMap popover = MapRun.Tap(7);
@@ -96,7 +111,7 @@ public class TutorialTests
         Assert.Equal(tutorials.chestZoomPosition + tutorials.ipadZoomOffset, MapController.instance.mapCamera.transform.localPosition);
         Assert.False(MapRun.Button(6, 0).OnClick(false));
 
-        Assert.True(tutorials.cofre.OnClick(true));
+        Host.Click(ButtonOf(tutorials.chestIcon));
         TreasureChestController panel = TreasureChestController.instance;
         Assert.True(Host.RunUntil(() => panel.Treasure.activeSelf, 300));
         panel.Collect();
@@ -181,24 +196,10 @@ public class TutorialTests
         Player.Shoot();
     }
 
-    // A swipe across the screen: one drag message a frame, as the gestures arrive.
-    static void Swipe(int moves)
-    {
-        GesturesHandler gestures = UnityEngine.Object.FindObjectOfType<GesturesHandler>();
-        gestures.SendMessage("OnDrag", new DragGesture { State = GestureRecognitionState.Started, DeltaMove = new Vector2(5f, 0f) });
-        for (int i = 0; i < moves; i++)
-        {
-            Engine.RunFrame();
-            gestures.SendMessage("OnDrag", new DragGesture { State = GestureRecognitionState.InProgress, DeltaMove = new Vector2(5f, 0f) });
-        }
-        Engine.RunFrame();
-        gestures.SendMessage("OnDrag", new DragGesture { State = GestureRecognitionState.Ended });
-    }
-
     [Fact]
     public void TheFirstLevelsGuideWaitsForASwipeAShotAndATapAndLogsItsStepsThatHaveNoLevel()
     {
-        string dir = MapRun.Install(new[] { ("Level_Intro", Tutorials.INTRO) });
+        string dir = MapRun.Install();
         Host.Setup(dir);
         PlayerPrefs.DeleteKey("LevelZeroCompleted");
         Host.Boot();
@@ -209,7 +210,7 @@ public class TutorialTests
         Cannon cannon = GameController.instance.cannon;
         Assert.True(Host.RunUntil(() => guide.tutorialInfoText.text == Localization.Instance.Get("intro0_step1"), 600));
 
-        Swipe(12);
+        Player.Swipe(12);
         Assert.True(Host.RunUntil(() => guide.tutorialInfoText.text == Localization.Instance.Get("intro0_step2"), 60));
         Ready();
         Player.Shoot();
@@ -227,10 +228,11 @@ public class TutorialTests
         Assert.Empty(Engine.exceptions);
     }
 
-    // A level whose served data names a tutorial, played from the map until its board is shown.
-    static LandscapeTutorialsManager Play(string level, Tutorials tutorial, int number)
+    // A level with its tutorial (the shipped one, or one that served data names), played from the map until its
+    // board is shown.
+    static LandscapeTutorialsManager Play(int number, params (string, Tutorials)[] served)
     {
-        MapRun.Boot(MapRun.Install(new[] { (level, tutorial) }, MapRun.Won(number - 1)));
+        MapRun.Boot(MapRun.Install(served, MapRun.Won(number - 1)));
         MapRun.PlayCover();
         // A level that unlocks a power-up is first announced, then opened.
         Engine.RunSeconds(3f);
@@ -256,7 +258,7 @@ public class TutorialTests
     [Fact]
     public void ATapTutorialShowsItsTipAndItsTapHandsTheCannonBack()
     {
-        LandscapeTutorialsManager guide = Play("Level_B0_2", Tutorials.TORCH, 2);
+        LandscapeTutorialsManager guide = Play(2);
         Cannon cannon = GameController.instance.cannon;
         Assert.True(Tip(guide, "torch_tuto_step1"));
         Ready();
@@ -271,7 +273,7 @@ public class TutorialTests
     [Fact]
     public void TheBoostersPackTutorialHoldsTheCannonUntilItsButtonIsPressed()
     {
-        LandscapeTutorialsManager guide = Play("Level_B0_3", Tutorials.BOOSTERS_PACK, 3);
+        LandscapeTutorialsManager guide = Play(3, ("Level_B0_3", Tutorials.BOOSTERS_PACK));
         PowerUpsButtonsManager buttons = guide.powerUpsButtonsManager;
         Cannon cannon = GameController.instance.cannon;
         Assert.True(Tip(guide, "airdrop_1"));
@@ -290,7 +292,7 @@ public class TutorialTests
     [Fact]
     public void TheSuperAimTutorialTurnsTheCannonShowsThePathAndEndsWithTheShot()
     {
-        LandscapeTutorialsManager guide = Play("Level_B0_3", Tutorials.SUPER_AIM, 3);
+        LandscapeTutorialsManager guide = Play(3);
         Cannon cannon = GameController.instance.cannon;
         Assert.True(Tip(guide, "superaim_tuto_step1"));
         Assert.True(guide.fakeSuperAimButton.activeSelf);
@@ -316,7 +318,7 @@ public class TutorialTests
     [Fact]
     public void TheSunBlastTutorialHasTheBombDroppedOnTheBoardAndBlownUp()
     {
-        LandscapeTutorialsManager guide = Play("Level_B0_3", Tutorials.SUN_BLAST, 3);
+        LandscapeTutorialsManager guide = Play(3, ("Level_B0_3", Tutorials.SUN_BLAST));
         Assert.True(Tip(guide, "sunblast_1"));
         Ready();
         Host.Click(guide.powerUpsButtonsManager.sunBlastButton.button);

@@ -225,6 +225,9 @@ public static class Player
         get { return Object.FindObjectOfType<LandscapeTutorialsManager>(); }
     }
 
+    // The steps of the level's guide that the player has followed since the level's start.
+    public static int guideSteps;
+
     // The guide shows a step that waits for the player.
     static bool GuideShows
     {
@@ -236,6 +239,10 @@ public static class Player
     // the guide hands the cannon back or waits for a shot. On the level's start it first waits for the guide.
     public static void FollowGuide(bool start = false)
     {
+        if (start)
+        {
+            guideSteps = 0;
+        }
         LandscapeTutorialsManager guide = Guide;
         Tutorials tutorial = Level.Instance.GetTutorialByLevel(Level.Instance.SelectedLevel.codifiedIndex);
         if (guide == null || start && (tutorial == Tutorials.NONE || tutorial == Tutorials.SNOWGIES) || start && !Host.RunUntil(() => GuideShows, 600))
@@ -245,6 +252,7 @@ public static class Player
         for (int step = 0; step < 10 && GuideShows; step++)
         {
             string text = guide.tutorialInfoText.text;
+            guideSteps++;
             if (text == Localization.Instance.Get("intro0_step2"))
             {
                 if (start)

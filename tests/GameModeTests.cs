@@ -36,11 +36,12 @@ public class GameModeTests
         Engine.RunSeconds(1f);
     }
 
-    // The level played to its end by the player, won through its mode; the goal counter shows the goal met.
+    // The level played to its end by the player through its guide, won through its mode; the goal counter shows the goal met.
     static GameController Won<TMode>(int number, string goal) where TMode : GameMode
     {
         GameController gc = Start(number);
         Assert.StartsWith("won", Player.PlayLevel());
+        Assert.Equal(Run.GuideExpected(), Player.guideSteps > 0);
         Assert.IsType<TMode>(gc.gameMode);
         Assert.True(gc.GameWon && GameMode.GameWon());
         if (goal != null)

@@ -54,7 +54,15 @@ public static class Run
         Assert.True(Host.RunUntil(() => game.cannon.RemainingBalls() > 0 && game.cannon.pool.GetFirstBall() != null && !Overlay.Instance.IsShowed, 300));
         Engine.RunFrames(90);
         Player.FollowGuide(true);
+        Assert.Equal(GuideExpected(), Player.guideSteps > 0);
         return game;
+    }
+
+    // The level's guide shows from its start, unless it has none or is the snowgies' (which waits for them).
+    public static bool GuideExpected()
+    {
+        Tutorials tutorial = Level.Instance.GetTutorialByLevel(Level.Instance.SelectedLevel.codifiedIndex);
+        return tutorial != Tutorials.NONE && tutorial != Tutorials.SNOWGIES;
     }
 }
 

@@ -249,19 +249,20 @@ public static class Player
         {
             return;
         }
-        for (int step = 0; step < 10 && GuideShows; step++)
+        int followed = 0;
+        for (; followed < 10 && GuideShows; followed++)
         {
             string text = guide.tutorialInfoText.text;
-            guideSteps++;
-            if (text == Localization.Instance.Get("intro0_step2"))
+            bool waitsForShot = text == Localization.Instance.Get("intro0_step2");
+            if (start || !waitsForShot)
             {
-                if (start)
-                {
-                    Host.Log("guide: " + text);
-                }
+                guideSteps++;
+                Host.Log("guide: " + text);
+            }
+            if (waitsForShot)
+            {
                 return;
             }
-            Host.Log("guide: " + text);
             if (text == Localization.Instance.Get("intro0_step1"))
             {
                 Swipe(12);
@@ -283,7 +284,10 @@ public static class Player
             Host.RunUntil(() => !GuideShows || guide.tutorialInfoText.text != text, 300);
         }
         // The guide hands the controls back a moment after its last step.
-        Engine.RunSeconds(0.5f);
+        if (followed > 0)
+        {
+            Engine.RunSeconds(0.5f);
+        }
     }
 
     // The transition panel's animation ends with its event, which starts the board's reveal.

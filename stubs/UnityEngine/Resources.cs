@@ -72,9 +72,9 @@ namespace UnityEngine
                 }
                 asset = new TextAsset { bytes = File.ReadAllBytes(file), name = leaf };
             }
-            else if (typeof(ScriptableObject).IsAssignableFrom(type) && FindFile(path) != null)
+            else if (typeof(ScriptableObject).IsAssignableFrom(type) && FindFile(path) is string assetFile)
             {
-                asset = ReadAsset(FindFile(path));
+                asset = ReadAsset(assetFile);
                 asset.name = leaf;
             }
             else

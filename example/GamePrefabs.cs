@@ -93,7 +93,8 @@ public static class GamePrefabs
             GameObject go = GameScene.Go(name);
             go.layer = LayerMask.NameToLayer("Ball");
             go.AddComponent<SpriteRenderer>();
-            go.AddComponent<Rigidbody2D>();
+            // No gravity of its own: a shot ball is given it when its simulated flight ends.
+            go.AddComponent<Rigidbody2D>().gravityScale = 0f;
             go.AddComponent<CircleCollider2D>().radius = 0.2f;
             T ball = go.AddComponent<T>();
             ball.type = type;

@@ -56,6 +56,7 @@ public static class MapPrefabs
         {
             p.powerUpPanels[i] = GameScene.Go(((PowerUpType)i).ToString(), p.transform);
         }
+        GameScene.Add<Button>("ContinueButton", p.transform).onClick.AddListener(p.ContinueButtonClicked);
         return p.gameObject;
     }
 

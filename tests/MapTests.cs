@@ -74,7 +74,7 @@ public static class MapRun
         PowerUpUnlockedPopover unlocked = null;
         if (continueUnlock && MapController.instance.NextLevelUnlockPowerUp() && Host.RunUntil(() => (unlocked = UnityEngine.Object.FindObjectOfType<PowerUpUnlockedPopover>()) != null && unlocked.IsShowed, 300))
         {
-            unlocked.ContinueButtonClicked();
+            Host.Click(unlocked.transform.Find("ContinueButton").GetComponent<Button>());
             Assert.True(Host.RunUntil(() => UIController.Instance.levelPopover.IsShowed, 120));
         }
     }
@@ -329,7 +329,7 @@ public class MapTests
         Assert.Same(MapRun.Button(3, 0).pivot.GetChild(0), MapRun.Marker().transform.parent);
         Assert.False(UIController.Instance.levelPopover.IsShowed);
 
-        unlocked.ContinueButtonClicked();
+        Host.Click(unlocked.transform.Find("ContinueButton").GetComponent<Button>());
         Assert.True(Host.RunUntil(() => UIController.Instance.levelPopover.IsShowed, 120));
         Assert.Equal("Level 3", UIController.Instance.levelPopover.levelName.text);
         Assert.Empty(Engine.exceptions);

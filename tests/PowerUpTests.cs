@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -142,6 +143,7 @@ public class PowerUpTests
         int balls = gc.cannon.RemainingBalls(), goals = gc.gameMode.GetRemainingGoals();
         UndoPowerUpButton undo = Object.FindObjectOfType<UndoPowerUpButton>();
         Assert.False(undo.button.interactable);
+        float lowest = gc.cannon.pool.GetBalls().ConvertAll(b => b.transform.position.y).Min();
         ShootAt(goal, 1);
         Host.RunUntil(() => gc.numBallsAlive == 0, 900);
         Engine.RunFrames(30);
@@ -157,6 +159,14 @@ public class PowerUpTests
         Assert.Equal(goals, gc.gameMode.GetRemainingGoals());
         Assert.Equal(balls, gc.cannon.RemainingBalls());
         Assert.Equal(2, Count(PowerUpType.UNDO));
+        // At HIGH quality the waiting balls are bodies: after the undo they stay in the tray, where a boosters
+        // pack still reaches four of them.
+        Assert.Equal(QualityLevel.HIGH, AppConfig.Instance.Quality);
+        Engine.RunSeconds(2f);
+        Assert.Equal(lowest, gc.cannon.pool.GetBalls().ConvertAll(b => b.transform.position.y).Min(), 1);
+        Host.Click(Buttons.boostersPackButton.button);
+        Engine.RunSeconds(4f);
+        Assert.Equal(4, gc.cannon.pool.GetBalls().FindAll(b => b.GetComponent<Ball>().type != BallType.NORMAL).Count);
         Assert.Empty(Engine.exceptions);
     }
 

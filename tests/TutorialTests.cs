@@ -239,7 +239,7 @@ public class TutorialTests
         PowerUpUnlockedPopover unlocked = UnityEngine.Object.FindObjectOfType<PowerUpUnlockedPopover>();
         if (unlocked != null && unlocked.IsShowed)
         {
-            unlocked.ContinueButtonClicked();
+            Host.Click(unlocked.transform.Find("ContinueButton").GetComponent<Button>());
             Assert.True(Host.RunUntil(() => UIController.Instance.levelPopover.IsShowed, 120));
         }
         LevelPopoverMap popover = (LevelPopoverMap)UIController.Instance.levelPopover;

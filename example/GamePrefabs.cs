@@ -18,8 +18,10 @@ public static class GamePrefabs
             t.sunBlastTutorialTarget.localPosition = new Vector3(0f, 8f, 0f);
             GameScene.Wire(GameScene.Add<TutoSunBlastHandMovement>("Hand", t.transform), "moveCurve alphaCurve tutorialParent destination hand cursor");
         });
+        // The 3D touch guide shows its popover once the level is in.
+        Resources.RegisterPrefab("OnDemand/Game/Tutorial/Touch3D", () => GameScene.Add<Touch3DTutorial>("Touch3D").gameObject);
         // The guides that only show and play their animation; the blizzard's shows its eleventh part at its second step.
-        foreach (string guide in "Colored Torch Heart Holes Blizzard Paint PullSnowgies GrowingBall Snowgies".Split(' '))
+        foreach (string guide in "Colored Torch Heart Holes Blizzard Paint PullSnowgies GrowingBall Snowgies Spiral Fireball DoubleBall ScoreMultiplier Shockwave".Split(' '))
         {
             string name = guide;
             Resources.RegisterPrefab("OnDemand/Game/Tutorial/" + name, () =>
@@ -36,6 +38,7 @@ public static class GamePrefabs
         Resources.RegisterPrefab("OnDemand/Game/Snowgies", Snowgies);
         Resources.RegisterPrefab("LevelPopoverLandscape", LevelPopover);
         Resources.RegisterPrefab("SettingsPopoverLandscape", Settings);
+        Resources.RegisterPrefab("Touch3DPopover", () => Popover<Touch3DPopover>("Touch3DPopover").gameObject);
         foreach (Character c in Enum.GetValues(typeof(Character)))
         {
             Character ch = c;

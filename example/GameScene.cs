@@ -154,6 +154,12 @@ public static class GameScene
         ltm.pullSnowgiesTutorial = "PullSnowgies";
         ltm.growingBallTutorial = "GrowingBall";
         ltm.snowgiesTutorial = "Snowgies";
+        ltm.spiralTutorial = "Spiral";
+        ltm.touch3DTutorial = "Touch3D";
+        ltm.fireBallTutorial = "Fireball";
+        ltm.doubleBallTutorial = "DoubleBall";
+        ltm.scoreMultiplierTutorial = "ScoreMultiplier";
+        ltm.shockwaveTutorial = "Shockwave";
         foreach (string fake in new[] { "fakeSuperAimButton", "fakeBoostersPackButton", "fakeFireballButton", "fakeSunBlastButton" })
         {
             GameObject button = (GameObject)Wire(ltm, fake, gc.uIController.gameCanvas.transform);

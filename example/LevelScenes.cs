@@ -9,19 +9,23 @@ public static class LevelScenes
 {
     public static void Register()
     {
-        Reg("Level_Intro", Colored);
-        Reg("Level_B0_1", Colored);
-        Reg("Level_B5_1", Colored);
-        Reg("Level_B0_2", r => Torches(r, -5f, 0f, 5f));
-        Reg("Level_B0_3", r =>
+        Action<Transform> torches = r => Torches(r, -5f, 0f, 5f);
+        Action<Transform> coloredAndTorches = r =>
         {
             Torches(r, -5f, 5f);
             Tile<MortalObject>(r, -2f, 10.5f, true);
             Tile<MortalObject>(r, 2f, 10.5f, true);
-        });
+        };
+        Action<Transform> crystals = r => Row<TrollCrystal>(r, true, 8.5f, -5f, 0f, 5f).ForEach(c => c.gameObject.AddComponent<Animator>());
+        Action<Transform> trolls = r => Row<Troll>(r, true, 8.5f, -5f, 5f);
+        Reg("Level_Intro", Colored);
+        Reg("Level_B0_1", Colored);
+        Reg("Level_B5_1", Colored);
+        Reg("Level_B0_2", torches);
+        Reg("Level_B0_3", coloredAndTorches);
         Reg("Level_B0_4", Drop);
-        Reg("Level_B0_5", r => Row<TrollCrystal>(r, true, 8.5f, -5f, 0f, 5f).ForEach(c => c.gameObject.AddComponent<Animator>()));
-        Reg("Level_B0_6", r => Row<Troll>(r, true, 8.5f, -5f, 5f));
+        Reg("Level_B0_5", crystals);
+        Reg("Level_B0_6", trolls);
         Reg("Level_B0_7", r =>
         {
             List<BuildingObject> parts = Row<BuildingObject>(r, true, 7.5f, -6f, 0f, 6f);
@@ -40,6 +44,17 @@ public static class LevelScenes
             Row<MortalObject>(r, false, 10.5f, -6f, -3f, 0f, 3f, 6f);
             Row<MortalObject>(r, false, 7.5f, -4.5f, -1.5f, 1.5f, 4.5f);
         });
+        // The main branch past level 12 reuses the layouts of the modes its levels take.
+        Reg("Level_B0_13", Colored);
+        Reg("Level_B0_14", Drop);
+        Reg("Level_B0_15", coloredAndTorches);
+        Reg("Level_B0_16", Freezing);
+        Reg("Level_B0_17", Colored);
+        Reg("Level_B0_18", trolls);
+        Reg("Level_B0_19", crystals);
+        Reg("Level_B0_20", torches);
+        Reg("Level_B0_21", coloredAndTorches);
+        Reg("Level_B0_22", coloredAndTorches);
     }
 
     static void Reg(string name, Action<Transform> fill)

@@ -17,7 +17,7 @@ public static class MapScene
         GameScene.Wire(scroll, "content");
         MapDragLinear drag = rig.AddComponent<MapDragLinear>();
         drag.minPos = -20f;
-        drag.maxPos = 100f;
+        drag.maxPos = 180f;
         drag.scrollRect = scroll;
 
         GameScene.Wire(map, "OakenLowPoly");
@@ -29,14 +29,14 @@ public static class MapScene
         map.congratulationsParticlePrefab = Engine.Prefab(() => GameScene.Add<TravelParticle>("CongratulationsParticle").gameObject);
         map.congratulationsParticleDestination = GameScene.Go("CongratulationsDestination", rig.transform, 0f, 5f).transform;
         GameObject button = Engine.Prefab(LevelButtonPrefab);
-        for (int n = 1; n <= 14; n++)
+        for (int n = 1; n <= 24; n++)
         {
-            // Branch 0 holds levels 1 to 13 (13 is "coming soon"); the last node is branch 5's first level.
+            // Branch 0 holds levels 1 to 23 (23 is "coming soon"); the last node is branch 5's first level.
             LevelNode node = GameScene.Add<LevelNode>("Node" + n, map.transform);
-            node.transform.position = new Vector3(n < 14 ? 0f : 8f, 0f, 50f + LevelNode.SEPARATION * (n < 14 ? n : 5));
+            node.transform.position = new Vector3(n < 24 ? 0f : 8f, 0f, 50f + LevelNode.SEPARATION * (n < 24 ? n : 5));
             node.buttonPrefab = button;
-            node.number = n < 14 ? n : 1;
-            node.branch = n < 14 ? 0 : 5;
+            node.number = n < 24 ? n : 1;
+            node.branch = n < 24 ? 0 : 5;
         }
         GameScene.Add<PedestalsManager>("PedestalsManager").roadblockPedestalPrefab = Engine.Prefab(RoadblockPedestalPrefab);
 

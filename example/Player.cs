@@ -228,15 +228,44 @@ public static class Player
     // The steps of the level's guide that the player has followed since the level's start.
     public static int guideSteps;
 
-    // The guide shows a step that waits for the player.
+    // The step of the guide that waits for the player: its tip, else the 3D touch popover or the spiral's aim it
+    // shows; null when none shows.
+    static string GuideStep
+    {
+        get
+        {
+            if (Guide == null)
+            {
+                return null;
+            }
+            if (Guide.tutorialUi.activeSelf && Guide.tutorialInfoText.text != "")
+            {
+                return Guide.tutorialInfoText.text;
+            }
+            Touch3DPopover touch = Object.FindObjectOfType<Touch3DPopover>();
+            if (touch != null && touch.IsShowed)
+            {
+                return "3D touch";
+            }
+            GameObject spiral = GameObject.Find(Guide.spiralTutorial + "(Clone)");
+            return spiral != null && spiral.activeInHierarchy ? "spiral aim" : null;
+        }
+    }
+
     static bool GuideShows
     {
-        get { return Guide != null && Guide.tutorialUi.activeSelf && Guide.tutorialInfoText.text != ""; }
+        get { return GuideStep != null; }
+    }
+
+    static bool Says(string text, string key)
+    {
+        return text == Localization.Instance.Get(key);
     }
 
     // Does what the level's guide asks while it shows, as a player follows it: the swipe that teaches aiming,
-    // the super aim button it points at with the tap and the shot it lines up, else a tap; it returns when
-    // the guide hands the cannon back or waits for a shot. On the level's start it first waits for the guide.
+    // the aim the spiral guide shows and its shot, the power-up button it points at (with the super aim's tap
+    // and shot, the sun blast's drop on the board and tap on its bomb), else a tap; it returns when the guide
+    // hands the cannon back or waits for a shot. On the level's start it first waits for the guide.
     public static void FollowGuide(bool start = false)
     {
         if (start)
@@ -252,8 +281,8 @@ public static class Player
         int followed = 0;
         for (; followed < 10 && GuideShows; followed++)
         {
-            string text = guide.tutorialInfoText.text;
-            bool waitsForShot = text == Localization.Instance.Get("intro0_step2");
+            string text = GuideStep;
+            bool waitsForShot = Says(text, "intro0_step2");
             if (start || !waitsForShot)
             {
                 guideSteps++;
@@ -263,13 +292,40 @@ public static class Player
             {
                 return;
             }
-            if (text == Localization.Instance.Get("intro0_step1"))
+            PowerUpsButtonsManager buttons = guide.powerUpsButtonsManager;
+            if (Says(text, "intro0_step1"))
             {
                 Swipe(12);
             }
+            else if (text == "spiral aim")
+            {
+                TurnTo(143.7f);
+                Engine.RunSeconds(0.5f);
+                Shoot();
+            }
+            else if (guide.fakeBoostersPackButton.activeSelf)
+            {
+                Host.Click(buttons.boostersPackButton.button);
+            }
+            else if (guide.fakeFireballButton.activeSelf)
+            {
+                Host.Click(buttons.fireballButton.button);
+            }
+            else if (Says(text, "sunblast_1"))
+            {
+                Host.Click(buttons.sunBlastButton.button);
+            }
+            else if (Says(text, "sunblast_3"))
+            {
+                // A tap on the bomb, as the engine sends it to the bomb's collider.
+                GameObject bomb = GameObject.FindWithTag("Bomb");
+                bomb.SendMessage("OnMouseDown");
+                Engine.RunFrame();
+                bomb.SendMessage("OnMouseUpAsButton");
+            }
             else if (guide.fakeSuperAimButton.activeSelf)
             {
-                Host.Click(guide.powerUpsButtonsManager.superAimButton.button);
+                Host.Click(buttons.superAimButton.button);
                 Host.RunUntil(() => GuideShows, 300);
                 Engine.RunSeconds(1f);
                 Shoot();
@@ -281,7 +337,7 @@ public static class Player
                 Engine.RunSeconds(0.5f);
                 Shoot();
             }
-            Host.RunUntil(() => !GuideShows || guide.tutorialInfoText.text != text, 300);
+            Host.RunUntil(() => GuideStep != text, 300);
         }
         // The guide hands the controls back a moment after its last step.
         if (followed > 0)

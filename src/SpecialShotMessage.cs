@@ -36,10 +36,10 @@ public class SpecialShotMessage : MonoBehaviour
         transform.localScale = config.vectorAllOne * config.scaleFactor;
         yield return new WaitForSeconds(config.timeInCenter);
 
-        // The ball is claimed only now, so the cannon stays locked just while the banner flies
-        // onto it.
-        Ball ball = tileToBooster.FindBoosterCandidate();
-        Vector3 target = ball != null ? new Vector3(ball.transform.position.x, ball.transform.position.y, center.z) : center;
+        // The banner flies onto the next plain ball, which is claimed only when it lands, so that
+        // two banners in flight together load two balls.
+        GameObject next = tileToBooster.cannon.pool.GetBalls().Find(b => b != null && b.GetComponent<Ball>().type == BallType.NORMAL);
+        Vector3 target = next != null ? new Vector3(next.transform.position.x, next.transform.position.y, center.z) : center;
         for (float t = 0f; t < 1f; t += Time.deltaTime * config.effectSpeed)
         {
             transform.position = Vector3.Lerp(center, target, Evaluate(config.closeMoveCurve, t));
@@ -47,6 +47,7 @@ public class SpecialShotMessage : MonoBehaviour
             yield return null;
         }
 
+        Ball ball = tileToBooster.FindBoosterCandidate();
         if (ball != null)
         {
             tileToBooster.ReplaceBall(ball, Cannon.GetBallType(booster));

@@ -8,9 +8,9 @@ using Object = UnityEngine.Object;
 public static class BoosterRun
 {
     // A level of the main branch, played from the map until the cannon holds its balls.
-    public static GameController Enter(int number, params (string, Tutorials)[] tutorials)
+    public static GameController Enter(int number)
     {
-        MapRun.Boot(MapRun.Install(tutorials, MapRun.Won(number)));
+        MapRun.Boot(MapRun.Install(MapRun.Won(number)));
         MapRun.PlayCover();
         MapRun.Tap(number).PlayButtonClicked(false);
         Assert.True(Host.RunUntil(() => GameController.instance != null, 600));
@@ -261,8 +261,8 @@ public class BoosterTests
     [Fact]
     public void AWallToWallShotEarnsItsPointsAndAFireballInTheCannon()
     {
-        // The fireball is taught before this level, so it is unlocked.
-        GameController gc = Enter(1, ("Level_Intro", Tutorials.FIRE_BALL));
+        // The fireball is taught on level 15, so it is unlocked once that level is passed.
+        GameController gc = Enter(17);
         int announced;
         List<int> gains = WallToWall(gc, out announced);
         Assert.True(announced > 0);
@@ -271,6 +271,42 @@ public class BoosterTests
         Ball first = gc.cannon.pool.GetFirstBall();
         Assert.IsType<BoosterBall>(first);
         Assert.Equal(BallType.FIRE, first.type);
+        Assert.False(gc.cannon.locked);
+        Assert.Empty(Engine.exceptions);
+    }
+
+    static List<BallType> Types(GameController gc)
+    {
+        return gc.cannon.pool.GetBalls().ConvertAll(b => b.GetComponent<Ball>().type);
+    }
+
+    // A ball in play, held still so that only the hits given to it count.
+    static Ball HeldBall()
+    {
+        Player.TurnTo(5f);
+        Player.Shoot();
+        Assert.True(Host.RunUntil(() => InPlay().Count > 0, 30));
+        Messenger.Broadcast("PausePhysics", true);
+        return InPlay()[0];
+    }
+
+    [Fact]
+    public void OnceTheirLevelsArePassedTheCeilingShotPaysADoubleBallAndTheScoreShotAScoreBall()
+    {
+        // The double ball is taught on level 13 and the score ball on 14.
+        GameController gc = Enter(17);
+        Ball ball = HeldBall();
+        CollisionableObject ceiling = GameObject.Find("Ceiling").GetComponent<CollisionableObject>();
+        ceiling.Hit(ball, Vector2.zero, Vector2.zero);
+        ceiling.Hit(ball, Vector2.zero, Vector2.zero);
+        for (int i = 0; i < 20; i++)
+        {
+            GameScene.Go("Tile" + i, Board(), -7f + i * 0.7f, 14f, "CollisionableObject").AddComponent<UnbreakableObject>().Hit(ball, Vector2.zero, Vector2.zero);
+        }
+        Messenger.Broadcast("PausePhysics", false);
+        // Both are loaded into the cannon, one after the other.
+        Assert.True(Host.RunUntil(() => Types(gc).Contains(BallType.DOUBLE_BALL) && Types(gc).Contains(BallType.SCORE_MULTIPLIER), 900));
+        Assert.Equal(2, gc.earnedBoosters);
         Assert.False(gc.cannon.locked);
         Assert.Empty(Engine.exceptions);
     }
@@ -300,12 +336,7 @@ public class BoosterTests
         Messenger.AddListener("ScoreMultiplier", hits);
         Messenger.AddListener("ColorDash", colors);
         Messenger.AddListener("LongShot", gap);
-        // A ball in play, held still so that only the hits given here count.
-        Player.TurnTo(5f);
-        Player.Shoot();
-        Assert.True(Host.RunUntil(() => InPlay().Count > 0, 30));
-        Ball ball = InPlay()[0];
-        Messenger.Broadcast("PausePhysics", true);
+        Ball ball = HeldBall();
         CollisionableObject ceiling = GameObject.Find("Ceiling").GetComponent<CollisionableObject>();
         ceiling.Hit(ball, Vector2.zero, Vector2.zero);
         Assert.Empty(shots);

@@ -51,7 +51,7 @@ public class DebugToolsTests
         Run.Map(dir);
         FrozenUser user = SaveManager.Instance.User;
         Assert.Equal(9999, user.Coins);
-        Assert.Equal(12, user.MaxLevel);
+        Assert.Equal(22, user.MaxLevel);
         Assert.Equal(3, user.GetStars(new Level.LevelIndex(0, 5).CodifiedIndex));
         Assert.Equal(3000, user.GetScore(new Level.LevelIndex(0, 5).CodifiedIndex));
         Assert.Equal(3, Stars(5));

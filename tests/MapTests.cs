@@ -12,27 +12,8 @@ public static class MapRun
     // A data folder whose save holds these scores (branch, one-based number, score), as the game saves a win.
     public static string Install(params (int branch, int number, int score)[] scores)
     {
-        return Install(new (string, Tutorials)[0], scores);
-    }
-
-    // The same with levels served by a config update that names a tutorial on some of them.
-    public static string Install((string level, Tutorials tutorial)[] tutorials, params (int branch, int number, int score)[] scores)
-    {
         string dir = Directory.CreateTempSubdirectory("map").FullName;
         Host.Setup(dir);
-        // The player's test group, drawn at an earlier launch: the levels file below is written for it.
-        PlayerPrefs.SetInt("ActualSegment", 3);
-        Dictionary<string, object> levels = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "LevelsData.json")));
-        foreach (var t in tutorials)
-        {
-            ((Dictionary<string, object>)levels[t.level])["tutorial"] = (long)t.tutorial;
-        }
-        string json = MiniJSON.Json.Serialize(levels);
-        using (BinaryWriter writer = new BinaryWriter(File.Create(dir + "/LevelsDataUpdated_" + BuildVersion.Version + ".dat_" + AppConfig.Instance.SegmentChosen)))
-        {
-            writer.Write(json);
-        }
-        PlayerPrefs.SetString("levelsHash", Encrypter.CalculateMD5Hash(json));
         PlayerPrefs.SetInt("LevelZeroCompleted", 1);
         // The special offer was shown lately, so none opens over the map.
         PlayerPrefs.SetString("TimeWithoutSpecialOffers", "9999-12-31");
@@ -189,12 +170,12 @@ public class MapTests
     [Fact]
     public void ATapOnALevelShowsItsGoalStarsAndPowerUpsAndPlayLoadsTheGameWithTheChosenOne()
     {
-        // The first level's tutorial unlocks the fireball that levels start with.
-        MapRun.Boot(MapRun.Install(new[] { ("Level_B0_1", Tutorials.FIRE_BALL_POWERUP) }, (0, 1, 3000), (0, 2, 600)));
+        // The fire and double balls that levels start with are unlocked by the guides of levels 18 and 13.
+        MapRun.Boot(MapRun.Install(MapRun.Won(20)));
         MapRun.PlayCover();
-        LevelPopoverMap popover = MapRun.Tap(2);
+        LevelPopoverMap popover = MapRun.Tap(20);
         Assert.True(popover.IsShowed && Overlay.Instance.IsShowed);
-        Assert.Equal("Level 2", popover.levelName.text);
+        Assert.Equal("Level 20", popover.levelName.text);
         Assert.Equal(Localization.Instance.Get("extingish_torches"), popover.objetiveMessage.text);
         Assert.Equal("torch", popover.goalImage.sprite.name);
         Assert.True(popover.star1.activeSelf && !popover.star2.activeSelf);
@@ -203,18 +184,17 @@ public class MapTests
         {
             elements[e.powerUpType] = e;
         }
-        Assert.True(elements[PowerUpType.SNOWGIES].lockedMark.activeSelf);
-        PreLevelPowerUpElement fireball = elements[PowerUpType.FIREBALL_PRE_LEVEL];
-        Assert.False(fireball.lockedMark.activeSelf);
-        Host.Click(elements[PowerUpType.SNOWGIES].GetComponent<Button>());
+        PreLevelPowerUpElement fireball = elements[PowerUpType.FIREBALL_PRE_LEVEL], doubleBall = elements[PowerUpType.DOUBLE_BALL_PRE_LEVEL];
+        Assert.False(fireball.lockedMark.activeSelf || doubleBall.lockedMark.activeSelf);
         Host.Click(fireball.GetComponent<Button>());
-        Assert.True(fireball.selectedMark.activeSelf && !elements[PowerUpType.SNOWGIES].selectedMark.activeSelf);
+        Host.Click(doubleBall.GetComponent<Button>());
+        Assert.True(fireball.selectedMark.activeSelf && doubleBall.selectedMark.activeSelf && !elements[PowerUpType.SNOWGIES].selectedMark.activeSelf);
 
         popover.PlayButtonClicked(false);
         Assert.True(Host.RunUntil(() => GameController.instance != null, 600));
         Assert.Equal("GameLandscape", SceneManager.GetActiveScene().name);
-        Assert.Equal("Level_B0_2", Level.Instance.SelectedLevel.name);
-        Assert.Equal(new[] { PowerUpType.FIREBALL_PRE_LEVEL }, GameController.startingPowerUps);
+        Assert.Equal("Level_B0_20", Level.Instance.SelectedLevel.name);
+        Assert.Equal(new[] { PowerUpType.FIREBALL_PRE_LEVEL, PowerUpType.DOUBLE_BALL_PRE_LEVEL }, GameController.startingPowerUps);
     }
 
     [Fact]

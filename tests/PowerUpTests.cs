@@ -236,7 +236,7 @@ public class PowerUpTests
     public void PreLevelPowerUpsChosenOnTheMapReachTheCannonAndAreTakenFromTheCounts()
     {
         // The shipped levels teach the snowgies on the seventh and the growing ball on the twelfth; the fire and
-        // double balls are taught on none of them.
+        // double balls are taught later.
         MapRun.Boot(MapRun.Install(MapRun.Won(12)));
         MapRun.PlayCover();
         LevelPopoverMap popover = MapRun.Tap(12);

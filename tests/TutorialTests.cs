@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -17,14 +18,20 @@ public class TutorialTests
     {
         Run.Install();
         Level levels = Level.Instance;
-        Tutorials[] main = { Tutorials.COLORED, Tutorials.TORCH, Tutorials.SUPER_AIM, Tutorials.HEART, Tutorials.NONE, Tutorials.NONE, Tutorials.SNOWGIES,
-            Tutorials.BLIZZARD, Tutorials.HOLES, Tutorials.PULL_SNOWGIES, Tutorials.PAINT, Tutorials.GROWING_BALL };
+        Tutorials[] main = { Tutorials.COLORED, Tutorials.TORCH, Tutorials.SUPER_AIM, Tutorials.HEART, Tutorials.SPIRAL, Tutorials.TOUCH3D, Tutorials.SNOWGIES,
+            Tutorials.BLIZZARD, Tutorials.HOLES, Tutorials.PULL_SNOWGIES, Tutorials.PAINT, Tutorials.GROWING_BALL, Tutorials.DOUBLE_BALL, Tutorials.SCORE_MULTIPLIER,
+            Tutorials.FIRE_BALL, Tutorials.SHOCK_WAVE, Tutorials.NONE, Tutorials.FIRE_BALL_POWERUP, Tutorials.NONE, Tutorials.NONE, Tutorials.BOOSTERS_PACK, Tutorials.SUN_BLAST };
         Assert.Equal(Tutorials.INTRO, levels.GetTutorialByLevel(new Level.LevelIndex(0, -2).CodifiedIndex));
-        Assert.Equal(main, Array.ConvertAll(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 }, n => levels.GetTutorialByLevel(levels.GetLevel(n).codifiedIndex)));
+        Assert.Equal(main, Array.ConvertAll(Enumerable.Range(1, 22).ToArray(), n => levels.GetTutorialByLevel(levels.GetLevel(n).codifiedIndex)));
         Assert.Equal(Tutorials.NONE, levels.GetTutorialByLevel(levels.GetLevel(1, 5).codifiedIndex));
         Assert.True(levels.IsPowerUpUnlocked(PowerUpType.SUPER_AIM, levels.GetLevel(3).codifiedIndex) && !levels.IsPowerUpUnlocked(PowerUpType.SUPER_AIM, levels.GetLevel(2).codifiedIndex));
         Assert.True(levels.IsPowerUpUnlocked(PowerUpType.SNOWGIES, levels.GetLevel(7).codifiedIndex) && !levels.IsPowerUpUnlocked(PowerUpType.SNOWGIES, levels.GetLevel(6).codifiedIndex));
         Assert.True(levels.IsBoosterUnlocked(Booster.growingBall, 12) && !levels.IsBoosterUnlocked(Booster.growingBall, 11));
+        // The power-ups that the later guides unlock, each from its own level on.
+        foreach ((PowerUpType powerUp, int level) in new[] { (PowerUpType.DOUBLE_BALL_PRE_LEVEL, 13), (PowerUpType.FIREBALL_PRE_LEVEL, 18), (PowerUpType.FIREBALL, 18), (PowerUpType.BOOSTERS_PACK, 21), (PowerUpType.SUN_BLAST, 22) })
+        {
+            Assert.True(levels.IsPowerUpUnlocked(powerUp, levels.GetLevel(level).codifiedIndex) && !levels.IsPowerUpUnlocked(powerUp, levels.GetLevel(level - 1).codifiedIndex));
+        }
     }
 
     [Fact]
@@ -228,11 +235,10 @@ public class TutorialTests
         Assert.Empty(Engine.exceptions);
     }
 
-    // A level with its tutorial (the shipped one, or one that served data names), played from the map until its
-    // board is shown.
-    static LandscapeTutorialsManager Play(int number, params (string, Tutorials)[] served)
+    // A level with its shipped tutorial, played from the map until its board is shown.
+    static LandscapeTutorialsManager Play(int number)
     {
-        MapRun.Boot(MapRun.Install(served, MapRun.Won(number - 1)));
+        MapRun.Boot(MapRun.Install(MapRun.Won(number - 1)));
         MapRun.PlayCover();
         // A level that unlocks a power-up is first announced, then opened.
         Engine.RunSeconds(3f);
@@ -271,9 +277,32 @@ public class TutorialTests
     }
 
     [Fact]
+    public void TheSpiralTouchBoosterAndFireballPowerUpGuidesShowOnTheirShippedLevelsAndHandTheCannonBack()
+    {
+        foreach (int number in new[] { 5, 6, 13, 14, 15, 16, 18 })
+        {
+            // A player who has seen the map's branches tutorial plays the level again.
+            string dir = MapRun.Install(MapRun.Won(number));
+            SaveManager.Instance.User.SetIntProgressPref("BranchesTutorial", 1);
+            SaveManager.Instance.SaveUser();
+            MapRun.Boot(dir);
+            MapRun.PlayCover();
+            MapRun.Tap(number).PlayButtonClicked(false);
+            Assert.True(Host.RunUntil(() => GameController.instance != null, 600));
+            // The level's guide shows and is followed as a player does.
+            GameController gc = Run.Ready();
+            int balls = gc.cannon.RemainingBalls();
+            Player.TurnTo(10f);
+            Player.Shoot();
+            Assert.True(Host.RunUntil(() => gc.cannon.RemainingBalls() == balls - 1, 60));
+            Assert.Empty(Engine.exceptions);
+        }
+    }
+
+    [Fact]
     public void TheBoostersPackTutorialHoldsTheCannonUntilItsButtonIsPressed()
     {
-        LandscapeTutorialsManager guide = Play(3, ("Level_B0_3", Tutorials.BOOSTERS_PACK));
+        LandscapeTutorialsManager guide = Play(21);
         PowerUpsButtonsManager buttons = guide.powerUpsButtonsManager;
         Cannon cannon = GameController.instance.cannon;
         Assert.True(Tip(guide, "airdrop_1"));
@@ -318,7 +347,7 @@ public class TutorialTests
     [Fact]
     public void TheSunBlastTutorialHasTheBombDroppedOnTheBoardAndBlownUp()
     {
-        LandscapeTutorialsManager guide = Play(3, ("Level_B0_3", Tutorials.SUN_BLAST));
+        LandscapeTutorialsManager guide = Play(22);
         Assert.True(Tip(guide, "sunblast_1"));
         Ready();
         Host.Click(guide.powerUpsButtonsManager.sunBlastButton.button);

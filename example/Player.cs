@@ -234,20 +234,21 @@ public static class Player
     {
         get
         {
-            if (Guide == null)
+            LandscapeTutorialsManager guide = Guide;
+            if (guide == null)
             {
                 return null;
             }
-            if (Guide.tutorialUi.activeSelf && Guide.tutorialInfoText.text != "")
+            if (guide.tutorialUi.activeSelf && guide.tutorialInfoText.text != "")
             {
-                return Guide.tutorialInfoText.text;
+                return guide.tutorialInfoText.text;
             }
             Touch3DPopover touch = Object.FindObjectOfType<Touch3DPopover>();
             if (touch != null && touch.IsShowed)
             {
                 return "3D touch";
             }
-            GameObject spiral = GameObject.Find(Guide.spiralTutorial + "(Clone)");
+            GameObject spiral = GameObject.Find(guide.spiralTutorial + "(Clone)");
             return spiral != null && spiral.activeInHierarchy ? "spiral aim" : null;
         }
     }

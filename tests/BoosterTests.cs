@@ -10,7 +10,13 @@ public static class BoosterRun
     // A level of the main branch, played from the map until the cannon holds its balls.
     public static GameController Enter(int number)
     {
-        MapRun.Boot(MapRun.Install(MapRun.Won(number)));
+        return Enter(MapRun.Install(MapRun.Won(number)), number);
+    }
+
+    // The same from the install in dir.
+    public static GameController Enter(string dir, int number)
+    {
+        MapRun.Boot(dir);
         MapRun.PlayCover();
         MapRun.Tap(number).PlayButtonClicked(false);
         Assert.True(Host.RunUntil(() => GameController.instance != null, 600));

@@ -285,12 +285,8 @@ public class TutorialTests
             string dir = MapRun.Install(MapRun.Won(number));
             SaveManager.Instance.User.SetIntProgressPref("BranchesTutorial", 1);
             SaveManager.Instance.SaveUser();
-            MapRun.Boot(dir);
-            MapRun.PlayCover();
-            MapRun.Tap(number).PlayButtonClicked(false);
-            Assert.True(Host.RunUntil(() => GameController.instance != null, 600));
             // The level's guide shows and is followed as a player does.
-            GameController gc = Run.Ready();
+            GameController gc = BoosterRun.Enter(dir, number);
             int balls = gc.cannon.RemainingBalls();
             Player.TurnTo(10f);
             Player.Shoot();

@@ -54,7 +54,12 @@ public static class LevelScenes
         Reg("Level_B0_19", crystals);
         Reg("Level_B0_20", torches);
         Reg("Level_B0_21", coloredAndTorches);
-        Reg("Level_B0_22", coloredAndTorches);
+        // The sun blast guide drops its bomb at (0, 8), onto a plain tile.
+        Reg("Level_B0_22", r =>
+        {
+            coloredAndTorches(r);
+            Tile<MortalObject>(r, 0f, 8f);
+        });
     }
 
     static void Reg(string name, Action<Transform> fill)

@@ -367,6 +367,12 @@ public static class Player
         Host.RunUntil(() => Gc.cannon.RemainingBalls() > 0 && Gc.cannon.pool.GetFirstBall() != null, 300);
         Engine.RunFrames(90);
         FollowGuide(true);
+        return PlayOn(maxShots, aim);
+    }
+
+    // Plays on from where the level stands until it ends, as PlayLevel does.
+    public static string PlayOn(int maxShots = 10, bool aim = true)
+    {
         for (shots = 0; shots < maxShots && !Ended && Gc.cannon.RemainingBalls() > 0; shots++)
         {
             FollowGuide();

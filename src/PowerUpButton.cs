@@ -97,7 +97,7 @@ public class PowerUpButton : MonoBehaviour
 
     /// <summary>
     /// Counts one use of the active power-up: a free use is given back, otherwise one is spent
-    /// from the stock and the user saved.
+    /// from the stock and the user saved. The use then ends through Deactivate.
     /// </summary>
     protected void OnPowerUpUsed(PowerUpType powerUp)
     {
@@ -120,9 +120,7 @@ public class PowerUpButton : MonoBehaviour
         }
         Singleton<AnalyticsManager>.Instance.GameAction(GameController.playWithSnowgies ? "snowgies" : "no_snowgies", "use_powerup", powerUp.ToString(),
             GameController.instance.gameMode.GetRemainingGoals().ToString(), Level.Instance.SelectedLevel.AnalyticsCodifiedIndex(), string.Empty);
-        active = false;
-        oneButtonActiveAtThisTime = false;
-        Refresh();
+        Deactivate();
     }
 
     /// <summary>

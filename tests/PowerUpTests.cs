@@ -36,9 +36,9 @@ public class PowerUpTests
     }
 
     [Fact]
-    public void SunBlastDraggedOverTilesAndTappedBreaksThemAndUsesOne()
+    public void SunBlastDraggedOverTilesAndTappedBreaksThemUsesOneAndHandsTheCannonBack()
     {
-        Enter(1);
+        GameController gc = Enter(MapRun.Install(MapRun.Won(16)), 17);
         List<MortalObject> near = Tiles(m => m.transform.position.y == 10.5f && m.transform.position.x < -2f);
         List<MortalObject> far = Tiles(m => m.transform.position.x > 2f);
         Host.Click(Buttons.sunBlastButton.button);
@@ -60,6 +60,10 @@ public class PowerUpTests
         Assert.All(near, m => Assert.False(m.IsAlive));
         Assert.All(far, m => Assert.True(m.IsAlive));
         Assert.Equal(2, Count(PowerUpType.SUN_BLAST));
+        int balls = gc.cannon.RemainingBalls();
+        Player.Shoot();
+        Engine.RunFrames(5);
+        Assert.Equal(balls - 1, gc.cannon.RemainingBalls());
     }
 
     [Fact]

@@ -344,6 +344,7 @@ public class TutorialTests
     public void TheSunBlastTutorialHasTheBombDroppedOnTheBoardAndBlownUp()
     {
         LandscapeTutorialsManager guide = Play(22);
+        List<MortalObject> tiles = new List<MortalObject>(UnityEngine.Object.FindObjectsOfType<MortalObject>());
         Assert.True(Tip(guide, "sunblast_1"));
         Ready();
         Host.Click(guide.powerUpsButtonsManager.sunBlastButton.button);
@@ -358,8 +359,15 @@ public class TutorialTests
         bomb.SendMessage("OnMouseUpAsButton");
         Assert.True(Tip(guide, "sunblast_4"));
         Assert.True(bomb == null && guide.continueButton.activeSelf);
+        Assert.True(Host.RunUntil(() => tiles.Exists(m => !m.IsAlive), 120));
         ShootAfter(0.5f);
         Assert.False(guide.tutorialUi.activeSelf);
+        // The level plays on: the next tap shoots, and the level comes to its result.
+        int balls = GameController.instance.cannon.RemainingBalls();
+        ShootAfter(0.5f);
+        Engine.RunFrames(5);
+        Assert.Equal(balls - 1, GameController.instance.cannon.RemainingBalls());
+        Assert.Matches("^(won|lost) ", Player.PlayOn(20));
         Assert.Empty(Engine.exceptions);
     }
 }

@@ -56,10 +56,7 @@ public class FacebookTests
     [Fact]
     public void SignedOutTheCoverHidesTheLoginButtonAndNoFriendsShowAndSignedInTheFriendsAndTheLevelsLeaderboardShow()
     {
-        string dir = Run.Install();
-        SaveManager.Instance.Init();
-        SaveManager.Instance.User.SetScore(new Level.LevelIndex(0, 0).CodifiedIndex, 600);
-        SaveManager.Instance.SaveUser();
+        string dir = MapRun.Install(MapRun.Won(1));
         Host.Setup(dir);
         Host.Boot();
         Assert.True(Host.RunUntil(() => MapController.instance != null && Object.FindObjectOfType<CoverCameraAnimation>() != null, 900));

@@ -171,10 +171,7 @@ public class SettingsTests
     [Fact]
     public void InGameTheSettingsShowTheLevelRetryReloadsItAndGivingUpAfterAShotAsksAndGoesToTheMap()
     {
-        string dir = Run.Install();
-        SaveManager.Instance.Init();
-        SaveManager.Instance.User.SetScore(new Level.LevelIndex(0, 0).CodifiedIndex, 600);
-        SaveManager.Instance.SaveUser();
+        string dir = MapRun.Install(MapRun.Won(1));
         Run.Map(dir);
         GameController game = Run.Play(2);
         GameUIController ui = (GameUIController)UIController.Instance;

@@ -5,11 +5,14 @@ public class AnimatedAlpha : MonoBehaviour {
 
 	private UnityEngine.UI.Image _myImage;
 
+	private float _targetAlpha;
+
 	public float animationTime;
 
 	// Use this for initialization
 	void Awake () {
 		_myImage = GetComponent<UnityEngine.UI.Image>();
+		_targetAlpha = _myImage.color.a;
 	}
 	
 	void OnEnable()
@@ -30,6 +33,7 @@ public class AnimatedAlpha : MonoBehaviour {
 			animationTime = -animationTime;
 		}
 		Color originalColor = _myImage.color;
+		originalColor.a = _targetAlpha;
 		Color tempColor = originalColor;
 		tempColor.a = 0;
 		while(accum <= animationTime)

@@ -394,7 +394,7 @@ public class Ball : MonoBehaviour
 
         // Remembered so a following contact with an adjacent curve segment is treated as sliding.
         // Move clears it after 5 real-time-scaled steps without a curved hit.
-        previousCurvedObject = objectHit.Curve != null ? objectHit : null;
+        previousCurvedObject = objectHit != null && objectHit.Curve != null ? objectHit : null;
     }
 
     protected virtual void OnBounce(CollisionableObject objectHit, Vector2 collisionNormal, Vector2 incomingVelocity, Vector2 contactPoint, out bool recalculatePrediction)
@@ -498,6 +498,7 @@ public class Ball : MonoBehaviour
 			trail.GetComponent<ParticleSystemRenderer>().enabled = false;
 			trail.AddComponent<SelfDestroy>().timeToDie = 2f;
 		}
+		fixedBallType = false;
 		// Deactivated before the broadcast, so listeners already see the ball as inactive.
 		gameObject.SetActive(false);
 		Messenger.Broadcast<Ball, bool> ("BallDied", this, true);
@@ -767,8 +768,8 @@ public class Ball : MonoBehaviour
                 transform.position = positionCopy;
                 _rigidbody2D.velocity = velocityCopy;
                 _rigidbody2D.gravityScale = gravityCopy;
-                _rigidbody2D.isKinematic = false;
-                _circleCollider2D.enabled = true;
+                _rigidbody2D.isKinematic = simulated;
+                _circleCollider2D.enabled = !simulated;
             }
         }
     }
@@ -1312,9 +1313,9 @@ public class Ball : MonoBehaviour
             }
 
             step++;
-            // Re-arms trigger entry only after 5 steps with nothing in the sweep, so one trigger
-            // is not entered every frame.
-            if (step - triggerEnterStep >= 5)
+            // Re-arms trigger entry after 5 steps with nothing in the sweep, or once a new segment
+            // has restarted the step count, so one trigger is not entered every frame.
+            if (step < triggerEnterStep || step - triggerEnterStep >= 5)
             {
                 sameTrigger = false;
             }

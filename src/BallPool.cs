@@ -41,6 +41,7 @@ public class BallPool : MonoBehaviour
 		
 		UpdateBallCounter(numBalls);
 		
+		_balls = new List<GameObject>();
 		StartCoroutine(SpawnBalls(numBalls, startingPowerUps));
 	}
 
@@ -52,10 +53,6 @@ public class BallPool : MonoBehaviour
 			_startingPowerUps.AddRange(startingPowerUps);
 		}
 
-
-		// Replaces the list, so calling AddBalls while balls are still queued discards references
-		// to the existing balls.
-		_balls = new List<GameObject>();
 			
 		int ballsSpawned = 0;
 		while(ballsSpawned < amount)

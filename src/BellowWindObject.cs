@@ -41,8 +41,8 @@ public class BellowWindObject : TriggerUnbreakableObject
         windParticles.startSpeed = windForce*6.5f;
         windParticles.Play();
 
-        float max = transform.localPosition.x + (windCollider.offset.x + windCollider.size.x / 2);
-        float min = transform.localPosition.x + (windCollider.offset.x - windCollider.size.x / 2);
+        float max = windCollider.offset.x + windCollider.size.x / 2;
+        float min = windCollider.offset.x - windCollider.size.x / 2;
         while (time < windAnimationTime)
         {
             time += Time.deltaTime;

@@ -170,7 +170,7 @@ public class BoostersPackPowerUpButton : PowerUpButton
 		List<Vector3> ballsPositions = new List<Vector3>();
 		int currentCandyCount = 0;
 		for (int i = 0; i < GameController.instance.cannon.pool.GetBalls().Count; i++) {
-			Ball ball = GameController.instance.cannon.pool.GetBalls () [i].GetComponent<Ball> ();
+			Ball ball = GameController.instance.cannon.pool.GetBalls () [i] != null ? GameController.instance.cannon.pool.GetBalls () [i].GetComponent<Ball> () : null;
 			if (ball != null && ball.type == BallType.NORMAL) {
 				// A null tile skips this ball but keeps currentCandyCount, so the same booster
 				// type is tried on the next plain ball. This keeps tiles[i] paired with
@@ -264,7 +264,7 @@ public class BoostersPackPowerUpButton : PowerUpButton
 		// this tile flew to. Earlier arrivals have already converted theirs.
 		List<GameObject> poolBalls = GameController.instance.cannon.pool.GetBalls();
 		for (int i = 0; i < poolBalls.Count; i++) {
-			currentBall = poolBalls[i].GetComponent<Ball>();
+			currentBall = poolBalls[i] != null ? poolBalls[i].GetComponent<Ball>() : null;
 			if (currentBall != null && currentBall.type == BallType.NORMAL) {
 
 				tileToBooster.ReplaceBall(currentBall, ballType, false);

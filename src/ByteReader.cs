@@ -115,7 +115,6 @@ public class ByteReader
                 tmpLine = tmpLine.Replace ("\\n", "\n");
                 // Since it was removed, we should consider the newline character in our counters
                 line = line + "\n" + tmpLine;
-                ++lineOffset;
             }
             else
             {
@@ -154,7 +153,7 @@ public class ByteReader
                         }
                         else if (line[i + 1] != '"')
                         {
-                            values.Add(line.Substring(lineOffset, i - lineOffset));
+                            values.Add(line.Substring(lineOffset, i - lineOffset).Replace ("\"\"", "\""));
                             wasQuoteOpen = false;
 
                             // Consumes the comma that follows a closing quote.

@@ -582,8 +582,8 @@ public class Cannon : MonoBehaviour {
 		}
 
         // Balls whose angle was not reached during the sweep are fired 0.1 s apart.
-        if (index < shotAngles.Length - 1) {
-            while (index < shotAngles.Length - 1) {
+        if (index < shotAngles.Length) {
+            while (index < shotAngles.Length) {
                 _currentFirePower = FIREPOWER;
                 ShootBall();
                 index++;

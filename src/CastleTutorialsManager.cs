@@ -70,6 +70,8 @@ public class CastleTutorialsManager : MonoBehaviour
 	{
 		Instance = null;
 		Messenger.RemoveListener<Level.LevelIndex>("LevelSelected", OnLevelSelected);
+		Messenger.RemoveListener("OpenTreasureChest", OnOpenTreasureChest);
+		Messenger.RemoveListener("TreasureChestHidden", OnTreasureChestHidden);
 	}
 
 	private void CheckShowTutorial()
@@ -251,8 +253,7 @@ public class CastleTutorialsManager : MonoBehaviour
 				tutorialPopover.Show();
 			}
 		);
-		// Unsubscribed in their own handlers. TreasureChestHidden is never removed, so a later
-		// chest would call it again.
+		// Unsubscribed in their own handlers.
 		Messenger.AddListener("OpenTreasureChest", OnOpenTreasureChest);
 		Messenger.AddListener("TreasureChestHidden", OnTreasureChestHidden);
 
@@ -272,6 +273,7 @@ public class CastleTutorialsManager : MonoBehaviour
 
 	private void OnTreasureChestHidden()
 	{
+		Messenger.RemoveListener("TreasureChestHidden", OnTreasureChestHidden);
 		MapController.instance.ShowNextLevelSummary();
 		FTUELogsManager.Instance.LogFTUE("_chest_tutorial_collect_pressed", Level.Instance.SelectedLevel);
 		anyMapTutorialActive = false;

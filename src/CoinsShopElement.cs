@@ -58,7 +58,7 @@ public class CoinsShopElement : MonoBehaviour {
 		// The three badges exclude each other: coins only, lives only, or both. With "500 free"
 		// and 2 hours, only coinsAndLives shows, with "+2" and the hour abbreviation.
 		freeCoins.gameObject.SetActive 		(!string.IsNullOrEmpty (inApp.freeCoins) && inApp.unlimitedLivesTime == 0);
-		freeCoinsText.text 			= inApp.freeCoins.Replace ("free", Singleton<Localization>.Instance.Get ("free").ToLower());
+		freeCoinsText.text 			= string.IsNullOrEmpty (inApp.freeCoins) ? "" : inApp.freeCoins.Replace ("free", Singleton<Localization>.Instance.Get ("free").ToLower());
 		
 		unlimitedLives.enabled 		= !inApp.bestValue;
 		unlimitedLives.gameObject.SetActive 	(string.IsNullOrEmpty (inApp.freeCoins) && inApp.unlimitedLivesTime > 0);

@@ -14,7 +14,7 @@ public class CompanionAnimationController : CharacterAnimationController
 			RuntimeAnimatorController randomController = null;
 			Tutorials tutorial = Level.Instance.GetTutorialByLevel(Level.Instance.SelectedLevel.codifiedIndex);
 
-			if(tutorial == Tutorials.NONE || tutorial == Tutorials.HEART || tutorial == Tutorials.HOLES || tutorial == Tutorials.PAINT)
+			if(tutorial == Tutorials.HEART || tutorial == Tutorials.HOLES || tutorial == Tutorials.PAINT)
 			{
 				switch (character)
 				{
@@ -22,12 +22,14 @@ public class CompanionAnimationController : CharacterAnimationController
 						randomController = Resources.Load<RuntimeAnimatorController>("OnDemand/Controllers/Anna_With_Tutorial_Intro");
 					break;
 					case Character.KRISTOFF:
-						// For a KRISTOFF tutorial other than HEART or PAINT, randomController
-						// stays null and the animator is left with no controller.
+						// For a KRISTOFF tutorial other than HEART or PAINT, the normal
+						// controller is used.
 						if(tutorial == Tutorials.HEART)
 							randomController = Resources.Load<RuntimeAnimatorController>("OnDemand/Controllers/Kristoff_With_Heart_Intro");
 						else if(tutorial == Tutorials.PAINT)
 							randomController = Resources.Load<RuntimeAnimatorController>("OnDemand/Controllers/Kristoff_With_Sven_Intro");
+						else
+							randomController = Resources.Load<RuntimeAnimatorController>("OnDemand/Controllers/Kristoff_AnimationController");
 					break;
 					case Character.OLAF:
 						randomController = Resources.Load<RuntimeAnimatorController>("OnDemand/Controllers/Olaf_With_Holes_Intro");

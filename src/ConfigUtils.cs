@@ -1047,6 +1047,12 @@ public static class ConfigUtils
 			return null;
 		}
 		
+		if (responseSingleConfig == null)
+		{
+			error = "[ConfigEditor] Invalid default JSON.";
+			return null;
+		}
+		
 		try
 		{
 			responseDivergentConfig = Json.Deserialize(overrideConfig) as Dictionary<string, object>;
@@ -1293,7 +1299,7 @@ public static class ConfigUtils
 			{
 				string defaultLocalizationVersion = GetLocalizationVersion(defaultDict);
 				string overrideLocalizationVersion = GetLocalizationVersion(overrideDict);
-				result = defaultLocalizationVersion.Equals(overrideLocalizationVersion);
+				result = string.Equals(defaultLocalizationVersion, overrideLocalizationVersion);
 				break;
 			}
 			case "maxFTUELevel":
@@ -1307,7 +1313,7 @@ public static class ConfigUtils
 			{
 				string defaultTestAB = GetTestAB(defaultDict);
 				string overrideTestAB = GetTestAB(overrideDict);
-				result = defaultTestAB.Equals(overrideTestAB);
+				result = string.Equals(defaultTestAB, overrideTestAB);
 				break;
 			}
 			case "verticalControl":
@@ -1354,7 +1360,7 @@ public static class ConfigUtils
 			{
 				string defaultLevelsVersion = GetLevelsVersion(defaultDict);
 				string overrideLevelsVersion = GetLevelsVersion(overrideDict);
-				result = defaultLevelsVersion.Equals(overrideLevelsVersion);
+				result = string.Equals(defaultLevelsVersion, overrideLevelsVersion);
 				break;
 			}
 			case "resources":

@@ -9,13 +9,9 @@ public class DeactivateIfSoundPreference : MonoBehaviour
 
 	void Awake ()
 	{
+		Messenger.AddListener ("SoundSettingsChanged", OnSoundSettingsChanged);
 		// Applied in Awake so the object starts in the right state before it is first shown.
 		OnSoundSettingsChanged ();
-	}
-
-	void Start ()
-	{
-		Messenger.AddListener ("SoundSettingsChanged", OnSoundSettingsChanged);
 	}
 
 	void OnDestroy ()

@@ -100,6 +100,10 @@ public class DraggableBomb : Bomb {
 		drag = false;
 	}
 
+	void OnMouseUp() {
+		mouseDown = false;
+	}
+
 	void OnMouseUpAsButton() {
 		mouseDown = false;
 		// Only a release within 0.8 unscaled seconds of the press and with no drag counts as a

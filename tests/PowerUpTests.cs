@@ -67,6 +67,26 @@ public class PowerUpTests
     }
 
     [Fact]
+    public void AfterTheSunIsDraggedAndReleasedOffItATapElsewhereStillMovesIt()
+    {
+        Enter(MapRun.Install(MapRun.Won(16)), 17);
+        Host.Click(Buttons.sunBlastButton.button);
+        Engine.RunSeconds(1.5f);
+        DraggableBomb bomb = Object.FindObjectOfType<DraggableBomb>();
+        // The press on the sun, then a drag whose release lands off it: Unity sends the sun OnMouseUp, not
+        // OnMouseUpAsButton.
+        bomb.SendMessage("OnMouseDown");
+        Drag(GestureRecognitionState.Started, bomb.transform.position);
+        Drag(GestureRecognitionState.InProgress, new Vector3(-4.5f, 10.5f, 0f));
+        Drag(GestureRecognitionState.Ended, new Vector3(-4.5f, 10.5f, 0f));
+        Gesture("OnFingerUp", new FingerUpEvent());
+        bomb.SendMessage("OnMouseUp");
+        Vector3 tapped = new Vector3(2f, 9f, 0f);
+        Gesture("OnTap", new TapGesture { Position = Camera.main.WorldToScreenPoint(tapped) });
+        Assert.True(Vector3.Distance(tapped, bomb.transform.position) < 0.01f);
+    }
+
+    [Fact]
     public void SuperAimDrawsTheWholePathOfTheNextShotAndUsesOne()
     {
         GameController gc = Enter(1);

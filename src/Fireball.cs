@@ -24,7 +24,7 @@ public class Fireball : Ball {
         }
 
         // OnEnable can run again after a disable; the flag keeps a second DropFire loop from
-        // starting. It is never cleared, and disabling the object stops the coroutine.
+        // starting. It is cleared on disable, since disabling the object stops the coroutine.
         if (!droppingFire) {
             StartCoroutine(DropFire());
         }
@@ -36,6 +36,7 @@ public class Fireball : Ball {
         {
             SoundManager.Instance.StopFireLoop();
         }
+        droppingFire = false;
     }
 
     protected override void FallsIntoWater()

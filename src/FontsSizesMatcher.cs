@@ -58,7 +58,7 @@ public class FontsSizesMatcher : MonoBehaviour
 		}
 
 		// Below 14 the group is left unchanged rather than shrunk further.
-		if(minorSize >= MINIMUN_FONT_SIZE)
+		if(minorSize >= MINIMUN_FONT_SIZE && minorSize != int.MaxValue)
 		{
 			for(int i = 0; i < length; i++)
 			{

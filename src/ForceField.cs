@@ -35,7 +35,7 @@ public class ForceField : NoScoreUnbreakableObject
 			Vector3 myPos = myTransform.position;
 			myPos.z = ballPos.z;
 			// Turns the field toward the ball each hit so the wave comes from the impact side.
-			myTransform.rotation = Quaternion.LookRotation(-ballPos - myPos, -Vector3.forward);
+			myTransform.rotation = Quaternion.LookRotation(myPos - ballPos, -Vector3.forward);
 		}
 
 		// A new hit restarts the animation instead of stacking a second one.

@@ -1173,9 +1173,21 @@ public class FrozenUser : MobileUser
 		CalculateMaxLevel();
 
 		// Reset differences
+		if (livesDifferencePending != 0) { livesDifference += livesDifferencePending; livesDirty = true; }
+		if (keysDifferencePending != 0) { keysDifference += keysDifferencePending; keysDirty = true; }
+		if (snowgiesPowerUpsDifferencePending != 0) { snowgiesPowerUpsDifference += snowgiesPowerUpsDifferencePending; snowgiesPowerUpsDirty = true; }
+		if (superAimPowerUpsDifferencePending != 0) { superAimPowerUpsDifference += superAimPowerUpsDifferencePending; superAimPowerUpsDirty = true; }
+		if (undoPowerUpsDifferencePending != 0) { undoPowerUpsDifference += undoPowerUpsDifferencePending; undoPowerUpsDirty = true; }
+		if (boostersPackPowerUpsDifferencePending != 0) { boostersPackPowerUpsDifference += boostersPackPowerUpsDifferencePending; boostersPackPowerUpsDirty = true; }
+		if (sunBlastPowerUpsDifferencePending != 0) { sunBlastPowerUpsDifference += sunBlastPowerUpsDifferencePending; sunBlastPowerUpsDirty = true; }
+		if (fireballPowerUpsDifferencePending != 0) { fireballPowerUpsDifference += fireballPowerUpsDifferencePending; fireballPowerUpsDirty = true; }
+		if (growingBallPreLevelPowerUpsDifferencePending != 0) { growingBallPreLevelPowerUpsDifference += growingBallPreLevelPowerUpsDifferencePending; growingBallPreLevelPowerUpsDirty = true; }
+		if (doubleBallPreLevelPowerUpsDifferencePending != 0) { doubleBallPreLevelPowerUpsDifference += doubleBallPreLevelPowerUpsDifferencePending; doubleBallPreLevelPowerUpsDirty = true; }
+		if (fireballPreLevelPowerUpsDifferencePending != 0) { fireballPreLevelPowerUpsDifference += fireballPreLevelPowerUpsDifferencePending; fireballPreLevelPowerUpsDirty = true; }
 		livesDifferencePending = 0;
 		// The count fields already include the pending changes, because the setters assign the
-		// field in both branches, so these pending differences are just zeroed.
+		// field in both branches, so the pending differences are moved into the differences and
+		// marked dirty above, then zeroed.
 		keysDifferencePending = 0;
 		snowgiesPowerUpsDifferencePending = 0;
 		superAimPowerUpsDifferencePending = 0;
@@ -1276,9 +1288,9 @@ public class FrozenUser : MobileUser
 		foreach (string key in remoteUser.UserPrefsDict.Keys)
 		{
 			// If this user does not have a dict entry but remote user does, replace local prefs with remote user server version
-			if (!ProgressPrefsDict.ContainsKey(key))
+			if (!UserPrefsDict.ContainsKey(key))
 			{
-				SetValueInProgressPrefs(key, remoteUser.UserPrefsDict[key]);
+				SetValueInUserPrefs(key, remoteUser.UserPrefsDict[key]);
 			}
 			else
 			{
@@ -1304,7 +1316,7 @@ public class FrozenUser : MobileUser
 					// Keep remote prefs only if they have a higher wheel index
 					if (int.Parse(currentList[currentList.Count-1]) < int.Parse(remoteList[remoteList.Count-1]))
 					{
-						SetValueInProgressPrefs(key, remoteUser.UserPrefsDict[key]);
+						SetValueInUserPrefs(key, remoteUser.UserPrefsDict[key]);
 					}
 				}
 				// General case 1: Int prefs, use maximum value between current and remote
@@ -1317,7 +1329,7 @@ public class FrozenUser : MobileUser
 
 					if (currentIntPref != remoteIntPref)
 					{
-						SetValueInProgressPrefs(key, Mathf.Max(currentIntPref, remoteIntPref));
+						SetValueInUserPrefs(key, Mathf.Max(currentIntPref, remoteIntPref));
 					}
 				}
 				// General case 2: Float prefs, use maximum value between current and remote
@@ -1328,7 +1340,7 @@ public class FrozenUser : MobileUser
 					
 					if (currentFloatPref != remoteFloatPref)
 					{
-						SetValueInProgressPrefs(key, Mathf.Max(currentFloatPref, remoteFloatPref));
+						SetValueInUserPrefs(key, Mathf.Max(currentFloatPref, remoteFloatPref));
 					}
 				}
 				// General case 3: Replace local user pref with remote one: the higher is the time, the more up to date, so override the old
@@ -1338,11 +1350,22 @@ public class FrozenUser : MobileUser
 					// without a known prefix match no branch and are skipped.
 					if (LastSave < remoteUser.LastSave && UserPrefsDict[key] != remoteUser.UserPrefsDict[key])
 					{
-						SetValueInProgressPrefs(key, remoteUser.UserPrefsDict[key]);
+						SetValueInUserPrefs(key, remoteUser.UserPrefsDict[key]);
 					}
 				}
 			}
 		}
+	}
+
+	/// <summary>
+	/// Sets the value in user prefs.
+	/// </summary>
+	/// <param name="key">Key.</param>
+	/// <param name="value">Value.</param>
+	private void SetValueInUserPrefs(string key, object value)
+	{
+		UserPrefsDict[key] = value;
+		userPrefsDirty = true;
 	}
 
 	/// <summary>

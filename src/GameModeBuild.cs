@@ -7,6 +7,7 @@ using System.Collections.Generic;
 public class GameModeBuildMemento : Memento {
 	public int numBuildingGoals;
 	public int totalBuildingGoals;
+	public List<int> sculpture;
 }
 
 /// <summary>
@@ -164,6 +165,7 @@ public class GameModeBuild : GameMode {
 		GameModeBuildMemento memento = new GameModeBuildMemento ();
 		memento.numBuildingGoals = _numBuildingGoals;
 		memento.totalBuildingGoals = _totalBuildingGoals;
+		memento.sculpture = new List<int> (sculpture);
 		caretaker.AddMemento (this, memento);
 	}
 
@@ -172,11 +174,11 @@ public class GameModeBuild : GameMode {
 	/// </summary>
 	/// <param name="memento">Memento.</param>
 	public override void RestoreFromMemento (Memento memento) {
-		// The sculpture order list is not stored in the memento, so it stays as it was at the time
-		// of restore.
+		// The sculpture order list is restored from a copy stored in the memento.
 		GameModeBuildMemento mem = memento as GameModeBuildMemento;
 		_numBuildingGoals = mem.numBuildingGoals;
 		_totalBuildingGoals = mem.totalBuildingGoals;
+		sculpture = new List<int> (mem.sculpture);
 		UpdateGoal ();
 	}
 }

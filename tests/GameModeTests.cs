@@ -210,6 +210,20 @@ public class GameModeTests
     }
 
     [Fact]
+    public void ASculpturePieceHitAgainAfterItsShotIsUndoneCountsOnceMoreAndTheLevelIsWon()
+    {
+        GameController gc = Ready(7);
+        List<BuildingObject> parts = All<BuildingObject>();
+        parts.Sort((a, b) => a.order - b.order);
+        Shoot(parts[0]);
+        Assert.Equal("1/3", gc.goalContainer.singleText.text);
+        Host.Click(Object.FindObjectOfType<UndoPowerUpButton>().button);
+        Engine.RunSeconds(4f);
+        Assert.Equal("0/3", gc.goalContainer.singleText.text);
+        Assert.StartsWith("won", Player.PlayOn());
+    }
+
+    [Fact]
     public void ABallThatClearsNoSnowBringsABlizzardThatCoversMoreTiles()
     {
         GameController gc = Ready(8);

@@ -181,10 +181,13 @@ public class GameModeDrop : GameMode {
 
 	private IEnumerator CheckMortalsDying () {
 		float time = Time.realtimeSinceStartup;
-		// Unlike CheckDroppablesMovement, this loop never sets timeOutReached when it hits the
+		// Like CheckDroppablesMovement, this loop sets timeOutReached when it hits the
 		// timeout.
 		while (IsObjectDying () && (Time.realtimeSinceStartup - time) < timeout) {
 			yield return new WaitForSeconds (0.1f);
+		}
+		if ((Time.realtimeSinceStartup - time) >= timeout) {
+			timeOutReached = true;
 		}
 		yield return new WaitForSeconds (0.1f);
 		NoMoreBalls ();

@@ -247,5 +247,6 @@ public class GameModePaint : GameMode
     {
         GameModePaintMemento myMemento = memento as GameModePaintMemento;
         _numColorGoals = myMemento.numColorGoals;
+        UpdateGoal();
     }
 }

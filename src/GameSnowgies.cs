@@ -27,6 +27,7 @@ public class GameSnowgies : MonoBehaviour
 
     private Transform myTransform;
     private float yRotation;
+    private bool listensTutorialFinished;
 
     private void Start()
     {
@@ -43,6 +44,7 @@ public class GameSnowgies : MonoBehaviour
             SaveManager.Instance.User.GetIntProgressPref("SnowgiesTutorial", 0) == 0)
         {
             Messenger.AddListener("SnowgiesTutorialFinished", OnSnowgiesTutorialFinished);
+            listensTutorialFinished = true;
         }
         else
         {
@@ -83,6 +85,7 @@ public class GameSnowgies : MonoBehaviour
     private void OnSnowgiesTutorialFinished()
     {
         Messenger.RemoveListener("SnowgiesTutorialFinished", OnSnowgiesTutorialFinished);
+        listensTutorialFinished = false;
         RepoositionInZ();
     }
 
@@ -105,6 +108,10 @@ public class GameSnowgies : MonoBehaviour
     {
         Messenger.RemoveListener("GameWon", OnGameWon);
         Messenger.RemoveListener<int, float>("GameLost", OnGameLost);
+        if (listensTutorialFinished)
+        {
+            Messenger.RemoveListener("SnowgiesTutorialFinished", OnSnowgiesTutorialFinished);
+        }
     }
 
     private void OnGameWon()

@@ -187,6 +187,7 @@ public class GoalContainer : MonoBehaviour
 			singleTrolls.SetActive(level.type == LevelType.TROLLS);
 			singleLamps.SetActive(level.type == LevelType.TROLLS_CRYSTALS);
 			singleSnowgies.SetActive(level.type == LevelType.SNOWGIE);
+			singleScore.SetActive(false);
 			
 			singleText.text = first + "/" + totalFirst;
 		}

@@ -193,7 +193,10 @@ public class HoleCover : MortalObject
 			this.snowgie.Jump();
 		}
 		this.PlayBreakSound();
-		this.waterCollider.SetActive(true);
+		if (this.waterCollider != null)
+		{
+			this.waterCollider.SetActive(true);
+		}
 		// Clears the death flag after the cover is fully uncovered.
 		this._deathInvoked = false;
 		Messenger.Broadcast<HoleCover>("HoleUncovered", this);
@@ -239,7 +242,7 @@ public class HoleCover : MortalObject
 				BoxCollider2D component = base.GetComponent<BoxCollider2D>();
 				component.offset = new Vector2(component.offset.x, -0.14f);
 				this.PlayBreakSound();
-				this.child.localPosition = new Vector3(this.child.localPosition.x, this.child.localPosition.y - 0.264f, this.child.localPosition.z);
+				this.child.localPosition = new Vector3(this.child.localPosition.x, -0.264f, this.child.localPosition.z);
 				if (playCoverBreak && hardCoverBreak)
 				{
 					this._animator.Play("HoleCoverBreakHard");
@@ -247,6 +250,10 @@ public class HoleCover : MortalObject
 				else if (playCoverBreak && !hardCoverBreak)
 				{
 					this._animator.Play("HoleCoverBreakSoft");
+				}
+				if (this._idleScape_c != null)
+				{
+					base.StopCoroutine(this._idleScape_c);
 				}
 				this._idleScape_c = base.StartCoroutine(this.IdleScape_c(0f));
 			}
@@ -340,6 +347,10 @@ public class HoleCover : MortalObject
 		this._animator.enabled = true;
 		if (this._hits != 0)
 		{
+			if (this._idleScape_c != null)
+			{
+				base.StopCoroutine(this._idleScape_c);
+			}
 			this._idleScape_c = base.StartCoroutine(this.IdleScape_c(0f));
 		}
 		yield break;

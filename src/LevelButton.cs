@@ -29,6 +29,7 @@ public class LevelButton : ResizableMapButton
     public bool IsEnabled = true;
     public static Level.LevelIndex selectedLevelIndex;
     private bool blockClick;
+    private int missingLevelNumber;
 
     protected override void Awake()
     {
@@ -50,14 +51,19 @@ public class LevelButton : ResizableMapButton
     public void Init()
     {
         this.IsEnabled = true;
+        if (this.number == 0 && this.missingLevelNumber != 0)
+        {
+            this.number = this.missingLevelNumber;
+        }
+        this.missingLevelNumber = 0;
         FrozenUser user = SaveManager.Instance.User;
         LevelData level = Level.Instance.GetLevel(this.number, this.branch);
         if (level == null)
         {
             // A missing level becomes number 0. ConfigureNumber shows 0 as a question mark, and
             // OnClick sends 0 to ComingSoon.
+            this.missingLevelNumber = this.number;
             this.number = 0;
-            this.IsEnabled = false;
         }
         // Branches beyond the user's MaxLevel are hidden entirely.
         if (user.MaxLevel < this.branch)

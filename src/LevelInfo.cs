@@ -80,7 +80,8 @@ public class LevelInfo : ScriptableObject
                     originalScores[2] != scores[2] ||
                     originalRandomGoals != randomGoals ||
                     originalTutorial != (int)tutorial ||
-                    RewardsChanged());
+                    RewardsChanged() ||
+                    SnowgiesChanged());
         }
     }
 

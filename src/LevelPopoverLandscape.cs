@@ -537,7 +537,6 @@ public class LevelPopoverLandscape : LevelPopover
             continueMessage.SetActive(false);
             closeContinueButton.gameObject.SetActive(false);
 
-            leaderboard.transform.parent.gameObject.SetActive(true);
             loseMessage.gameObject.SetActive(true);
             StartCoroutine(FadePopover(0f, 1f, gameWon: false));
         }

@@ -30,10 +30,14 @@ public class LivesLabel : MonoBehaviour
         // and the plus button.
         if (LivesSystem.HasInfiteLivesForever)
         {
-            myLabel.gameObject.SetActive(false);
-            infiniteSymbol.gameObject.SetActive(true);
+            if (infiniteSymbol != null)
+            {
+                myLabel.gameObject.SetActive(false);
+                infiniteSymbol.gameObject.SetActive(true);
+            }
             nextLiveInText.SetActive(false);
-            plusBtn.SetActive(false);
+            if (plusBtn != null)
+                plusBtn.SetActive(false);
         }
         else
         {

@@ -385,9 +385,9 @@ public class MapController : MonoBehaviour, ITargetFrameRateDefiner
             return;
         }
 
-        // When neither maxLevel nor maxLevel - 1 has a node, step back once; with no node at the
+        // When maxLevel has no node but maxLevel - 1 does, step back once; with no node at the
         // result, no indicator is placed.
-        if (!this.nodesByIndex.ContainsKey(new Level.LevelIndex(maxLevel, false)) && !this.nodesByIndex.ContainsKey(new Level.LevelIndex(maxLevel - 1, false)))
+        if (!this.nodesByIndex.ContainsKey(new Level.LevelIndex(maxLevel, false)) && this.nodesByIndex.ContainsKey(new Level.LevelIndex(maxLevel - 1, false)))
         {
             maxLevel--;
         }

@@ -17,6 +17,8 @@ public class MapOptimizationDynamic : OptimizationManager {
 		[System.NonSerialized] public MonoBehaviour coroutineContainer;
 	}
 	
+	private class CoroutineHost : MonoBehaviour {}
+	
 	public MapDragLinear mapDragLinear;
 	public float instantiateOffset = 120f;
 	public float destroyOffset = 60f;
@@ -49,7 +51,7 @@ public class MapOptimizationDynamic : OptimizationManager {
 			foreach(MapObjectOnDemand mo in sortedDynamicResources) {
 				// Each resource gets its own coroutine host, so StopAllCoroutines in Unload
 				// cancels only that resource's async load.
-				mo.coroutineContainer = new GameObject(mo.name + "CouroutineCointainer").AddComponent<MonoBehaviour>();
+				mo.coroutineContainer = new GameObject(mo.name + "CouroutineCointainer").AddComponent<CoroutineHost>();
 			}
 			
 			// The first pass is forced synchronous so the sections at the starting camera position

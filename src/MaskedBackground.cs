@@ -78,6 +78,7 @@ public class MaskedBackground : MonoBehaviour {
 	/// </summary>
 	public void AnimateMask(float fromAlpha, float toAlpha, float animTime, System.Action callback = null) {
 		StopAllCoroutines();
+		gameObject.SetActive(true);
 		StartCoroutine (AnimateMask_c(fromAlpha, toAlpha, animTime, callback));
 	}
 

@@ -15,10 +15,10 @@ public class MaterialOffsetAnimator : MonoBehaviour {
 
 	void LateUpdate () {
 		_elapsedTime += Time.deltaTime;
-		// Lerp clamps its factor to 0..1 while elapsed % period runs from 0 to period. Example:
-		// with period 2 the offset reaches its target after 1 s, holds for 1 s, then wraps to
+		// The Lerp factor runs from 0 to 1 over each period. Example:
+		// with period 2 the offset reaches its target after 2 s, then wraps to
 		// zero.
-		currentOffset = Vector2.Lerp(Vector2.zero, offset, (_elapsedTime % period)) + _extraOffset;
+		currentOffset = Vector2.Lerp(Vector2.zero, offset, (_elapsedTime % period) / period) + _extraOffset;
 		_renderer.material.mainTextureOffset = currentOffset;
 	}
 

@@ -123,7 +123,7 @@ public class MobileUser : FacebookUser {
 			// Comparing with the serialized form skips deserializing and setting the dirty flag
 			// when nothing changed.
 			if(value != UserPrefs){
-				UserPrefsDict = Json.Deserialize (value) as Dictionary<string, object>;
+				UserPrefsDict = Json.Deserialize (value) as Dictionary<string, object> ?? UserPrefsDict;
 				userPrefsDirty = true;
 			}
 		}
@@ -152,7 +152,7 @@ public class MobileUser : FacebookUser {
 		}
 		set{
 			if(value != Scores){
-				ScoresDict  = DecodeProgress (value);
+				ScoresDict  = DecodeProgress (value) ?? ScoresDict;
 				// MaxLevel is derived from the scores, so it must be recomputed whenever they are
 				// replaced.
 				CalculateMaxLevel();
@@ -167,7 +167,7 @@ public class MobileUser : FacebookUser {
 		}
 		set{
 			if(value != Stars){
-				StarsDict = DecodeStars (value);
+				StarsDict = DecodeStars (value) ?? StarsDict;
 				starsDirty = true;
 			}
 		}

@@ -27,6 +27,7 @@ public class MortalObject : IlluminableObject
     protected int _hits;
     protected bool _hitSent;
     protected bool _deathInvoked;
+    private Coroutine _dyingCoroutine;
 
     public virtual int hitsResistance { get; set; }
 
@@ -205,7 +206,7 @@ public class MortalObject : IlluminableObject
         if (gameObject.activeInHierarchy)
         {
             // A negative delay means use timeToDie; Melted passes 0 to die on the next frame.
-            StartCoroutine(CoroutineInvoke(DelayedDeath, (delay < 0) ? timeToDie : delay));
+            _dyingCoroutine = StartCoroutine(CoroutineInvoke(DelayedDeath, (delay < 0) ? timeToDie : delay));
         }
     }
 
@@ -223,7 +224,8 @@ public class MortalObject : IlluminableObject
 
     public void StopDying()
     {
-        StopCoroutine("CoroutineInvoke");
+        if (_dyingCoroutine != null) StopCoroutine(_dyingCoroutine);
+        _dyingCoroutine = null;
     }
 
     protected virtual void DelayedDeath()

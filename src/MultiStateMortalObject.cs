@@ -142,7 +142,10 @@ public class MultiStateMortalObject : MortalObject
                 _spriteMeshRenderer.sprite = illuminated;
             }
             else{
-                
+                if (_hits >= hitsResistance)
+                {
+                    _hits = hitsResistance - 1;
+                }
                 _spriteMeshRenderer.sprite = stateSprites[_hits];
 
             }

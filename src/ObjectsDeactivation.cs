@@ -4,6 +4,7 @@ public class ObjectsDeactivation : MonoBehaviour {
 
     public GameObject[] game_objects;
     public bool others;
+    private GameObject[] tagged_objects;
 
     /// <summary>
     /// Flips the active state of each listed object, so calling twice puts them back.
@@ -17,12 +18,13 @@ public class ObjectsDeactivation : MonoBehaviour {
 
         if (others) 
         {
-            // Replaces the list with the "Performance" tagged objects, so a later call flips those
-            // instead of the first list.
-            game_objects = GameObject.FindGameObjectsWithTag("Performance");
-            for (int i = 0; i < game_objects.Length; i++) 
+            // Keeps the "Performance" tagged objects found on the first call, so a later call flips
+            // the same ones along with the first list.
+            if (tagged_objects == null)
+                tagged_objects = GameObject.FindGameObjectsWithTag("Performance");
+            for (int i = 0; i < tagged_objects.Length; i++) 
             {
-                game_objects[i].SetActive(!game_objects[i].activeSelf);
+                tagged_objects[i].SetActive(!tagged_objects[i].activeSelf);
             }
         }
     }

@@ -69,16 +69,15 @@ public class Overlay : PersistentSingleton<Overlay> {
 	}
 
 	public void Show () {
-		// Stopped by name, but AnimateFade was started from an IEnumerator, so this does not halt
-		// a running fade; two fades can overlap.
+		// Fades are started by name, so this stops a running fade and two fades do not overlap.
 		StopCoroutine("AnimateFade");
 		_levelRayBlocker.gameObject.SetActive(false);
 
-		StartCoroutine(AnimateFade(0.6f));
+		StartCoroutine("AnimateFade", 0.6f);
 	}
 
 	public void Hide () {
-		StartCoroutine(AnimateFade(0f));
+		StartCoroutine("AnimateFade", 0f);
 	}
 
 	public void ShowLevel (bool additive = true, bool showEffect = true) {
@@ -203,7 +202,7 @@ public class Overlay : PersistentSingleton<Overlay> {
 			originalFadeColor.a = Mathf.Lerp(from, to, normalizedTime);
 			_fade.color = originalFadeColor;
 
-			yield return new WaitForSeconds(1f / 60f);
+			yield return new WaitForSecondsRealtime(1f / 60f);
 			t = Time.realtimeSinceStartup - initialTime;
 		}
 

@@ -78,8 +78,8 @@ public class PedestalsManager : MonoBehaviour {
 						}
 						node.instantiatedButton.gameObject.SetActive(false);
 						node.instantiatedButton = null;
-						if (node.GetComponentInChildren<RoadblockPedestal>()) {
-							Destroy(node.GetComponentInChildren<RoadblockPedestal>().gameObject);
+						if (node.GetComponentInChildren<RoadblockPedestal>(true)) {
+							Destroy(node.GetComponentInChildren<RoadblockPedestal>(true).gameObject);
 						}
 					}
 				}
@@ -119,6 +119,7 @@ public class PedestalsManager : MonoBehaviour {
 		if (node.branch == 0 && MapController.NextRoadblock != null && node.number == MapController.NextRoadblock.level) {
 			tr.gameObject.SetActive(false);
 			tr = Instantiate(roadblockPedestalPrefab).transform;
+			node.instantiatedButton = tr;
 		} else if (node.GetComponentInChildren<RoadblockPedestal>()) {
 			Destroy(node.GetComponentInChildren<RoadblockPedestal>().gameObject);
 			tr.gameObject.SetActive(true);

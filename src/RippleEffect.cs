@@ -23,10 +23,11 @@ public class RippleEffect : MonoBehaviour
 
 	private void OnRenderImage(RenderTexture source, RenderTexture destination)
 	{
-		// A strength of exactly 0 skips the Blit, so nothing is written to destination on that
-		// frame.
+		// A strength of exactly 0 copies source straight to destination without the ripple
+		// material on that frame.
 		if (this.strength == 0f)
 		{
+			Graphics.Blit(source, destination);
 			return;
 		}
 		this.material.SetFloat("_Extent", this.extent);

@@ -112,7 +112,7 @@ public class SaveManager : Singleton<SaveManager> {
 	}
 	
 	/// <summary>
-	/// FileMode.Create truncates any previous save before the new one is written.
+	/// The new save is written to a temporary file first and then copied over any previous save.
 	/// </summary>
 	public void SaveLocalUser(bool cleanDirtyProperties = true)
 	{
@@ -121,7 +121,9 @@ public class SaveManager : Singleton<SaveManager> {
 			
 			string filePath = "/UserData_" + User.FBUserID + ".dat";
 
-			file = File.Open(Application.persistentDataPath + filePath, FileMode.Create, FileAccess.Write, FileShare.None);
+			string fullPath = Application.persistentDataPath + filePath;
+			string tempPath = fullPath + ".tmp";
+			file = File.Open(tempPath, FileMode.Create, FileAccess.Write, FileShare.None);
 			
 			//Guardamos el save
 			User.LastSave = UnbiasedTime.Instance.Now().Ticks / TimeSpan.TicksPerMillisecond;
@@ -130,6 +132,8 @@ public class SaveManager : Singleton<SaveManager> {
 			
 			WriteSavedString(file, userJson);
 			file.Close();
+			File.Copy(tempPath, fullPath, true);
+			File.Delete(tempPath);
 
 			if (cleanDirtyProperties) {
 				User.CleanDirtyProperties();

@@ -122,6 +122,9 @@ public class ScoreContainer : MonoBehaviour {
 			yield return new WaitForSeconds(1f/60f);
 		}
 		scoreText.text = _score.ToString();
+		float finalPortion = Mathf.Min(1.0f, _score / _thirdStarScore);
+		this.scoreBar.material.SetFloat("_Value", finalPortion < 1 ? MathUtils.Remap(finalPortion, 0f, 1f, 0.02f, 0.9f) : 1f);
+		CheckStars(_score);
 	}
 
 

@@ -45,6 +45,11 @@ public class SelectBallsContainer : MonoBehaviour
 		ballsCollider.size = new Vector2(rectTransform.rect.width * 1.4f, rectTransform.rect.height * 1.4f);
 	}
 
+	private void OnDestroy()
+	{
+		FingerGestures.OnGestureEvent -= OnSwipe;
+	}
+
     public void Reset()
     {
 		Interactable = true;

@@ -16,6 +16,7 @@ public class SettingsPopover : Popover
     public GameObject ornament1;
     public GameObject ornament2;
     public Transform panelTransform;
+    private float? panelOriginX;
     public GameObject replayKitPanel;
     public GameObject replayKitPopup;
     public ReplayKitButton replayKitButton;
@@ -62,7 +63,8 @@ public class SettingsPopover : Popover
 #if UNITY_IOS && !UNITY_EDITOR
             if (ElmeNex.Platform.iOS.ReplayKit.ReplayKitController.IsAvailable())
             {
-                panelTransform.localPosition = new Vector3(panelTransform.localPosition.x - 181f, panelTransform.localPosition.y, panelTransform.localPosition.z);
+                if (panelOriginX == null) panelOriginX = panelTransform.localPosition.x;
+                panelTransform.localPosition = new Vector3(panelOriginX.Value - 181f, panelTransform.localPosition.y, panelTransform.localPosition.z);
                 replayKitPanel.SetActive(true);
             }
 #endif

@@ -24,6 +24,7 @@ public class ShowRandomTip : MonoBehaviour
     public LoadingDots loading;
     Text _text;
     Image imageChosen;
+    Coroutine alphaRoutine;
 
     [HideInInspector]
     public float animatedAlpha;
@@ -84,6 +85,9 @@ public class ShowRandomTip : MonoBehaviour
         {
             // The integer Range excludes the upper bound, so the index is 0 to Count-1.
             string tip = tipsList[UnityEngine.Random.Range(0, tipsList.Count)];
+
+            if (imageChosen != null)
+                imageChosen.gameObject.SetActive(false);
 
             switch (tip)
             {
@@ -158,7 +162,9 @@ public class ShowRandomTip : MonoBehaviour
             spritesToAnimate.AddRange(imageChosen.GetComponentsInChildren<Image>(true));
             _text.text = Singleton<Localization>.Instance.Get("tip") + ": " + tip;
 
-            StartCoroutine(AlphaCoroutine());
+            if (alphaRoutine != null)
+                StopCoroutine(alphaRoutine);
+            alphaRoutine = StartCoroutine(AlphaCoroutine());
         }
 
     }

@@ -277,6 +277,10 @@ public class Snowgie : MortalObject
 				base.transform.position = newPosition;
 			}
 		}
+		if (!startExitAnimation)
+		{
+			yield break;
+		}
 		if (outCamera)
 		{
 			UnityEngine.Object.Destroy(base.gameObject);

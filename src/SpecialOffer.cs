@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Text;
+using System.Globalization;
 
 /// <summary>
 /// A timed offer that lasts for duration times (repetitions + 1), with optional gaps and a trailing
@@ -64,7 +65,7 @@ public class SpecialOffer
 		// Field order here must match the indexes read in LoadFromPlayerPrefs. A '-' inside any
 		// text field, or a negative price, splits into extra fields and moves every index after
 		// it.
-		StringBuilder stringBuilder = new StringBuilder(priority + "-" + inapp + "-" + name + "-" + price + "-" + discount + "-" + (initTime != null ? initTime.ToString() : string.Empty) + "-" + (duration != null ? duration.ToString() : string.Empty) + "-" + repetitions + "-" + (offset != null ? offset.ToString() : string.Empty) + "-" + (endOffset != null ? endOffset.ToString() : string.Empty) + "-" + conditions + "-");
+		StringBuilder stringBuilder = new StringBuilder(priority + "-" + inapp + "-" + name + "-" + price + "-" + discount + "-" + (initTime != null ? ((DateTime)initTime).ToString("yyyy'/'MM'/'dd HH':'mm':'ss", CultureInfo.InvariantCulture) : string.Empty) + "-" + (duration != null ? duration.ToString() : string.Empty) + "-" + repetitions + "-" + (offset != null ? offset.ToString() : string.Empty) + "-" + (endOffset != null ? endOffset.ToString() : string.Empty) + "-" + conditions + "-");
 		// elements must not be null when saving.
 		foreach (KeyValuePair<SpecialOfferElements, int> kvp in elements)
 		{
@@ -87,7 +88,12 @@ public class SpecialOffer
 		this.discount = infoArray[4];
 		if (!string.IsNullOrEmpty(infoArray[5]))
 		{
-			this.initTime = DateTime.Parse(infoArray[5]);
+			DateTime parsedInitTime;
+			if (!DateTime.TryParseExact(infoArray[5], "yyyy'/'MM'/'dd HH':'mm':'ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedInitTime))
+			{
+				parsedInitTime = DateTime.Parse(infoArray[5]);
+			}
+			this.initTime = parsedInitTime;
 		}
 		else
 		{

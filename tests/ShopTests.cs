@@ -314,4 +314,26 @@ public class SpecialOfferTests
         offer.Close(false);
         Assert.False(PlayerPrefs.HasKey("CurrentSpecialOffer"));
     }
+
+    [Fact]
+    public void AnOfferWithAStartTimeSavedWhereDatesAreWrittenWithDashesLoadsBackWhole()
+    {
+        ShopSave.User();
+        SpecialOffer offer = AppConfig.Instance.SpecialOffers.Find(o => o.id == "lives_offer");
+        offer.initTime = new DateTime(2026, 12, 13, 17, 15, 0);
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("nl-NL");
+        try
+        {
+            SpecialOffer.SaveCurrentSpecialOffer(offer);
+            SpecialOffer loaded = new SpecialOffer(PlayerPrefs.GetString("CurrentSpecialOffer"));
+            Assert.Equal(offer.initTime, loaded.initTime);
+            Assert.Equal(offer.duration, loaded.duration);
+            Assert.Equal(offer.elements, loaded.elements);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
 }

@@ -42,6 +42,7 @@ public class SpecialOffersPopover : Popover
 		else
 			title.text = Localization.Instance.Get("special_offer") + "!";
 		
+		inAppToBuy = -1;
 		// Scans from the end and stops at the first hit, so if two in-apps share the id, ignoring
 		// case, the later one is used.
 		for(int i = AppConfig.Instance.InApps.Count - 1; i >= 0; --i)
@@ -63,6 +64,11 @@ public class SpecialOffersPopover : Popover
         
 		price.text = AppConfig.Instance.InApps[inAppToBuy].formattedPrice;
 		discount.text = specialOffer.discount + "% " + Localization.Instance.Get("off").ToLower();
+		foreach (Transform child in itemsParent)
+		{
+			if (child.GetComponent<SpecialOfferItem>() != null)
+				GameObject.Destroy(child.gameObject);
+		}
 		foreach (KeyValuePair<SpecialOfferElements, int> pair in specialOffer.elements)
 		{
 			SpecialOfferItem item = GameObject.Instantiate(specialOfferItem) as SpecialOfferItem;

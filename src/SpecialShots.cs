@@ -248,7 +248,11 @@ public class SpecialShots : Originator
             {
                 // Fallback for when the field was not assigned in the inspector. RequireComponent
                 // normally puts the component on the object already.
-                tileToBooster = gameObject.AddComponent<TileToBooster>();
+                tileToBooster = gameObject.GetComponent<TileToBooster>();
+                if (tileToBooster == null)
+                {
+                    tileToBooster = gameObject.AddComponent<TileToBooster>();
+                }
                 if (tileToBooster == null)
                 {
                     Debug.LogError(name + ": a TileToBooster component is required.");

@@ -70,11 +70,12 @@ public class SplineTrailCameraFollow : MonoBehaviour {
         // Keys every zSampleFreq units of Z from pathCameraStartZ, starting the walk at
         // startDistance.
         int iterations = Mathf.FloorToInt(pathCameraLengthZ / zSampleFreq) + 1;
+        float zDirection = Mathf.Sign(pathCameraEndZ - pathCameraStartZ);
         int j = (int)startDistance;
         for (int i = 0; i < iterations; i++)
         {
-            while (path.PositionAtDistancePrecise(j).z - pathCameraStartZ < zSampleFreq * i) j++;
-            zCurve.AddKey(pathCameraStartZ + zSampleFreq * i, j);
+            while ((path.PositionAtDistancePrecise(j).z - pathCameraStartZ) * zDirection < zSampleFreq * i) j++;
+            zCurve.AddKey(pathCameraStartZ + zDirection * zSampleFreq * i, j);
         }
     }
 }

@@ -132,9 +132,9 @@ public static class SplineUtils
             {
                 // With scaling each curve holds a whole number of pieces; e.g. length 10, width 2,
                 // gap 0.5 gives round(4) = 4 pieces of (10 - 2) / 4 = 2 each.
-                int numElements = Mathf.RoundToInt((bcLength / (newLength + gap)));
-                // If the curve is shorter than half a piece plus gap the count rounds to 0 and
-                // this divides by zero.
+                int numElements = Mathf.Max(1, Mathf.RoundToInt((bcLength / (newLength + gap))));
+                // If the curve is shorter than half a piece plus gap the count is kept at 1, so
+                // this never divides by zero.
                 float elemSpace = (bcLength - gap * numElements) / numElements;
                 scaleFactor = elemSpace / newLength;
                 // The new width carries into later curves as the base width for their count.
@@ -661,7 +661,7 @@ public static class SplineUtils
                     // refresh param_old
                     param_old = loopParam;
                     // refresh point out
-                    loopPointOut = initialIndex;
+                    loopPointOut = spline.bezierCurves.IndexOf(initialCurve);
                     // maybe some won't enter any curve (cause they are ot the endpoints of anything)
 
                     // we create and init default extra vector

@@ -19,6 +19,10 @@ public class SpriteMeltable : Meltable
 
 	private System.Action onDisableCallback;
 
+	private System.Action _meltCleanup;
+
+	private Coroutine _meltCoroutine;
+
 	/// <summary>
 	/// isBurning keeps repeated heat from stacking fades or particle systems.
 	/// </summary>
@@ -29,7 +33,7 @@ public class SpriteMeltable : Meltable
 			isBurning = true;
 			_meltedByBall = meltedByBall;
 			EnableWaterDropParticles();
-			StartCoroutine(MeltCoroutine(maxMeltPower, delayToDisappear, Melted));
+			_meltCoroutine = StartCoroutine(MeltCoroutine(maxMeltPower, delayToDisappear, Melted));
 		}
 	}
 
@@ -41,7 +45,17 @@ public class SpriteMeltable : Meltable
 	{
 		if (base.gameObject.activeInHierarchy)
 		{
-			StartCoroutine(MeltCoroutine(0f, 0f, delegate
+			if (_meltCoroutine != null)
+			{
+				StopCoroutine(_meltCoroutine);
+			}
+			if (_meltCleanup != null)
+			{
+				_meltCleanup();
+				_meltCleanup = null;
+			}
+			onDisableCallback = null;
+			_meltCoroutine = StartCoroutine(MeltCoroutine(0f, 0f, delegate
 			{
 				Object.Destroy(_currentWaterDropParticles);
 				isBurning = false;
@@ -56,10 +70,13 @@ public class SpriteMeltable : Meltable
 
 	private IEnumerator MeltCoroutine(float target, float delayToDissapear, System.Action callback)
 	{
-		// Without a melt sprite nothing fades and the callback never runs, so Melted is never
-		// reached.
+		// Without a melt sprite nothing fades, so the callback runs at once.
 		if (meltSprite == null)
 		{
+			if (callback != null)
+			{
+				callback();
+			}
 			yield break;
 		}
 		yield return null;
@@ -84,7 +101,7 @@ public class SpriteMeltable : Meltable
 			SpriteMeshRenderer spriteMeshRenderer = meltSpriteObject.GetComponent<SpriteMeshRenderer>();
 			// Kept in a field so OnDisable can still finish cleanup and fire the callback if the
 			// fade is cut short.
-			onDisableCallback = delegate
+			System.Action cleanup = delegate
 			{
 				if (meltRenderer is MeshRenderer)
 				{
@@ -93,6 +110,12 @@ public class SpriteMeltable : Meltable
 				}
 				Object.Destroy(meltRenderer);
 				meltSpriteObject.SetActive(false);
+			};
+			_meltCleanup = cleanup;
+			onDisableCallback = delegate
+			{
+				_meltCleanup = null;
+				cleanup();
 				if (callback != null)
 				{
 					callback();

@@ -99,7 +99,7 @@ public class SwingMovement : Movement
         {
             // Repeat wraps the phase so the swing always goes the same way and jumps back at the
             // end of each cycle.
-            triangular = Mathf.Repeat(normalizedTime, 1f) * 2f - 1f;
+            triangular = (Mathf.Repeat(normalizedTime, 1f) * 2f - 1f) * (clockwiseIfRepeat ? 1 : -1);
 
             sinusoidal = (Mathf.Sin((Mathf.Repeat(normalizedTime, 1f) - 0.5f) * Mathf.PI) + 1f - 1f) * (clockwiseIfRepeat ? 1 : -1);
         }

@@ -440,7 +440,10 @@ public class TileToBooster : MonoBehaviour {
             // A null ball is retried with a fresh candidate. This retry re-locks the cannon, and
             // it unlocks again once that candidate is replaced.
             if(cannon.pool.GetBalls().Count > 0){
-                ReplaceBall(FindBoosterCandidate(), type, false);
+                Ball retryCandidate = FindBoosterCandidate();
+                if(retryCandidate != null){
+                    ReplaceBall(retryCandidate, type, false);
+                }
             }
         }
     }

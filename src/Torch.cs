@@ -109,6 +109,8 @@ public class Torch : MortalObject
         MortalObjectMemento newMemento = memento as MortalObjectMemento;
 
         _hits = newMemento.hits;
+        StopAllCoroutines();
+        burnWood = false;
 
         bool alive = _hits < hitsResistance;
         GetComponent<Collider2D>().enabled = alive;

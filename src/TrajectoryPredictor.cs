@@ -461,13 +461,16 @@ public static class TrajectoryPredictor
                                 // Speed staying below 0.15 for more than 5 consecutive bounces
                                 // stops the prediction, so a ball resting in place cannot loop
                                 // forever.
-                                if ((bounceCount < steps && deflectVelocityResult.magnitude < 0.15f))
+                                if (((steps <= 0 || bounceCount < steps) && deflectVelocityResult.magnitude < 0.15f))
                                     constantMovementExecuted++;                                    
                                 else
                                     constantMovementExecuted = 0;
                                 
                                 if (constantMovementExecuted > 5)
+                                {
                                     bounceCount = steps;
+                                    maxPoints = positionsArray.Count;
+                                }
                                 #endregion
                                 #endregion
                                 // Skips the close-object check, the step advance and the
@@ -478,6 +481,7 @@ public static class TrajectoryPredictor
                     }
                     // Any hit reaching here ends the prediction.
                     bounceCount = steps;
+                    maxPoints = positionsArray.Count;
 
                     #region Create the final point in linePoints list
                     // The hit point closes the line only when drawing covers all steps.
@@ -563,7 +567,7 @@ public static class TrajectoryPredictor
         }
 
         // Final case, it is necessary to fill a final center
-        if (lineLastStepCentroid == Vector2.zero)
+        if (lineLastStepCentroid == Vector2.zero && positionsArray.Count > 0)
             lineLastStepCentroid = positionsArray[positionsArray.Count - 1];
 
         // Line data is attached only when requested.

@@ -87,6 +87,8 @@ public class TraverseTrajectory : MonoBehaviour
                     em.enabled = false;
 
                     // Get the particles which are currently alive
+                    if (particles.Length < particleSystems[i].particleCount)
+                        particles = new ParticleSystem.Particle[particleSystems[i].particleCount];
                     int amount = particleSystems[i].GetParticles(particles);
 
                     for (int j = 0; j < amount; j++)

@@ -380,6 +380,7 @@ public class TreasureChest : MapButton{
 		transform.localPosition = originalPos;
 		transform.localScale = Vector3.one;
 		animator.Play("idle_open");
+		inOpeningAnim = false;
 	}
 
 }

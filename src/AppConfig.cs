@@ -326,8 +326,8 @@ public class AppConfig : Singleton<AppConfig>
 			PlayerPrefs.SetInt("lifetime", TotalSecondsFromBaseDate);
 		}
 		// Counts launches. OnApplicationPause adds resumes after more than 60 s in the background.
-		int num = PlayerPrefs.GetInt("boots", 0);
-		PlayerPrefs.SetInt("boots", ++num);
+		int boots = PlayerPrefs.GetInt("boots", 0);
+		PlayerPrefs.SetInt("boots", ++boots);
 		ConfigLoaded = false;
 		ConfigPending = false;
 		// The benchmark is only started while fewer than 6 runs are recorded.
@@ -361,19 +361,19 @@ public class AppConfig : Singleton<AppConfig>
 		};
 		// 0 means no stored segment. A random segment is drawn and saved once, so the player keeps
 		// the same test group on every launch.
-		int @int = PlayerPrefs.GetInt("ActualSegment", 0);
+		int storedSegment = PlayerPrefs.GetInt("ActualSegment", 0);
 		// In the editor no segment is drawn and the stored value, 0 by default, is used.
-		if (@int == 0 && !Application.isEditor)
+		if (storedSegment == 0 && !Application.isEditor)
 		{
 			// Next(0, 16) returns 0..15. A draw of 0 is saved as 0 and is drawn again on the next
 			// launch.
-			int num2 = new System.Random().Next(0, 16);
-			SegmentChosen = (Segment)num2;
+			int drawnSegment = new System.Random().Next(0, 16);
+			SegmentChosen = (Segment)drawnSegment;
 			PlayerPrefs.SetInt("ActualSegment", (int)SegmentChosen);
 		}
 		else
 		{
-			SegmentChosen = (Segment)@int;
+			SegmentChosen = (Segment)storedSegment;
 		}
 		UnityEngine.Debug.Log(string.Concat("[AppConfig] Segment: ", SegmentChosen, "  ", ((Segment)((int)SegmentChosen - 1)).ToString("X")));
 		// Only <<environment>> and <<build_version>> remain as placeholders here. LoadConfig fills
@@ -399,14 +399,14 @@ public class AppConfig : Singleton<AppConfig>
 		}
 		else
 		{
-			int @int = PlayerPrefs.GetInt("PauseTimestamp", 0);
+			int pauseTimestamp = PlayerPrefs.GetInt("PauseTimestamp", 0);
 			int totalSecondsFromBaseDate = TotalSecondsFromBaseDate;
 			// Example: paused at 1000 and resumed at 1061 gives a gap of 61 s, which counts as a
 			// boot.
-			if (totalSecondsFromBaseDate - @int > 60 && !isLogin)
+			if (totalSecondsFromBaseDate - pauseTimestamp > 60 && !isLogin)
 			{
-				int num = PlayerPrefs.GetInt("boots", 0);
-				PlayerPrefs.SetInt("boots", ++num);
+				int boots = PlayerPrefs.GetInt("boots", 0);
+				PlayerPrefs.SetInt("boots", ++boots);
 			}
 			isLogin = false;
 		}
@@ -420,13 +420,13 @@ public class AppConfig : Singleton<AppConfig>
 	public void SetQualityLevel()
 	{
 		// -1 means no benchmark result has been saved yet, so LOW is used.
-		int @int = PlayerPrefs.GetInt("LastQualityBenchmark", -1);
-		if (@int == -1)
+		int lastBenchmark = PlayerPrefs.GetInt("LastQualityBenchmark", -1);
+		if (lastBenchmark == -1)
 		{
 			Quality = QualityLevel.LOW;
 			return;
 		}
-		Quality = (QualityLevel)@int;
+		Quality = (QualityLevel)lastBenchmark;
 	}
 
 	public void ConfigureTimeSettingsInGame()
@@ -464,7 +464,7 @@ public class AppConfig : Singleton<AppConfig>
 			configCallback = callback;
 			ENVIRONMENT = EnvironmentType.PRODUCTION;
 			UnityEngine.Debug.Log("<color=green>Environment: " + ENVIRONMENT.ToString() + ", Segment: " + SegmentChosen.ToString() + "</color>");
-			string cONFIG_URL_PARSED = CONFIG_URL.Replace("<<environment>>", GetEnvironmentString()).Replace("<<build_version>>", BuildVersion.Version);
+			string configUrl = CONFIG_URL.Replace("<<environment>>", GetEnvironmentString()).Replace("<<build_version>>", BuildVersion.Version);
 			// Replaces the tokens on the stored fields themselves. Once substituted, later calls
 			// find no tokens left and change nothing.
 			CONFIG_URL_DEFAULT = CONFIG_URL_DEFAULT.Replace("<<environment>>", GetEnvironmentString()).Replace("<<build_version>>", BuildVersion.Version);
@@ -491,16 +491,16 @@ public class AppConfig : Singleton<AppConfig>
 				// defaults.
 				FileStream fileStream = File.Open(path, FileMode.Open);
 				BinaryReader binaryReader = new BinaryReader(fileStream);
-				string text = binaryReader.ReadString();
-				string b = Encrypter.CalculateMD5Hash(text);
+				string configJson = binaryReader.ReadString();
+				string hash = Encrypter.CalculateMD5Hash(configJson);
 				fileStream.Close();
-				if (b != PlayerPrefs.GetString("configHash"))
+				if (hash != PlayerPrefs.GetString("configHash"))
 				{
 					LoadDefaultConfig();
 				}
 				else
 				{
-					ParseConfig(text);
+					ParseConfig(configJson);
 				}
 			}
 			catch (Exception)
@@ -566,19 +566,19 @@ public class AppConfig : Singleton<AppConfig>
 			}
 			if (specialOffer != null)
 			{
-				bool flag = false;
+				bool offerInConfig = false;
 				// If the saved offer is still in the config, the config version is written over
 				// the saved one.
-				for (int num = SpecialOffers.Count - 1; num >= 0; num--)
+				for (int i = SpecialOffers.Count - 1; i >= 0; i--)
 				{
-					if (string.Compare(specialOffer.id, SpecialOffers[num].id, StringComparison.OrdinalIgnoreCase) == 0)
+					if (string.Compare(specialOffer.id, SpecialOffers[i].id, StringComparison.OrdinalIgnoreCase) == 0)
 					{
-						flag = true;
-						SpecialOffers[num].SaveToPlayerPrefs();
+						offerInConfig = true;
+						SpecialOffers[i].SaveToPlayerPrefs();
 						break;
 					}
 				}
-				if (!flag)
+				if (!offerInConfig)
 				{
 					// An offer that is no longer in the config but was already started (it has
 					// initTime) stays purchasable. Otherwise it is deleted.
@@ -599,12 +599,12 @@ public class AppConfig : Singleton<AppConfig>
 			}
 			// Iterates in reverse, so the offers are added to InApps in the opposite order to the
 			// config list.
-			for (int num = SpecialOffers.Count - 1; num >= 0; num--)
+			for (int i = SpecialOffers.Count - 1; i >= 0; i--)
 			{
 				InAppConfig inAppConfig = new InAppConfig();
-				inAppConfig.id = SpecialOffers[num].inapp;
-				inAppConfig.price = SpecialOffers[num].price;
-				inAppConfig.formattedPrice = SpecialOffers[num].formattedPrice;
+				inAppConfig.id = SpecialOffers[i].inapp;
+				inAppConfig.price = SpecialOffers[i].price;
+				inAppConfig.formattedPrice = SpecialOffers[i].formattedPrice;
 				inAppConfig.isSpecialOffer = true;
 				InApps.Add(inAppConfig);
 			}
@@ -622,7 +622,7 @@ public class AppConfig : Singleton<AppConfig>
 		PreLevelPowerUpsAvailable = ConfigUtils.GetPreLevelPowerUpsAvailable(dictionary);
 		localizationVersion = ConfigUtils.GetLocalizationVersion(dictionary);
 		// Built but not used further here. Only the stored version key is initialized.
-		string url = BUILD_PATH.Replace("<<environment>>", GetEnvironmentString()).Replace("<<build_version>>", BuildVersion.Version) + "translations.csv";
+		string localizationUrl = BUILD_PATH.Replace("<<environment>>", GetEnvironmentString()).Replace("<<build_version>>", BuildVersion.Version) + "translations.csv";
 		if (!PlayerPrefs.HasKey("localizationVersion"))
 		{
 			PlayerPrefs.SetString("localizationVersion", "0");
@@ -636,7 +636,7 @@ public class AppConfig : Singleton<AppConfig>
 		VerticalControl = ConfigUtils.GetVerticalControl(dictionary);
 		ResourcesInAssetBundles = ConfigUtils.GetResources(dictionary);
 		levelsVersion = ConfigUtils.GetLevelsVersion(dictionary);
-		string url2 = BUILD_PATH.Replace("<<environment>>", GetEnvironmentString()).Replace("<<build_version>>", BuildVersion.Version) + "LevelsData_" + SegmentChosen.ToString() + ".json";
+		string levelsUrl = BUILD_PATH.Replace("<<environment>>", GetEnvironmentString()).Replace("<<build_version>>", BuildVersion.Version) + "LevelsData_" + SegmentChosen.ToString() + ".json";
 		if (!PlayerPrefs.HasKey("levelsVersion_" + BuildVersion.Version))
 		{
 			PlayerPrefs.SetString("levelsVersion_" + BuildVersion.Version, "0");
@@ -700,15 +700,15 @@ public class AppConfig : Singleton<AppConfig>
 		{
 			return false;
 		}
-		string text = Application.persistentDataPath + levelsFilename + "_" + SegmentChosen.ToString();
-		bool flag = true;
+		string levelsPath = Application.persistentDataPath + levelsFilename + "_" + SegmentChosen.ToString();
+		bool saved = true;
 		// First write goes straight to the file. If it fails, the partial file is deleted so that
 		// no file without a matching hash is left behind.
-		if (!File.Exists(text))
+		if (!File.Exists(levelsPath))
 		{
 			try
 			{
-				using (FileStream serializationStream = File.Create(text))
+				using (FileStream serializationStream = File.Create(levelsPath))
 				{
 					BinaryWriter binaryWriter = new BinaryWriter(serializationStream);
 					binaryWriter.Write(levelsJson);
@@ -717,39 +717,39 @@ public class AppConfig : Singleton<AppConfig>
 			}
 			catch (Exception ex)
 			{
-				flag = false;
+				saved = false;
 				UnityEngine.Debug.LogError("Failed to serialize. Reason: " + ex.Message);
 			}
-			if (!flag && File.Exists(text))
+			if (!saved && File.Exists(levelsPath))
 			{
-				File.Delete(text);
+				File.Delete(levelsPath);
 			}
 		}
 		else
 		{
 			// Later writes go to a temp file, which replaces the old file only on success. A
 			// failed write keeps the previous levels.
-			string path = text + "tmp";
+			string path = levelsPath + "tmp";
 			try
 			{
 				using (FileStream serializationStream = File.Create(path))
 				{
-					BinaryWriter binaryWriter2 = new BinaryWriter(serializationStream);
-					binaryWriter2.Write(levelsJson);
-					binaryWriter2.Flush();
+					BinaryWriter binaryWriter = new BinaryWriter(serializationStream);
+					binaryWriter.Write(levelsJson);
+					binaryWriter.Flush();
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				flag = false;
-				UnityEngine.Debug.LogError("Failed to serialize. Reason: " + ex2.Message);
+				saved = false;
+				UnityEngine.Debug.LogError("Failed to serialize. Reason: " + ex.Message);
 			}
 			if (File.Exists(path))
 			{
-				if (flag)
+				if (saved)
 				{
-					File.Delete(text);
-					File.Move(path, text);
+					File.Delete(levelsPath);
+					File.Move(path, levelsPath);
 				}
 				else
 				{
@@ -759,12 +759,12 @@ public class AppConfig : Singleton<AppConfig>
 		}
 		// The hash is updated only on success, so LoadLevels rejects nothing that was written
 		// whole.
-		if (flag)
+		if (saved)
 		{
 			string value = Encrypter.CalculateMD5Hash(levelsJson);
 			PlayerPrefs.SetString("levelsHash", value);
 		}
-		return flag;
+		return saved;
 	}
 
 	public Dictionary<string, object> LoadLevels()
@@ -776,13 +776,13 @@ public class AppConfig : Singleton<AppConfig>
 			{
 				FileStream fileStream = File.Open(path, FileMode.Open);
 				BinaryReader binaryReader = new BinaryReader(fileStream);
-				string text = binaryReader.ReadString();
-				string b = Encrypter.CalculateMD5Hash(text);
-				Dictionary<string, object> dictionary = MiniJSON.Json.Deserialize(text) as Dictionary<string, object>;
+				string levelsJson = binaryReader.ReadString();
+				string hash = Encrypter.CalculateMD5Hash(levelsJson);
+				Dictionary<string, object> dictionary = MiniJSON.Json.Deserialize(levelsJson) as Dictionary<string, object>;
 				fileStream.Close();
 				// A hash mismatch or content that is not a JSON object falls back to the bundled
 				// levels.
-				if (b != PlayerPrefs.GetString("levelsHash") || dictionary == null)
+				if (hash != PlayerPrefs.GetString("levelsHash") || dictionary == null)
 				{
 					return LoadDefaultLevels();
 				}
@@ -853,10 +853,10 @@ public class AppConfig : Singleton<AppConfig>
 		{
 			while (enumerator.MoveNext())
 			{
-				InAppConfig current = enumerator.Current;
-				if (current.id == id || (current.offer != null && current.offer.oldId == id))
+				InAppConfig inApp = enumerator.Current;
+				if (inApp.id == id || (inApp.offer != null && inApp.offer.oldId == id))
 				{
-					result = current;
+					result = inApp;
 					break;
 				}
 			}
@@ -871,10 +871,10 @@ public class AppConfig : Singleton<AppConfig>
 		{
 			while (enumerator.MoveNext())
 			{
-				PromoInAppConfig current = enumerator.Current;
-				if (current.id == id)
+				PromoInAppConfig promoInApp = enumerator.Current;
+				if (promoInApp.id == id)
 				{
-					result = current;
+					result = promoInApp;
 					break;
 				}
 			}

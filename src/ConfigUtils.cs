@@ -181,7 +181,7 @@ public static class ConfigUtils
 	/// </summary>
 	public static List<InAppConfig> GetInApps(Dictionary<string, object> responseData, string platform = null)
 	{
-		List<InAppConfig> inAppConfig = new List<InAppConfig>();
+		List<InAppConfig> inAppConfigs = new List<InAppConfig>();
 
 		try
 		{
@@ -231,7 +231,7 @@ public static class ConfigUtils
 					config.offer = offer;
 				}
 				
-				inAppConfig.Add(config);
+				inAppConfigs.Add(config);
 			}
 			
 		}
@@ -240,7 +240,7 @@ public static class ConfigUtils
 			Debug.LogWarning("[ConfigUtils] Error parsing JSON: " + e);
 		}
 		
-		return inAppConfig;
+		return inAppConfigs;
 	}
 
 	// ----------------------------------------------------------
@@ -248,7 +248,7 @@ public static class ConfigUtils
 	// ----------------------------------------------------------
 	public static List<PromoInAppConfig> GetPromoInApps(Dictionary<string, object> responseData)
 	{
-		List<PromoInAppConfig> inAppConfig = new List<PromoInAppConfig>();
+		List<PromoInAppConfig> inAppConfigs = new List<PromoInAppConfig>();
 		
 		try
 		{
@@ -262,7 +262,7 @@ public static class ConfigUtils
 				config.coins = (int)(long)promoInAppsRowData["coins"];
 				config.name = (string)promoInAppsRowData["name"];
 				config.noConsumable = promoInAppsRowData.ContainsKey("noconsumable");
-				inAppConfig.Add(config);
+				inAppConfigs.Add(config);
 			}
 		}
 		catch(Exception e)
@@ -270,7 +270,7 @@ public static class ConfigUtils
 			Debug.LogWarning("[ConfigUtils] Error parsing JSON: " + e);
 		}
 		
-		return inAppConfig;
+		return inAppConfigs;
 		
 	}
 
@@ -306,7 +306,7 @@ public static class ConfigUtils
 	/// </summary>
 	public static Dictionary<string, VirtualInAppOffer> GetVirtualInAppsOffers(Dictionary<string, object> responseData)
 	{
-		Dictionary<string,VirtualInAppOffer> virtualInAppsPricesData = new Dictionary<string,VirtualInAppOffer>();
+		Dictionary<string,VirtualInAppOffer> virtualInAppsOffers = new Dictionary<string,VirtualInAppOffer>();
 		
 		try
 		{
@@ -327,7 +327,7 @@ public static class ConfigUtils
 					offer.price = (int)(long)(kvPair.Value as List<object>)[0];
 					offer.condition = (kvPair.Value as List<object>)[1] as string;
 				}
-				virtualInAppsPricesData[kvPair.Key] = offer;
+				virtualInAppsOffers[kvPair.Key] = offer;
 			}
 		}
 		catch(Exception e)
@@ -335,7 +335,7 @@ public static class ConfigUtils
 			Debug.LogWarning("[ConfigUtils] Error parsing JSON: " + e);
 		}
 		
-		return virtualInAppsPricesData;
+		return virtualInAppsOffers;
 		
 	}
 
@@ -558,15 +558,15 @@ public static class ConfigUtils
 
 			foreach (string id in treasuresObject.Keys)
 			{
-				Dictionary<string, object> tresureData = (Dictionary<string, object>)treasuresObject[id];
+				Dictionary<string, object> treasureData = (Dictionary<string, object>)treasuresObject[id];
 				object branchData = null;
-				tresureData.TryGetValue("branch", out branchData);
+				treasureData.TryGetValue("branch", out branchData);
 				object levelData = null;
-				tresureData.TryGetValue("level", out levelData);
+				treasureData.TryGetValue("level", out levelData);
 				object elemsData = null;
-				tresureData.TryGetValue("elements", out elemsData);
+				treasureData.TryGetValue("elements", out elemsData);
 				object msgData = null;
-				tresureData.TryGetValue("message", out msgData);
+				treasureData.TryGetValue("message", out msgData);
 
 				Treasure treasureObject = new Treasure(id, (int)(long)branchData, (int)(long)levelData, elemsData, (string)msgData);
 

@@ -47,10 +47,10 @@ public class DroppableObject : PhysicsObject
 			SoundManager.Instance.PlayFallIntoWaterSound(MathUtils.Remap(other.transform.position.x, LevelLimitObject.xMin, LevelLimitObject.xMax, -0.5f, 0.5f), false);
 			if (this.dieParticle != null)
 			{
-				GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.dieParticle);
+				GameObject particle = (GameObject)UnityEngine.Object.Instantiate(this.dieParticle);
 				// Spawns at the bottom edge of the collider and 10 units back along z.
-				gameObject.transform.position = base.transform.position - new Vector3(0f, base.GetComponent<Collider2D>().bounds.extents.y, 10f);
-				UnityEngine.Object.Destroy(gameObject, 2f);
+				particle.transform.position = base.transform.position - new Vector3(0f, base.GetComponent<Collider2D>().bounds.extents.y, 10f);
+				UnityEngine.Object.Destroy(particle, 2f);
 			}
 		}
 		else if (other.gameObject.CompareTag("Box"))
@@ -58,11 +58,11 @@ public class DroppableObject : PhysicsObject
 			this.PlayBounceSound(Vector2.one * 10f);
 			if (this.boxParticle != null)
 			{
-				GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(this.boxParticle);
-				gameObject2.transform.parent = other.transform;
+				GameObject particle = (GameObject)UnityEngine.Object.Instantiate(this.boxParticle);
+				particle.transform.parent = other.transform;
 				// Placed at a fixed local x on the box, at the object's height in the box's space.
-				gameObject2.transform.localPosition = new Vector3(1.125f, other.transform.InverseTransformPoint(base.transform.position).y, -0.7f);
-				UnityEngine.Object.Destroy(gameObject2, 2f);
+				particle.transform.localPosition = new Vector3(1.125f, other.transform.InverseTransformPoint(base.transform.position).y, -0.7f);
+				UnityEngine.Object.Destroy(particle, 2f);
 			}
 			this.Die();
 		}

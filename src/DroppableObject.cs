@@ -47,7 +47,7 @@ public class DroppableObject : PhysicsObject
 			SoundManager.Instance.PlayFallIntoWaterSound(MathUtils.Remap(other.transform.position.x, LevelLimitObject.xMin, LevelLimitObject.xMax, -0.5f, 0.5f), false);
 			if (this.dieParticle != null)
 			{
-				GameObject particle = (GameObject)UnityEngine.Object.Instantiate(this.dieParticle);
+				GameObject particle = UnityEngine.Object.Instantiate(this.dieParticle);
 				// Spawns at the bottom edge of the collider and 10 units back along z.
 				particle.transform.position = base.transform.position - new Vector3(0f, base.GetComponent<Collider2D>().bounds.extents.y, 10f);
 				UnityEngine.Object.Destroy(particle, 2f);
@@ -58,7 +58,7 @@ public class DroppableObject : PhysicsObject
 			this.PlayBounceSound(Vector2.one * 10f);
 			if (this.boxParticle != null)
 			{
-				GameObject particle = (GameObject)UnityEngine.Object.Instantiate(this.boxParticle);
+				GameObject particle = UnityEngine.Object.Instantiate(this.boxParticle);
 				particle.transform.parent = other.transform;
 				// Placed at a fixed local x on the box, at the object's height in the box's space.
 				particle.transform.localPosition = new Vector3(1.125f, other.transform.InverseTransformPoint(base.transform.position).y, -0.7f);

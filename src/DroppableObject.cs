@@ -81,7 +81,7 @@ public class DroppableObject : PhysicsObject
 	/// </summary>
 	protected override void PlayBounceSound(Vector2 incomingVelocity)
 	{
-		if (SoundManager.Instance == null || SoundManager.Instance.GameSounds == null || Time.time - this._startTime < 2f)
+		if (SoundManager.Instance == null || SoundManager.Instance.GameSounds == null || Time.time - this._startTime < TIME_TO_START_PLAYING_SOUNDS)
 		{
 			return;
 		}

@@ -6,7 +6,7 @@ public class AnchorImagePosToObject : MonoBehaviour {
     RectTransform _transform;
     RectTransform _canvas;
     Camera mainCamera;
-    Vector2 vector2;
+    Vector2 canvasSize;
 
     public bool undoTutorial = false;
 
@@ -25,9 +25,9 @@ public class AnchorImagePosToObject : MonoBehaviour {
     /// </summary>
     void Update () {
         if(anchor != null) {
-            vector2.y = _canvas.rect.height;
-            vector2.x = undoTutorial ? vector2.y * (1366/768f) : _canvas.rect.width;
-            _transform.anchoredPosition = Vector2.Scale(mainCamera.WorldToViewportPoint(anchor.position), vector2);
+            canvasSize.y = _canvas.rect.height;
+            canvasSize.x = undoTutorial ? canvasSize.y * (1366/768f) : _canvas.rect.width;
+            _transform.anchoredPosition = Vector2.Scale(mainCamera.WorldToViewportPoint(anchor.position), canvasSize);
         }
     }
 }

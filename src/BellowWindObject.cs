@@ -76,8 +76,8 @@ public class BellowWindObject : TriggerUnbreakableObject
         float x = transform.InverseTransformPoint(contactPoint).x;
         if (x >= minZone && x <= maxZone)
         {
-            Vector2 vector = windDirection == WindDirection.LEFT_WIND ? Vector2.left * windForce : Vector2.right * windForce;
-            velocityResult = incomingVelocity + vector;
+            Vector2 windVelocity = windDirection == WindDirection.LEFT_WIND ? Vector2.left * windForce : Vector2.right * windForce;
+            velocityResult = incomingVelocity + windVelocity;
             recalculatePrediction = true;
             return true;
         }

@@ -11,7 +11,7 @@ public class DebugSwitchObject: MonoBehaviour
 	public string objectName;
 
 	private Text myText;
-	private GameObject obj;
+	private GameObject targetObject;
 
 	// Use this for initialization
 	void Start () {
@@ -19,18 +19,18 @@ public class DebugSwitchObject: MonoBehaviour
 		myText.text = objectName;
 		// Cached while the object is still active, because GameObject.Find cannot find it again
 		// once it is hidden.
-		obj = GameObject.Find (objectName);
+		targetObject = GameObject.Find (objectName);
 	}
 	
 	public void Switch ()
 	{
-		if (obj != null) {
-			obj.SetActive (!obj.activeSelf);
+		if (targetObject != null) {
+			targetObject.SetActive (!targetObject.activeSelf);
 		} else {
 			// Retries the lookup when the object was missing or inactive at Start.
-			obj = GameObject.Find (objectName);
-			if (obj != null) {
-				obj.SetActive (!obj.activeSelf);
+			targetObject = GameObject.Find (objectName);
+			if (targetObject != null) {
+				targetObject.SetActive (!targetObject.activeSelf);
 			}
 
 		}

@@ -366,14 +366,14 @@ public class Ball : MonoBehaviour
             FallsIntoWater();
         }else if(other.gameObject.CompareTag("CollisionableObject"))
         {
-            CollisionableObject temp = other.GetComponent<CollisionableObject>();
-            if (temp != null)
+            CollisionableObject hitObject = other.GetComponent<CollisionableObject>();
+            if (hitObject != null)
             {
-                if (temp is Horn || temp is PortalObject || temp is TriggerUnbreakableObject)
+                if (hitObject is Horn || hitObject is PortalObject || hitObject is TriggerUnbreakableObject)
                 {
                     // Portal-like triggers reuse the collision path with a fixed up normal and no
                     // contact point.
-                    BaseCollision(other.gameObject, Vector2.up, lastVelocity, Vector2.zero, temp);
+                    BaseCollision(other.gameObject, Vector2.up, lastVelocity, Vector2.zero, hitObject);
                 }
             }
 		}
@@ -1268,18 +1268,18 @@ public class Ball : MonoBehaviour
                 // Impulse handed to the hit body is the negative of the ball's momentum change.
                 // For example, mass 1, in (0,-5), out (0,4) gives (0,9) pushing down on the
                 // object.
-                Vector2 temp = -(_rigidbody2D.mass * (outcomingVelocity - incomingVelocity));
+                Vector2 impulse = -(_rigidbody2D.mass * (outcomingVelocity - incomingVelocity));
                 if (hit2.collider.gameObject.CompareTag("PhysicsObject"))
 				{	
-					hit2.collider.GetComponent<PhysicsObject>().Push(temp, hit2.point);
+					hit2.collider.GetComponent<PhysicsObject>().Push(impulse, hit2.point);
 				}
 
                 // The impulse is scaled by 16 before being applied as a force to bodies on layer
                 // 15.
-                temp *= 16f;
+                impulse *= 16f;
                 if (hit2.collider.gameObject.layer == 15)
                 {
-                    hit2.collider.GetComponent<Rigidbody2D>().AddForceAtPosition(temp, hit2.point, ForceMode2D.Force);
+                    hit2.collider.GetComponent<Rigidbody2D>().AddForceAtPosition(impulse, hit2.point, ForceMode2D.Force);
                 }
 
                 // Start a new parabolic segment at the bounce point with step 0. Later frames

@@ -176,7 +176,7 @@ public class Ball : MonoBehaviour
     private Vector2 outcomingVelocity;
     private Vector2 incomingVelocity;
     private Vector2 direction;
-    private RaycastHit2D hit2;
+    private RaycastHit2D castHit;
     private CollisionableObject collisionableObject;
     private bool stopCurvedSimulation;
     private bool cancelSimulationIfStopped;
@@ -1082,34 +1082,34 @@ public class Ball : MonoBehaviour
 
         // Sweep the full circle, not just a ray, across this step's displacement so thin colliders
         // between the two samples are not tunnelled through.
-        hit2 = Physics2D.CircleCast(currentPoint, radius, direction, Vector2.Distance(currentPoint, nextPoint), GameController.instance.ballsLayerMask);
+        castHit = Physics2D.CircleCast(currentPoint, radius, direction, Vector2.Distance(currentPoint, nextPoint), GameController.instance.ballsLayerMask);
 
         // While a spline gem collider follows the ball, it sits on a PhysicsObject and would be
         // hit by the ball's own cast. Recast with a mask that skips physics objects so the ball
         // does not bounce off its own helper.
-        if (hit2.collider != null && splineGemsCollider != null && hit2.collider.gameObject.CompareTag("PhysicsObject"))
+        if (castHit.collider != null && splineGemsCollider != null && castHit.collider.gameObject.CompareTag("PhysicsObject"))
         {
-            hit2 = Physics2D.CircleCast(currentPoint, radius, direction, Vector2.Distance(currentPoint, nextPoint), GameController.instance.ballsNoPhysicsObjectsLayerMask);
+            castHit = Physics2D.CircleCast(currentPoint, radius, direction, Vector2.Distance(currentPoint, nextPoint), GameController.instance.ballsNoPhysicsObjectsLayerMask);
         }
                 
-        if (hit2.collider != null)
+        if (castHit.collider != null)
         {
             // Remembered so the else branch can send a trigger exit to a TriggerUnbreakableObject
             // once the cast stops hitting it.
-            if (hit2.collider.isTrigger)
+            if (castHit.collider.isTrigger)
             {
-                previousTrigger = hit2.collider;
+                previousTrigger = castHit.collider;
             }
 
             // Non-collisionable triggers do not deflect the path. The step still advances, and the
             // enter callback fires once per trigger pass, because sameTrigger only resets 5 clear
             // steps after triggerEnterStep.
-            if (hit2.collider.isTrigger && !hit2.collider.gameObject.CompareTag("CollisionableObject"))
+            if (castHit.collider.isTrigger && !castHit.collider.gameObject.CompareTag("CollisionableObject"))
             {
                 step++;
                 if (!sameTrigger)
                 {
-                    OnTriggerEnter2D(hit2.collider);
+                    OnTriggerEnter2D(castHit.collider);
                     sameTrigger = true;
 					triggerEnterStep = step;
                 }
@@ -1118,10 +1118,10 @@ public class Ball : MonoBehaviour
             {
                 // The engine can report the same contact once the ball is back on physics. This
                 // lets OnCollisionEnter2D ignore it on the hand-over frame.
-                skipIfCollidedWith = hit2.collider.gameObject;
+                skipIfCollidedWith = castHit.collider.gameObject;
                 curvedCollision = false;
 
-                collisionableObject = hit2.collider.GetComponent<CollisionableObject>();
+                collisionableObject = castHit.collider.GetComponent<CollisionableObject>();
 
                 if (collisionableObject != null && collisionableObject.Curve != null)
                 {
@@ -1142,7 +1142,7 @@ public class Ball : MonoBehaviour
                         {
                             // Jointed pieces get a strong kick (incoming velocity x200) on a real
                             // bounce, and a weaker one (x35) while the ball slides along them.
-                            collisionableObject.GetComponent<Rigidbody2D>().AddForceAtPosition(incomingVelocity * 200f, hit2.point);
+                            collisionableObject.GetComponent<Rigidbody2D>().AddForceAtPosition(incomingVelocity * 200f, castHit.point);
                         }
                     }
                     else
@@ -1164,7 +1164,7 @@ public class Ball : MonoBehaviour
 
                         if (collisionableObject.joint != null)
                         {
-                            collisionableObject.GetComponent<Rigidbody2D>().AddForceAtPosition(incomingVelocity * 35f, hit2.point);
+                            collisionableObject.GetComponent<Rigidbody2D>().AddForceAtPosition(incomingVelocity * 35f, castHit.point);
                         }
                     }
                 }else
@@ -1175,7 +1175,7 @@ public class Ball : MonoBehaviour
                         {
                             Destroy(splineGemsCollider.gameObject);
                         }
-                        collisionableObject.GetComponent<Rigidbody2D>().AddForceAtPosition(incomingVelocity * 200f, hit2.point);
+                        collisionableObject.GetComponent<Rigidbody2D>().AddForceAtPosition(incomingVelocity * 200f, castHit.point);
                     }else if(!(collisionableObject is TriggerUnbreakableObject))
                     {
                         if (splineGemsCollider != null)
@@ -1200,7 +1200,7 @@ public class Ball : MonoBehaviour
 
                 // BaseCollision may clear the prediction and arm cancelSimulationIfStopped before
                 // the new path is computed.
-                BaseCollision(hit2.collider.gameObject, hit2.normal, incomingVelocity, hit2.point, collisionableObject);
+                BaseCollision(castHit.collider.gameObject, castHit.normal, incomingVelocity, castHit.point, collisionableObject);
 
                 // A pending type change swaps to a prefab of possibly different size. Using its
                 // radius now makes the bounce geometry match the ball that will exist after
@@ -1222,7 +1222,7 @@ public class Ball : MonoBehaviour
                     outcomingVelocity = (nextPoint - currentPoint).normalized * outcomingVelocity.magnitude;
                 }else if(!(collisionableObject is TriggerUnbreakableObject))
                 {
-                    stopCurvedSimulation = PhysicsSimulation.SimulateBounce(gravityScale, hit2.normal, incomingVelocity, hit2.point, hit2.centroid, hit2.fraction, radius, hit2.collider.sharedMaterial, collisionableObject != null ? collisionableObject.Curve : null, collisionableObject != null && collisionableObject.Index != null ? collisionableObject.Index.Value : 0, out outcomingVelocity, out nextPoint, out lastDistanceInSpline, out lastIndexInSpline, out incrementalSlide, fixedVelocity ? lastVelocity : default(Vector2?), -1f);
+                    stopCurvedSimulation = PhysicsSimulation.SimulateBounce(gravityScale, castHit.normal, incomingVelocity, castHit.point, castHit.centroid, castHit.fraction, radius, castHit.collider.sharedMaterial, collisionableObject != null ? collisionableObject.Curve : null, collisionableObject != null && collisionableObject.Index != null ? collisionableObject.Index.Value : 0, out outcomingVelocity, out nextPoint, out lastDistanceInSpline, out lastIndexInSpline, out incrementalSlide, fixedVelocity ? lastVelocity : default(Vector2?), -1f);
 
                     calculateNextPositionRecursively = true;
                 }
@@ -1262,24 +1262,24 @@ public class Ball : MonoBehaviour
                 if(!stopCurvedSimulation && calculateNextPositionRecursively)
                 {
                     calculateNextPositionRecursively = false;
-                    CalculateFinalPositionRecursively(hit2.point + (hit2.centroid - hit2.point).normalized * radius, outcomingVelocity, hit2.fraction, radius, GameController.instance.ballsLayerMask, previousCurvedObject, lastDistanceInSpline, lastIndexInSpline, incrementalSlide, 0, out outcomingVelocity, out nextPoint, out lastDistanceInSpline, out lastIndexInSpline, out incrementalSlide);
+                    CalculateFinalPositionRecursively(castHit.point + (castHit.centroid - castHit.point).normalized * radius, outcomingVelocity, castHit.fraction, radius, GameController.instance.ballsLayerMask, previousCurvedObject, lastDistanceInSpline, lastIndexInSpline, incrementalSlide, 0, out outcomingVelocity, out nextPoint, out lastDistanceInSpline, out lastIndexInSpline, out incrementalSlide);
                 }
 
                 // Impulse handed to the hit body is the negative of the ball's momentum change.
                 // For example, mass 1, in (0,-5), out (0,4) gives (0,9) pushing down on the
                 // object.
                 Vector2 impulse = -(_rigidbody2D.mass * (outcomingVelocity - incomingVelocity));
-                if (hit2.collider.gameObject.CompareTag("PhysicsObject"))
+                if (castHit.collider.gameObject.CompareTag("PhysicsObject"))
 				{	
-					hit2.collider.GetComponent<PhysicsObject>().Push(impulse, hit2.point);
+					castHit.collider.GetComponent<PhysicsObject>().Push(impulse, castHit.point);
 				}
 
                 // The impulse is scaled by 16 before being applied as a force to bodies on layer
                 // 15.
                 impulse *= 16f;
-                if (hit2.collider.gameObject.layer == 15)
+                if (castHit.collider.gameObject.layer == 15)
                 {
-                    hit2.collider.GetComponent<Rigidbody2D>().AddForceAtPosition(impulse, hit2.point, ForceMode2D.Force);
+                    castHit.collider.GetComponent<Rigidbody2D>().AddForceAtPosition(impulse, castHit.point, ForceMode2D.Force);
                 }
 
                 // Start a new parabolic segment at the bounce point with step 0. Later frames

@@ -42,28 +42,28 @@ public class FlameDrop : MonoBehaviour {
 	void OnTriggerEnter2D(Collider2D other) {
 		// Touching the ignored object or a bomb never consumes the drop.
 		if (other.gameObject != toIgnore && !other.CompareTag("Bomb")) {
-			bool glet = true;
-			BoosterObject bb = (BoosterObject)other.GetComponent<BoosterObject>();
-			if (bb != null)
+			bool extinguished = true;
+			BoosterObject booster = (BoosterObject)other.GetComponent<BoosterObject>();
+			if (booster != null)
 			{
 				// Only score multipliers and shock waves are triggered by flame; other boosters
 				// are passed through.
-				if (bb is ScoreMultiplierObject || bb is ShockWaveObject)
+				if (booster is ScoreMultiplierObject || booster is ShockWaveObject)
 				{
-					bb.Hit(null, Vector2.zero, Vector2.zero, 0);
+					booster.Hit(null, Vector2.zero, Vector2.zero, 0);
 				}
 			}
 
-			Meltable mm = other.GetComponent<Meltable>();
-			if (mm != null) {
-				mm.Melt(2, false);
+			Meltable meltable = other.GetComponent<Meltable>();
+			if (meltable != null) {
+				meltable.Melt(2, false);
 				// Message the Ball script to melt things on impact
 				if(parentFireball != null) {
-					Messenger.Broadcast("CoverMelted", parentFireball, mm.gameObject);
+					Messenger.Broadcast("CoverMelted", parentFireball, meltable.gameObject);
 				}
 				// Melting something counts as burning, so burn particles show instead of
 				// extinguish particles.
-				glet = false;
+				extinguished = false;
 			}
 
 			if (paintedColor != null) {
@@ -73,7 +73,7 @@ public class FlameDrop : MonoBehaviour {
 				}
 			}
 
-			Die(glet);
+			Die(extinguished);
 		}
 	}
 

@@ -43,7 +43,7 @@ public class FlameDrop : MonoBehaviour {
 		// Touching the ignored object or a bomb never consumes the drop.
 		if (other.gameObject != toIgnore && !other.CompareTag("Bomb")) {
 			bool extinguished = true;
-			BoosterObject booster = (BoosterObject)other.GetComponent<BoosterObject>();
+			BoosterObject booster = other.GetComponent<BoosterObject>();
 			if (booster != null)
 			{
 				// Only score multipliers and shock waves are triggered by flame; other boosters

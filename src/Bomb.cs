@@ -63,12 +63,12 @@ public class Bomb : MonoBehaviour {
 
     IEnumerator DelayedExplode(float delay)
     {
-        float _t = 0;
+        float elapsed = 0;
         // Time is only added while physics is not paused, so pausing stretches the delay.
-        while(_t < delay)
+        while(elapsed < delay)
         {
             if (!GameController.instance.physicsPaused)
-                _t += Time.deltaTime;
+                elapsed += Time.deltaTime;
             yield return null;
         }
 

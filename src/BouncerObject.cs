@@ -105,8 +105,8 @@ public class BouncerObject : UnbreakableObject
         else if (bouncerIndex == SoundManager.Instance.GameSounds.bouncer.Count - 1)
         {
             // A gap over half a second on the last cue restarts its volume fade.
-            var s = DateTime.Now - lastBouncerTime;
-            if (s.TotalSeconds > 0.5)
+            var sinceLastBounce = DateTime.Now - lastBouncerTime;
+            if (sinceLastBounce.TotalSeconds > 0.5)
             {
                 maxIndexBouncerTime = DateTime.Now;
             }

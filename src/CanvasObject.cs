@@ -41,7 +41,7 @@ public class CanvasObject : NoScoreUnbreakableObject {
             Color tempColor = _spriteRenderer.color;
             Material tempMaterial = _spriteRenderer.sharedMaterial;
             int tempSortingLayer = _spriteRenderer.sortingLayerID;
-            int temporderInLayer = _spriteRenderer.sortingOrder;
+            int tempOrderInLayer = _spriteRenderer.sortingOrder;
             Mesh tempMeshObject = GenerateMaskableMesh(_spriteRenderer.sprite, id);
             // Unity allows only one renderer per GameObject, so the sprite renderer is removed
             // immediately rather than at frame end. Otherwise the MeshRenderer below could not be
@@ -57,7 +57,7 @@ public class CanvasObject : NoScoreUnbreakableObject {
             tempMeshRenderer.sprite = tempSprite;
             tempMeshRenderer.tint = tempColor;
             tempMeshRenderer.layerId = tempSortingLayer;
-            tempMeshRenderer.orderInLayer = temporderInLayer;
+            tempMeshRenderer.orderInLayer = tempOrderInLayer;
         }
 	}
 

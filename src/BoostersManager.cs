@@ -60,15 +60,15 @@ public static class BoostersManager
 	}
 
 	public static void ScoreMultiply(Vector3 position, Ball ball, BallType newType) {
-		int NextType = (int)(ScoreManager.GetDictionaryFromCategory ("misc") ["multiplierIncrease"]);
+		int multiplierIncrease = (int)(ScoreManager.GetDictionaryFromCategory ("misc") ["multiplierIncrease"]);
 		
 		// The first step up from 1 passes one less. With multiplierIncrease 3 it passes 2; later
 		// steps pass 3.
-		if(GameController.instance.scoreMultiplier == 1 && NextType > 1) {
-			GameController.instance.IncreaseMultiplier(NextType - 1);
+		if(GameController.instance.scoreMultiplier == 1 && multiplierIncrease > 1) {
+			GameController.instance.IncreaseMultiplier(multiplierIncrease - 1);
 		}
 		else {
-			GameController.instance.IncreaseMultiplier(NextType);
+			GameController.instance.IncreaseMultiplier(multiplierIncrease);
 		}
 
 		GameController.instance.scoreManager.scoreContainer.OnMultiplierChanged (position);

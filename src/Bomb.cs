@@ -55,7 +55,7 @@ public class Bomb : MonoBehaviour {
             Start();
         }
         SoundManager.Instance.PlayOneShot(explosionSound);
-        GameObject particle = (GameObject)Instantiate(explosionParticles, transform.position, explosionParticles.transform.rotation);
+        GameObject particle = Instantiate(explosionParticles, transform.position, explosionParticles.transform.rotation);
         particle.transform.localScale = Vector3.one * (radius / 1.8f);
         IsExploding = true;
         StartCoroutine(DelayedExplode(delay));

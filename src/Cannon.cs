@@ -373,7 +373,7 @@ public class Cannon : MonoBehaviour {
 			ballComponent.initialVelocity = ballComponent.lastVelocity = (Vector2) (Vector3.Normalize(spawner.position - rotator.position) * _currentFirePower);
 			ballComponent.step = 0;
 
-            GameObject newParticle = (GameObject)Instantiate(shootParticle);
+            GameObject newParticle = Instantiate(shootParticle);
             newParticle.transform.parent = spawner;
             newParticle.transform.localPosition = Vector3.zero;
             newParticle.transform.localEulerAngles = new Vector3(90f, 0f, 0f);
@@ -445,7 +445,7 @@ public class Cannon : MonoBehaviour {
 					GameController.instance.scoreManager.ShowScore(ball.transform.position, bonusScore, false, false, ballColor, true);
 
                 // create a new normal ball
-                GameObject newBall = (GameObject) Instantiate(ballComponent.normalBallPrefab);
+                GameObject newBall = Instantiate(ballComponent.normalBallPrefab);
 
                 // replace the booster ball instance with the new normal ball instance
                 pool.ReplaceBall(ball,newBall);
@@ -677,13 +677,13 @@ public class Cannon : MonoBehaviour {
         if (_dummyBalls == null)
             _dummyBalls = new List<GameObject>();
 
-        GameObject newBall = (GameObject)Instantiate(dummyBall);
+        GameObject newBall = Instantiate(dummyBall);
         _dummyBalls.Add(newBall);
         Transform newTransform = newBall.transform;
         newTransform.position = spawner.position;
         newTransform.GetChild(0).gameObject.SetActive(true);
 
-        GameObject newParticle = (GameObject)Instantiate(dummyShootParticle);
+        GameObject newParticle = Instantiate(dummyShootParticle);
         newParticle.transform.parent = spawner;
         newParticle.transform.localPosition = Vector3.zero;
         newParticle.transform.localEulerAngles = new Vector3(90f, 0f, 0f);

@@ -82,17 +82,17 @@ public class Bomb : MonoBehaviour {
         IsExploding = false;
         _collider.enabled = false;
 
-        foreach (IlluminableObject go in objectsToDestroy)
+        foreach (IlluminableObject illuminable in objectsToDestroy)
         {
             // A covered object's cover is hit before the object itself.
-            if (go.IsCovered)
-                go.cover.GetHit(ball, new Vector2());
+            if (illuminable.IsCovered)
+                illuminable.cover.GetHit(ball, new Vector2());
 
             // These boosters receive a hit instead of exploding.
-            if (go is ShockWaveObject || go is ScoreMultiplierObject)
-                (go as BoosterObject).Hit(ball, new Vector2(), new Vector2());
+            if (illuminable is ShockWaveObject || illuminable is ScoreMultiplierObject)
+                (illuminable as BoosterObject).Hit(ball, new Vector2(), new Vector2());
             else
-                go.Explode();
+                illuminable.Explode();
 
         }
         
@@ -106,10 +106,10 @@ public class Bomb : MonoBehaviour {
         // destroys the bomb.
         if (!exploded && !IsExploding)
         {
-            foreach (IlluminableObject go in objectsToDestroy) 
+            foreach (IlluminableObject illuminable in objectsToDestroy) 
             {
-                go.illuminatedByBomb = false;
-                go.Unilluminate();
+                illuminable.illuminatedByBomb = false;
+                illuminable.Unilluminate();
             }
                 
             objectsToDestroy.Clear();

@@ -123,7 +123,7 @@ public class ElsaAnimationController : CharacterAnimationController
 			Destroy(_superAimMagicInstance);
 		}
 		
-		_superAimMagicInstance = (GameObject) Instantiate(superAimMagic);
+		_superAimMagicInstance = Instantiate(superAimMagic);
 		_superAimMagicInstance.transform.SetParent(magicParent);
 		_superAimMagicInstance.transform.localPosition = magicLocalPosition;
 		
@@ -176,7 +176,7 @@ public class ElsaAnimationController : CharacterAnimationController
 		// Only one magic instance exists at a time, and none is created once the game is won.
 		if (_magicInstance == null && !GameController.instance.GameWon)
 		{
-			_magicInstance = (GameObject) Instantiate(magic);
+			_magicInstance = Instantiate(magic);
 			_magicInstance.transform.SetParent(transform.parent);
 			_magicInstance.GetComponent<Animator>().Play("ElsaMagicIntro", 0, 0.01f);
 		}
@@ -210,7 +210,7 @@ public class ElsaAnimationController : CharacterAnimationController
 
 	public void LaunchMagicIntroSecuence2() 
 	{
-		_superAimMagicInstance = (GameObject) Instantiate(introMagic);
+		_superAimMagicInstance = Instantiate(introMagic);
 		_superAimMagicInstance.transform.SetParent(magicParent);
 		_superAimMagicInstance.transform.localPosition = magicLocalPosition;
 

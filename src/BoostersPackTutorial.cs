@@ -9,7 +9,7 @@ public class BoostersPackTutorial : MonoBehaviour
     public Transform aimIcon;
 
     Transform iconSavedPosition;
-    Vector3 tempVector;
+    Vector3 lastIconPosition;
 
     public void SetTutorialInitialStep(Transform iconPosition)
     {
@@ -20,7 +20,7 @@ public class BoostersPackTutorial : MonoBehaviour
 
     void Reposition()
     {
-        if (this.tempVector != this.transform.InverseTransformPoint(this.iconSavedPosition.position))
+        if (this.lastIconPosition != this.transform.InverseTransformPoint(this.iconSavedPosition.position))
         {
             PlaceIcon();
             Invoke("Reposition", .5f);
@@ -29,7 +29,7 @@ public class BoostersPackTutorial : MonoBehaviour
 
     void PlaceIcon()
     {
-        this.tempVector = this.transform.InverseTransformPoint(this.iconSavedPosition.position);
-        this.aimIcon.localPosition = new Vector3(tempVector.x, tempVector.y, this.aimIcon.localPosition.z);
+        this.lastIconPosition = this.transform.InverseTransformPoint(this.iconSavedPosition.position);
+        this.aimIcon.localPosition = new Vector3(lastIconPosition.x, lastIconPosition.y, this.aimIcon.localPosition.z);
     }
 }

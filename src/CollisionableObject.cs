@@ -318,7 +318,7 @@ public abstract class CollisionableObject : Originator, IScoreObject {
 	public virtual bool BounceVelocityModifier(Ball ball, Vector2 collisionNormal, Vector2 incomingVelocity, Vector2 contactPoint, CollisionableObject previousCurvedObject, out Vector2 velocityResult, out bool recalculatePrediction) {
 		// Curved handling needs a gapless curve and a speed above 2. Slower hits fall through to
 		// the plain bounce below.
-		if (Curve != null && Index != null && !Curve.hasGap && incomingVelocity.magnitude > 2f) {
+		if (Curve != null && Index != null && !Curve.hasGap && incomingVelocity.magnitude > SLIDE_SPEED_THRESHOLD) {
 			if (Curve.piecePoints[Index.Value].bezier != null) {
 				BezierCurve bezier;
 				// Halla el contacto exacto con la curva para calcular la normal exacta

@@ -331,7 +331,7 @@ public class AppConfig : Singleton<AppConfig>
 		ConfigLoaded = false;
 		ConfigPending = false;
 		// The benchmark is only started while fewer than 6 runs are recorded.
-		if (PlayerPrefs.GetInt("QualityBenchmarkCount", 0) < 6)
+		if (PlayerPrefs.GetInt("QualityBenchmarkCount", 0) < QualityBenchmarkSettings.MAX_BENCHMARKS)
 		{
 			Singleton<QualityBenchmark>.Instance.Init();
 		}

@@ -3,7 +3,7 @@ using UnityEngine;
 public class DeactivateObject : MonoBehaviour
 {
 	
-	private GameObject objectodeactivate;
+	private GameObject objectToDeactivate;
 	public string objectname;
 
 	// Use this for initialization
@@ -11,9 +11,9 @@ public class DeactivateObject : MonoBehaviour
 	{
 
 		// GameObject.Find returns only active objects. If nothing matches, nothing happens.
-		objectodeactivate = GameObject.Find (objectname);
-		if (objectodeactivate != null) {
-			objectodeactivate.SetActive (false);
+		objectToDeactivate = GameObject.Find (objectname);
+		if (objectToDeactivate != null) {
+			objectToDeactivate.SetActive (false);
 		}
 	}
 	

@@ -50,9 +50,9 @@ public class BoostersPackPowerUpButton : PowerUpButton
 		get {
 			for (int i = 0; i < GameController.instance.cannon.pool.GetBalls().Count; i++)
 			{
-				GameObject ba = GameController.instance.cannon.pool.GetBalls() [i];
-				Ball b = ba != null ? GameController.instance.cannon.pool.GetBalls() [i].GetComponent<Ball>() : null;
-				if (b != null && b.type == BallType.NORMAL)
+				GameObject ballObject = GameController.instance.cannon.pool.GetBalls() [i];
+				Ball ball = ballObject != null ? GameController.instance.cannon.pool.GetBalls() [i].GetComponent<Ball>() : null;
+				if (ball != null && ball.type == BallType.NORMAL)
 					return true;
 			}
 

@@ -45,12 +45,12 @@ public class FragileObject : PhysicsObject
 		Messenger.Broadcast("FragileObjectBroken");
 		for (int i = 0; i < this.breakPieces.Length; i++)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.breakPieces[i]);
-			gameObject.transform.position = base.transform.position;
-			gameObject.transform.parent = base.transform.parent;
+			GameObject piece = UnityEngine.Object.Instantiate<GameObject>(this.breakPieces[i]);
+			piece.transform.position = base.transform.position;
+			piece.transform.parent = base.transform.parent;
 			// Each piece is pushed outward from the object's centre, scaled by 10.
-			Vector2 force = (gameObject.GetComponentInChildren<PolygonCollider2D>().bounds.center - base.transform.position) * 10f;
-			gameObject.GetComponentInChildren<Rigidbody2D>().AddForce(force, ForceMode2D.Impulse);
+			Vector2 force = (piece.GetComponentInChildren<PolygonCollider2D>().bounds.center - base.transform.position) * 10f;
+			piece.GetComponentInChildren<Rigidbody2D>().AddForce(force, ForceMode2D.Impulse);
 		}
 	}
 

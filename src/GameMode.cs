@@ -109,18 +109,18 @@ public abstract class GameMode : Originator {
 			List<CollisionableObject> goalsObjects = new List<CollisionableObject> ();
 			for (int i = 0; i < gameController.goals.Count; i++) {
 				if (gameController.goals[i] != null) {
-					CollisionableObject obj = gameController.goals [i].GetComponent<CollisionableObject> ();
-					if (obj.IsAlive) {
-						if (obj is MortalObject) {
+					CollisionableObject goal = gameController.goals [i].GetComponent<CollisionableObject> ();
+					if (goal.IsAlive) {
+						if (goal is MortalObject) {
 							// A mortal goal counts only if one more hit kills it and it is not
 							// already dying. For example, hitsResistance 3 with 1 current hit
 							// gives 2 > 1, so it is skipped.
-							if ((obj as MortalObject).IsDying || (obj as MortalObject).hitsResistance - (obj as MortalObject).GetCurrentHits > 1) {
+							if ((goal as MortalObject).IsDying || (goal as MortalObject).hitsResistance - (goal as MortalObject).GetCurrentHits > 1) {
 								continue;
 							}
 						}
-						goalsObjects.Add (obj);
-						obj.ActivateEffectCheck (gameController.ballsAlive);
+						goalsObjects.Add (goal);
+						goal.ActivateEffectCheck (gameController.ballsAlive);
 					}
 				}
 			}

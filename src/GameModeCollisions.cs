@@ -93,29 +93,29 @@ public class GameModeCollisions : GameMode {
 	}
 
 	public override int GetRemainingGoals() {
-		int num = 0;
+		int scored = 0;
 		int total = 0;
 		// Only one goal family is reported, chosen by priority: yellow (plus torches), then
 		// trolls, then crystals, then torches. This must match GetGoalName and
 		// GetRemainingGoalsPercentage.
 		if (_totalYellowGoals != 0) {
-			num = _numYellowGoals;
+			scored = _numYellowGoals;
 			total = _totalYellowGoals;
 			if (_totalTorchGoals != 0) {
-				num += _numTorchGoals;
+				scored += _numTorchGoals;
 				total += _totalTorchGoals;
 			}
 		} else if (_totalTrollsGoals != 0) {
-			num = _numTrollsGoals;
+			scored = _numTrollsGoals;
 			total = _totalTrollsGoals;
 		} else if (_totalTrollsCrystalsGoals != 0) {
-			num = _numTrollsCrystalsGoals;
+			scored = _numTrollsCrystalsGoals;
 			total = _totalTrollsCrystalsGoals;
 		} else if (_totalTorchGoals != 0) {
-			num = _numTorchGoals;
+			scored = _numTorchGoals;
 			total = _totalTorchGoals;
 		}
-		return (total - num);
+		return (total - scored);
 	}
 
 	public override string GetGoalName() {
@@ -137,26 +137,26 @@ public class GameModeCollisions : GameMode {
 	}
 
 	public override float GetRemainingGoalsPercentage() {
-		float num = 0;
+		float scored = 0;
 		float total = 0;
 		if (_totalYellowGoals != 0) {
-			num = _numYellowGoals;
+			scored = _numYellowGoals;
 			total = _totalYellowGoals;
 			if (_totalTorchGoals != 0) {
-				num += _numTorchGoals;
+				scored += _numTorchGoals;
 				total += _totalTorchGoals;
 			}
 		} else if (_totalTrollsGoals != 0) {
-			num = _numTrollsGoals;
+			scored = _numTrollsGoals;
 			total = _totalTrollsGoals;
 		} else if (_totalTrollsCrystalsGoals != 0) {
-			num = _numTrollsCrystalsGoals;
+			scored = _numTrollsCrystalsGoals;
 			total = _totalTrollsCrystalsGoals;
 		} else if (_totalTorchGoals != 0) {
-			num = _numTorchGoals;
+			scored = _numTorchGoals;
 			total = _totalTorchGoals;
 		}
-		return (100 - Mathf.Round(Mathf.Clamp01 (num / total) * 100));
+		return (100 - Mathf.Round(Mathf.Clamp01 (scored / total) * 100));
 	}
 
 	protected override void OnDestroy () {
@@ -331,9 +331,9 @@ public class GameModeCollisions : GameMode {
 		// hits and 2 destroyed gives 4+1-2=3.
 		lastRemainingYellowGoals = _totalYellowGoals;
 		foreach (GameObject goal in gameController.goals) {
-			MortalObject obj = goal.GetComponent<MortalObject> ();
-			if (obj != null && goal.activeSelf) {
-				if (obj.IsCovered || obj.GetCurrentHits < obj.hitsResistance - 1) {
+			MortalObject mortal = goal.GetComponent<MortalObject> ();
+			if (mortal != null && goal.activeSelf) {
+				if (mortal.IsCovered || mortal.GetCurrentHits < mortal.hitsResistance - 1) {
 					lastRemainingYellowGoals++;
 				}
 			}

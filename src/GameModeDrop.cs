@@ -173,8 +173,8 @@ public class GameModeDrop : GameMode {
 			_mortals = GetComponentsInChildren<MortalObject> (false);
 		}
 		bool isDying = false;
-		foreach (MortalObject obj in _mortals) {
-			isDying = isDying || obj.IsDying;
+		foreach (MortalObject mortal in _mortals) {
+			isDying = isDying || mortal.IsDying;
 		}
 		return isDying;
 	}

@@ -174,7 +174,6 @@ public class GameModeFightTheFreezing : GameMode
         RemainingGoalsUpdated(GetRemainingGoals());
     }
 
-    //issue-5415 - Icecream Trophy en Fight the Freezing
     private void OnCoverMelted(Ball meltSource, GameObject coverMelted)
     {
         if(meltSource != null && coverMelted != null)
@@ -220,7 +219,6 @@ public class GameModeFightTheFreezing : GameMode
                 }
             }
         }
-        //issue-5415 - Icecream Trophy en Fight the Freezing
         else if (_gameObject != null && meltedSources != null && meltedSources.ContainsKey(_gameObject))
         {
             //Si ha senido destruida por meltSource, entonces tendremos la referencia en el diccionario del Golosinable

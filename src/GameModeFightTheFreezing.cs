@@ -136,7 +136,7 @@ public class GameModeFightTheFreezing : GameMode
     /// </summary>
     private int GetTrueRemainingGoals()
     {
-        int num = 0;
+        int coveredGoals = 0;
         CollisionableObject collObj = null;
         for (int i = 0; i < gameController.goals.Count; i++)
         {
@@ -145,12 +145,12 @@ public class GameModeFightTheFreezing : GameMode
                 collObj = gameController.goals[i].GetComponent<CollisionableObject>();
                 if ((collObj != null) && collObj.IsCovered)
                 {
-                    num++;
+                    coveredGoals++;
                 }
                 collObj = null;
             }
         }
-        return num;
+        return coveredGoals;
     }
 
     public override void UpdateGoal()
@@ -185,7 +185,7 @@ public class GameModeFightTheFreezing : GameMode
         }
     }
 
-    private void OnSnowCoverDestroyed(GameObject _gameObject, Ball ball)
+    private void OnSnowCoverDestroyed(GameObject tile, Ball ball)
     {
         if (_gameWon)
         {
@@ -193,7 +193,7 @@ public class GameModeFightTheFreezing : GameMode
         }
         // The goal is removed and counted before the win check, so the last cover destroyed
         // triggers the win.
-        gameController.goals.Remove(_gameObject);
+        gameController.goals.Remove(tile);
         _numCoversDestroyed++;
 
         UpdateGoal();
@@ -219,20 +219,20 @@ public class GameModeFightTheFreezing : GameMode
                 }
             }
         }
-        else if (_gameObject != null && meltedSources != null && meltedSources.ContainsKey(_gameObject))
+        else if (tile != null && meltedSources != null && meltedSources.ContainsKey(tile))
         {
             //Si ha senido destruida por meltSource, entonces tendremos la referencia en el diccionario del Golosinable
-            if (!ballsInstances.Contains(meltedSources[_gameObject].GetInstanceID()))
+            if (!ballsInstances.Contains(meltedSources[tile].GetInstanceID()))
             {
-                ballsInstances.Add(meltedSources[_gameObject].GetInstanceID());
-                meltedSources.Remove(_gameObject);
+                ballsInstances.Add(meltedSources[tile].GetInstanceID());
+                meltedSources.Remove(tile);
             }
         }
 
         if (!gameAlreadyLost && !_gameWon && IsLevelWon())
         {
             _gameWon = true;
-            gameController.Win(_gameObject, ball);
+            gameController.Win(tile, ball);
         }
     }
 

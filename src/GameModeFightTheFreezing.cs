@@ -361,7 +361,7 @@ public class GameModeFightTheFreezing : GameMode
                 }
                 if (initialCovers[i].cover.appearParticles != null)
                 {
-                    appearParticlesInstance = Instantiate(initialCovers[i].cover.appearParticles, initialCovers[i].cover.transform.GetChild(0).position, initialCovers[i].cover.transform.GetChild(0).rotation) as GameObject;
+                    appearParticlesInstance = Instantiate(initialCovers[i].cover.appearParticles, initialCovers[i].cover.transform.GetChild(0).position, initialCovers[i].cover.transform.GetChild(0).rotation);
                     appearParticlesInstance.transform.SetParent(initialCovers[i].transform);
                     Destroy(appearParticlesInstance, 5f);
                 }

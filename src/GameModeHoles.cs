@@ -40,9 +40,9 @@ public class GameModeHoles : GameMode
         // digit; only values above 1 count as goals.
         foreach (char c in resistanceString)
         {
-            var _key = _holeCoversResistances.Count;
-            _holeCoversResistances[_key] = int.Parse(c.ToString());
-            if (_holeCoversResistances[_key] > 1)
+            var coverIndex = _holeCoversResistances.Count;
+            _holeCoversResistances[coverIndex] = int.Parse(c.ToString());
+            if (_holeCoversResistances[coverIndex] > 1)
             {
                 _coveredHoles++;
                 _initialCoveredHoles++;

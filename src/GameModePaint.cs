@@ -95,29 +95,29 @@ public class GameModePaint : GameMode
     /// </summary>
     public override int GetRemainingGoals()
     {
-        int num = 0;
-        int num2 = 0;
+        int paintedGoals = 0;
+        int totalGoals = 0;
         if(_totalColorGoals[0] != 0)
         {
-            num += Mathf.Min(_numColorGoals[0], _totalColorGoals[0]);
-            num2 += _totalColorGoals[0];
+            paintedGoals += Mathf.Min(_numColorGoals[0], _totalColorGoals[0]);
+            totalGoals += _totalColorGoals[0];
         }
         if (_totalColorGoals[1] != 0)
         {
-            num += Mathf.Min(_numColorGoals[1], _totalColorGoals[1]);
-            num2 += _totalColorGoals[1];
+            paintedGoals += Mathf.Min(_numColorGoals[1], _totalColorGoals[1]);
+            totalGoals += _totalColorGoals[1];
         }
         if (_totalColorGoals[2] != 0)
         {
-            num += Mathf.Min(_numColorGoals[2], _totalColorGoals[2]);
-            num2 += _totalColorGoals[2];
+            paintedGoals += Mathf.Min(_numColorGoals[2], _totalColorGoals[2]);
+            totalGoals += _totalColorGoals[2];
         }
         if (_totalColorGoals[3] != 0)
         {
-            num += Mathf.Min(_numColorGoals[3], _totalColorGoals[3]);
-            num2 += _totalColorGoals[3];
+            paintedGoals += Mathf.Min(_numColorGoals[3], _totalColorGoals[3]);
+            totalGoals += _totalColorGoals[3];
         }
-        return num2 - num;
+        return totalGoals - paintedGoals;
     }
 
     public override string GetGoalName()

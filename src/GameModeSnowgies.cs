@@ -42,9 +42,9 @@ public class GameModeSnowgies : GameModeCollisions
 
         // Snowgies already placed in the scene count as goal objects from the start.
         var allSnowgies = FindObjectsOfType(typeof(Snowgie));
-        foreach (var item in allSnowgies)
+        foreach (var snowgie in allSnowgies)
         {
-            var go = (item as Snowgie).gameObject;
+            var go = (snowgie as Snowgie).gameObject;
             gameController.goals.Add(go);
         }
 
@@ -119,9 +119,9 @@ public class GameModeSnowgies : GameModeCollisions
 
             var activeSnowgies = FindObjectsOfType(typeof(Snowgie));
             var remainingSnowgies = 0;
-            foreach (var item in activeSnowgies)
+            foreach (var snowgie in activeSnowgies)
             {
-                if (!(item as Snowgie).dead)
+                if (!(snowgie as Snowgie).dead)
                 {
                     remainingSnowgies++;
                 }
@@ -224,9 +224,9 @@ public class GameModeSnowgies : GameModeCollisions
 
         // The list is copied so later refills do not change the saved state.
         memento.actualSnowgies = new List<Snowgie>();
-        foreach (var item in _randomSnowgies.actualSnowgies)
+        foreach (var snowgie in _randomSnowgies.actualSnowgies)
         {
-            memento.actualSnowgies.Add(item);
+            memento.actualSnowgies.Add(snowgie);
         }
 
         caretaker.AddMemento(this, memento);
@@ -242,17 +242,17 @@ public class GameModeSnowgies : GameModeCollisions
         var deleteList = new List<Snowgie>();
         // Snowgies spawned after the snapshot are removed and destroyed; collecting them first
         // avoids changing the list while it is enumerated.
-        foreach (var item in _randomSnowgies.actualSnowgies)
+        foreach (var snowgie in _randomSnowgies.actualSnowgies)
         {
-            if (item != null && !actualMemento.actualSnowgies.Contains(item))
+            if (snowgie != null && !actualMemento.actualSnowgies.Contains(snowgie))
             {
-                deleteList.Add(item);
+                deleteList.Add(snowgie);
             }
         }
-        foreach (var item in deleteList)
+        foreach (var snowgie in deleteList)
         {
-            _randomSnowgies.actualSnowgies.Remove(item);
-            Destroy(item.gameObject);
+            _randomSnowgies.actualSnowgies.Remove(snowgie);
+            Destroy(snowgie.gameObject);
         }
 
         UpdateGoal();

@@ -86,26 +86,26 @@ public class GameSounds : MonoBehaviour
     public void LimitateBounceSoundQuantity()
     {
         // GetRange throws when a list holds fewer than eight clips.
-        List<AudioClip> collection = normalBounces.GetRange(0, 8);
+        List<AudioClip> keptClips = normalBounces.GetRange(0, 8);
         normalBounces = normalBounces.GetRange(8, normalBounces.Count - 8);
-        foreach (AudioClip item in normalBounces)
+        foreach (AudioClip clip in normalBounces)
         {
             // Clips after the eighth are unloaded from memory, and the lists then hold only the
             // first eight.
-            Resources.UnloadAsset(item);
+            Resources.UnloadAsset(clip);
         }
         normalBounces = new List<AudioClip>();
-        normalBounces.AddRange(collection);
+        normalBounces.AddRange(keptClips);
 
-        collection = goalBounces.GetRange(0, 8);
+        keptClips = goalBounces.GetRange(0, 8);
         goalBounces = goalBounces.GetRange(8, goalBounces.Count - 8);
-        foreach (AudioClip item in goalBounces)
+        foreach (AudioClip clip in goalBounces)
         {
-            Resources.UnloadAsset(item);
+            Resources.UnloadAsset(clip);
         }
         goalBounces = new List<AudioClip>();
-        goalBounces.AddRange(collection);
+        goalBounces.AddRange(keptClips);
 
-        collection = null;
+        keptClips = null;
     }
 }

@@ -100,10 +100,10 @@ public class GameUIController : UIController
     {
         // Input is disabled before the tutorial check, so it is also off on the early-return path.
         Messenger.Broadcast<bool>("EnableControl", false);
-		Tutorials t = Level.Instance.GetTutorialByLevel(Level.Instance.SelectedLevel.codifiedIndex);
+		Tutorials levelTutorial = Level.Instance.GetTutorialByLevel(Level.Instance.SelectedLevel.codifiedIndex);
 		// On a tutorial level, a pause within one second of Start returns here without opening the
 		// settings popover.
-		if(t != Tutorials.NONE && ((Time.time - timeStart) < 1f)){
+		if(levelTutorial != Tutorials.NONE && ((Time.time - timeStart) < 1f)){
 			return;
 		}
         if (!GameMode.GameWon() && !Overlay.Instance.IsShowed )
@@ -153,10 +153,10 @@ public class GameUIController : UIController
 
     void OnClosePauseButtonClicked()
     {
-		Tutorials t = Level.Instance.GetTutorialByLevel(Level.Instance.SelectedLevel.codifiedIndex);
+		Tutorials levelTutorial = Level.Instance.GetTutorialByLevel(Level.Instance.SelectedLevel.codifiedIndex);
 		// Control comes back on every tutorial level. Elsewhere it comes back unless
 		// noRestoreControlAfterPause is set.
-		if(t != Tutorials.NONE || !LandscapeTutorialsManager.noRestoreControlAfterPause ){
+		if(levelTutorial != Tutorials.NONE || !LandscapeTutorialsManager.noRestoreControlAfterPause ){
 			Messenger.Broadcast<bool>("EnableControl", true);  
 		}
         GameController.instance.cannon.SetFlare(true);

@@ -178,8 +178,8 @@ public class GameWinSequence : MonoBehaviour {
 
 			ParticleSystem[] ballParticleSystems = ballParticleInstance.GetComponentsInChildren<ParticleSystem>();
 			for (int i = 0; i < ballParticleSystems.Length; i++) {
-				var em = ballParticleSystems[i].emission;
-				em.enabled = false;
+				var emission = ballParticleSystems[i].emission;
+				emission.enabled = false;
 			}
 			Destroy(ballParticleInstance, 2);
 		}
@@ -225,9 +225,9 @@ public class GameWinSequence : MonoBehaviour {
 				_animatingFinalPArty = true;
 				_waiting = false;
 				for (int i = 0; i < snowflakes.Length; i++) {
-					Snowflake s = snowflakes[i];
-					s.AllSnowflakesHit();
-					s.GetComponent<CircleCollider2D>().enabled = false;
+					Snowflake snowflake = snowflakes[i];
+					snowflake.AllSnowflakesHit();
+					snowflake.GetComponent<CircleCollider2D>().enabled = false;
 				}
 
 				if (SoundManager.Instance.GameSounds != null) {

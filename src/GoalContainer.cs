@@ -197,7 +197,7 @@ public class GoalContainer : MonoBehaviour
 		if(onceTime)
 		{
 			onceTime = false;
-			if(AppConfig.Instance.Quality != 0 && IntroTutorial.IsCharacterIntro())
+			if(AppConfig.Instance.Quality != QualityLevel.LOWEST && IntroTutorial.IsCharacterIntro())
 			{
 				GameController.instance.introTutorial.GoalContainerLoaded();
 			}

@@ -2,19 +2,19 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public class GoalGlow : MonoBehaviour {
-    private List<ParticleSystem> _particleSystem;
+    private List<ParticleSystem> _particleSystems;
     /// <summary>
     /// Built once on first use; the children lookup also returns this object's own system, so it
     /// may appear twice.
     /// </summary>
     public List<ParticleSystem> Particles {
         get {
-            if (_particleSystem == null) {
-                _particleSystem = new List<ParticleSystem>();
-                _particleSystem.Add(GetComponent<ParticleSystem>());
-                _particleSystem.AddRange(GetComponentsInChildren<ParticleSystem>());
+            if (_particleSystems == null) {
+                _particleSystems = new List<ParticleSystem>();
+                _particleSystems.Add(GetComponent<ParticleSystem>());
+                _particleSystems.AddRange(GetComponentsInChildren<ParticleSystem>());
             }
-            return _particleSystem;
+            return _particleSystems;
         }
     }
 

@@ -189,7 +189,7 @@ public class GrowingBall : Ball
 	{
 		if (evaporateParticle != null)
 		{
-			var particle = Instantiate(evaporateParticle) as GameObject;
+			var particle = Instantiate(evaporateParticle);
 			particle.transform.position = new Vector3(contactPoint.x, contactPoint.y, 0f);
 		}
 		// Evaporating turns it into a normal ball at once, without a shrink animation.
@@ -206,7 +206,7 @@ public class GrowingBall : Ball
 
         if (evaporateParticle != null)
         {
-            var particle = Instantiate(evaporateParticle) as GameObject;
+            var particle = Instantiate(evaporateParticle);
             particle.transform.position = new Vector3(contactPoint.x, contactPoint.y, 0f);
         }
 

@@ -70,7 +70,7 @@ public class GrowingFireball : Fireball
 
 		if (evaporateParticle != null)
 		{
-			var particle = Instantiate(evaporateParticle) as GameObject;
+			var particle = Instantiate(evaporateParticle);
 			particle.transform.position = new Vector3(contactPoint.x, contactPoint.y, 0f);
 		}
 

@@ -10,15 +10,15 @@ public class HoleCoverTutorial : MonoBehaviour
 
 	public void HitAnim()
 	{
-		float num = 1.2f;
+		float delay = 1.2f;
 		this.iceCube.SetActive(false);
 		this.iceCubeBroken.SetActive(true);
 		// The creature idles for 1.2 s, the same delay after which the animator stops.
-		this.snowgie.IceIdleAndStop(num);
+		this.snowgie.IceIdleAndStop(delay);
 		this.child.localPosition = new Vector3(this.child.localPosition.x, this.child.localPosition.y - 0.264f, this.child.localPosition.z);
 		this._animator.enabled = true;
 		this._animator.Play("HoleCoverBreakSoft");
-		base.StartCoroutine(this.StopAnimator(num));
+		base.StartCoroutine(this.StopAnimator(delay));
 	}
 
 	private IEnumerator StopAnimator(float delay = 0f)

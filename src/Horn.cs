@@ -10,16 +10,16 @@ public class Horn : UnbreakableObject
 	{
 		velocityResult = this.exitPosition.up * incomingVelocity.magnitude;
 		recalculatePrediction = true;
-		Vector2 rhs = this.enterPosition.up;
-		return Vector2.Angle(rhs, -incomingVelocity) < this.maxEnterAngle;
+		Vector2 enterDirection = this.enterPosition.up;
+		return Vector2.Angle(enterDirection, -incomingVelocity) < this.maxEnterAngle;
 	}
 
 	public override bool BouncePositionModifier(Ball ball, Vector2 collisionNormal, Vector2 incomingVelocity, Vector2 contactPoint, out Vector2 positionResult)
 	{
 		// Moves the ball to the exit, under the same entry angle rule as the velocity change.
 		positionResult = this.exitPosition.position;
-		Vector2 rhs = this.enterPosition.up;
-		return Vector2.Angle(rhs, -incomingVelocity) < this.maxEnterAngle;
+		Vector2 enterDirection = this.enterPosition.up;
+		return Vector2.Angle(enterDirection, -incomingVelocity) < this.maxEnterAngle;
 	}
 
 	public override float BounceDelay()

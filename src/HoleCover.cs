@@ -55,9 +55,9 @@ public class HoleCover : MortalObject
 		}
 		else
 		{
-			BoxCollider2D component = base.GetComponent<BoxCollider2D>();
-			component.size = new Vector2(2.24f, 0.28f);
-			component.offset = new Vector2(0f, -0.09f);
+			BoxCollider2D boxCollider = base.GetComponent<BoxCollider2D>();
+			boxCollider.size = new Vector2(2.24f, 0.28f);
+			boxCollider.offset = new Vector2(0f, -0.09f);
 		}
 	}
 
@@ -156,8 +156,8 @@ public class HoleCover : MortalObject
 		{
 			while (enumerator.MoveNext())
 			{
-				Ball o = enumerator.Current;
-				Messenger.Broadcast<CollisionableObject, Ball>("SmallAreaLeft", this, o);
+				Ball ball = enumerator.Current;
+				Messenger.Broadcast<CollisionableObject, Ball>("SmallAreaLeft", this, ball);
 			}
 		}
 		this.inSmallArea.Clear();
@@ -165,8 +165,8 @@ public class HoleCover : MortalObject
 		{
 			while (enumerator2.MoveNext())
 			{
-				Ball o2 = enumerator2.Current;
-				Messenger.Broadcast<CollisionableObject, Ball>("BigAreaLeft", this, o2);
+				Ball ball = enumerator2.Current;
+				Messenger.Broadcast<CollisionableObject, Ball>("BigAreaLeft", this, ball);
 			}
 		}
 		this.inBigArea.Clear();
@@ -174,9 +174,9 @@ public class HoleCover : MortalObject
 		{
 			if (!this.showSnowgieCovers && this.deathParticles != null)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.deathParticles);
-				gameObject.transform.position = base.transform.position;
-				gameObject.GetComponent<ParticleSystem>().Play();
+				GameObject particles = UnityEngine.Object.Instantiate<GameObject>(this.deathParticles);
+				particles.transform.position = base.transform.position;
+				particles.GetComponent<ParticleSystem>().Play();
 			}
 			base.gameObject.SetActive(false);
 			this.holeUncoveredParticles.SetActive(true);
@@ -239,8 +239,8 @@ public class HoleCover : MortalObject
 			{
 				this.iceCube.SetActive(false);
 				this.iceCubeBroken.SetActive(true);
-				BoxCollider2D component = base.GetComponent<BoxCollider2D>();
-				component.offset = new Vector2(component.offset.x, -0.14f);
+				BoxCollider2D boxCollider = base.GetComponent<BoxCollider2D>();
+				boxCollider.offset = new Vector2(boxCollider.offset.x, -0.14f);
 				this.PlayBreakSound();
 				this.child.localPosition = new Vector3(this.child.localPosition.x, -0.264f, this.child.localPosition.z);
 				if (playCoverBreak && hardCoverBreak)
@@ -358,10 +358,10 @@ public class HoleCover : MortalObject
 
 	private void ChangeSortingLayer(GameObject elem, string layerName)
 	{
-		Renderer[] components = elem.GetComponents<Renderer>();
-		for (int i = 0; i < components.Length; i++)
+		Renderer[] renderers = elem.GetComponents<Renderer>();
+		for (int i = 0; i < renderers.Length; i++)
 		{
-			components[i].sortingLayerName = layerName;
+			renderers[i].sortingLayerName = layerName;
 		}
 	}
 

@@ -278,7 +278,7 @@ public class HoleCover : MortalObject
 
 	private void PlayBreakSound()
 	{
-		if (SoundManager.Instance.GameSounds == null || Time.time - this._startTime < 2f)
+		if (SoundManager.Instance.GameSounds == null || Time.time - this._startTime < TIME_TO_START_PLAYING_SOUNDS)
 		{
 			return;
 		}

@@ -1673,7 +1673,7 @@ public class LandscapeTutorialsManager : MonoBehaviour
 			if (tutorialStep == 1) 
 			{
 				Messenger.Broadcast("FilterMessages", new string[1]{"Tap"}, false);
-				Invoke("FirstBoostersTutorialsStep", 1.1f);	// 1.1f used to delay booster popover, so that there is no overlap with HowToHowTo (FTUE: kod5#429a).
+				Invoke("FirstBoostersTutorialsStep", 1.1f);	// 1.1f used to delay booster popover, so that there is no overlap with HowToHowTo.
 			} 
 			else if (tutorialStep == 2) 
 			{

@@ -777,7 +777,7 @@ public class LandscapeTutorialsManager : MonoBehaviour
 
 		// Dummy ball that will follow the shot trajectory
 		List<Vector3> trajectory = GameController.instance.cannon.drawer.CurrentDrawerPoints;
-		GameObject ballObj = Instantiate(GameController.instance.cannon.pool.ball) as GameObject;
+		GameObject ballObj = Instantiate(GameController.instance.cannon.pool.ball);
 		// Requires at least one drawer point; trajectory[0] throws on an empty list.
 		ballObj.transform.position = new Vector3(trajectory[0].x, trajectory[0].y, - 25); // this is the z position of the destination image
 		superAimDummyBall = ballObj.GetComponent<Ball>();

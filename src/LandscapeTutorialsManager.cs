@@ -1256,9 +1256,9 @@ public class LandscapeTutorialsManager : MonoBehaviour
 				// its rect. The same pattern is used by the other power-up tutorials.
 				fakeSuperAimButton.SetActive(true);
 				fakeSuperAimButton.transform.position = powerUpsButtonsManager.superAimButton.transform.position;
-				Vector3 vec3 = fakeSuperAimButton.transform.localPosition;
-				vec3.z = 0.0f;
-				fakeSuperAimButton.transform.localPosition = vec3;
+				Vector3 fakeButtonPosition = fakeSuperAimButton.transform.localPosition;
+				fakeButtonPosition.z = 0.0f;
+				fakeSuperAimButton.transform.localPosition = fakeButtonPosition;
 				(fakeSuperAimButton.transform as RectTransform).SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, (powerUpsButtonsManager.superAimButton.transform as RectTransform).rect.width);
 				(fakeSuperAimButton.transform as RectTransform).SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, (powerUpsButtonsManager.superAimButton.transform as RectTransform).rect.height);
 				powerUpsButtonsManager.EnableExclusiveSuperAim();
@@ -1371,9 +1371,9 @@ public class LandscapeTutorialsManager : MonoBehaviour
 				uiButtonsCanvasGroup.interactable = true;
 				fakeBoostersPackButton.SetActive(true);
 				fakeBoostersPackButton.transform.position = powerUpsButtonsManager.boostersPackButton.transform.position;
-				Vector3 vec3 = fakeBoostersPackButton.transform.localPosition;
-				vec3.z = 0.0f;
-				fakeBoostersPackButton.transform.localPosition = vec3;
+				Vector3 fakeButtonPosition = fakeBoostersPackButton.transform.localPosition;
+				fakeButtonPosition.z = 0.0f;
+				fakeBoostersPackButton.transform.localPosition = fakeButtonPosition;
 				(fakeBoostersPackButton.transform as RectTransform).SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, (powerUpsButtonsManager.boostersPackButton.transform as RectTransform).rect.width);
 				(fakeBoostersPackButton.transform as RectTransform).SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, (powerUpsButtonsManager.boostersPackButton.transform as RectTransform).rect.height);
 				powerUpsButtonsManager.EnableExclusiveBoostersPack();
@@ -1405,9 +1405,9 @@ public class LandscapeTutorialsManager : MonoBehaviour
 				uiButtonsCanvasGroup.interactable = true;
 				fakeFireballButton.SetActive(true);
 				fakeFireballButton.transform.position = powerUpsButtonsManager.fireballButton.transform.position;
-				Vector3 vec3 = fakeFireballButton.transform.localPosition;
-				vec3.z = 0.0f;
-				fakeFireballButton.transform.localPosition = vec3;
+				Vector3 fakeButtonPosition = fakeFireballButton.transform.localPosition;
+				fakeButtonPosition.z = 0.0f;
+				fakeFireballButton.transform.localPosition = fakeButtonPosition;
 				(fakeFireballButton.transform as RectTransform).SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, (powerUpsButtonsManager.fireballButton.transform as RectTransform).rect.width);
 				(fakeFireballButton.transform as RectTransform).SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, (powerUpsButtonsManager.fireballButton.transform as RectTransform).rect.height);
 				powerUpsButtonsManager.EnableExclusiveFireball();
@@ -1438,9 +1438,9 @@ public class LandscapeTutorialsManager : MonoBehaviour
 				
 				fakeSunBlastButton.SetActive(true);
 				fakeSunBlastButton.transform.position = powerUpsButtonsManager.sunBlastButton.transform.position;
-				Vector3 vec3 = fakeSunBlastButton.transform.localPosition;
-				vec3.z = 0.0f;
-				fakeSunBlastButton.transform.localPosition = vec3;
+				Vector3 fakeButtonPosition = fakeSunBlastButton.transform.localPosition;
+				fakeButtonPosition.z = 0.0f;
+				fakeSunBlastButton.transform.localPosition = fakeButtonPosition;
 				(fakeSunBlastButton.transform as RectTransform).SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, (powerUpsButtonsManager.sunBlastButton.transform as RectTransform).rect.width);
 				(fakeSunBlastButton.transform as RectTransform).SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, (powerUpsButtonsManager.sunBlastButton.transform as RectTransform).rect.height);
 				powerUpsButtonsManager.EnableExclusiveSunBlast();

@@ -173,10 +173,10 @@ public class Level
             }
 
             // randomGoals
-            object cleaner;
-            if (data.TryGetValue("random", out cleaner))
+            object randomValue;
+            if (data.TryGetValue("random", out randomValue))
             {
-                levelsData[levelIndex].randomGoals = (int) (long) cleaner;
+                levelsData[levelIndex].randomGoals = (int) (long) randomValue;
             }
             else
             {
@@ -199,10 +199,10 @@ public class Level
             }
 
             // snowgies
-            object gies;
-            if (data.TryGetValue("snowgies", out gies))
+            object snowgiesObj;
+            if (data.TryGetValue("snowgies", out snowgiesObj))
             {
-                var snowgies = gies as Dictionary<string, object>;
+                var snowgies = snowgiesObj as Dictionary<string, object>;
                 levelsData[levelIndex].snowgies = new Dictionary<string, int>();
 
                 foreach (var snowgie in snowgies)
@@ -237,11 +237,11 @@ public class Level
             }
 
             // load tutorial info
-            object tutorialCleaner;
+            object tutorialValue;
             // A tutorial of -1 means the level has none.
-            if (data.TryGetValue("tutorial", out tutorialCleaner) && (long) tutorialCleaner != -1)
+            if (data.TryGetValue("tutorial", out tutorialValue) && (long) tutorialValue != -1)
             {
-                var tut = (Tutorials) (int) (long) tutorialCleaner;
+                var tut = (Tutorials) (int) (long) tutorialValue;
                 tutorialsByLevel[levelsData[levelIndex].codifiedIndex] = tut;
 
                 if (tut == Tutorials.SUPER_AIM)

@@ -92,13 +92,13 @@ public class LevelButton : ResizableMapButton
         // Worked states: 0 stars shows no stars at all. 1 star shows star1 with hollow 2 and 3. 2
         // stars shows stars 1 and 2 with hollow 3. 3 stars shows all three filled. hollowStar1 is
         // never shown.
-        int num = level != null ? user.GetStars(level.codifiedIndex) : 0;
-        this.star1.SetActive(this.IsEnabled && num > 0);
-        this.star2.SetActive(this.IsEnabled && num > 1);
-        this.star3.SetActive(this.IsEnabled && num > 2);
+        int stars = level != null ? user.GetStars(level.codifiedIndex) : 0;
+        this.star1.SetActive(this.IsEnabled && stars > 0);
+        this.star2.SetActive(this.IsEnabled && stars > 1);
+        this.star3.SetActive(this.IsEnabled && stars > 2);
         this.hollowStar1.SetActive(false);
-        this.hollowStar2.SetActive(this.IsEnabled && num == 1);
-        this.hollowStar3.SetActive(this.IsEnabled && num >= 1 && num <= 2);
+        this.hollowStar2.SetActive(this.IsEnabled && stars == 1);
+        this.hollowStar3.SetActive(this.IsEnabled && stars >= 1 && stars <= 2);
     }
 
     public override bool OnClick(bool ignoreBlock = false)
@@ -165,8 +165,8 @@ public class LevelButton : ResizableMapButton
             // Scale fades with camera distance. 110 or more gives 0 and 100 or less gives 1, so
             // 105 gives 0.5 and a scale of 0.475 times the default.
             float t = Mathf.InverseLerp(110f, 100f, Vector3.Distance(base.transform.position, Camera.main.transform.position));
-            float value = 0.95000005f;
-            base.transform.localScale = this._defaultScale * value * t;
+            float maxScaleFactor = 0.95000005f;
+            base.transform.localScale = this._defaultScale * maxScaleFactor * t;
             if (this.pivot != null)
             {
                 this.pivot.forward = Camera.main.transform.parent.forward;
@@ -187,15 +187,15 @@ public class LevelButton : ResizableMapButton
         }
         // Pads to three digits: 7 becomes "007" and 42 becomes "042". numbers is indexed by digit,
         // so it needs sprites for 0 through 9.
-        string text = this.number.ToString("000");
+        string digits = this.number.ToString("000");
         if (this.number >= 100)
         {
             this.digitXOO.gameObject.SetActive(true);
             this.digitOXO.gameObject.SetActive(true);
             this.digitOOX.gameObject.SetActive(true);
-            this.digitXOO.sprite = this.numbers[int.Parse(text[0].ToString())];
-            this.digitOXO.sprite = this.numbers[int.Parse(text[1].ToString())];
-            this.digitOOX.sprite = this.numbers[int.Parse(text[2].ToString())];
+            this.digitXOO.sprite = this.numbers[int.Parse(digits[0].ToString())];
+            this.digitOXO.sprite = this.numbers[int.Parse(digits[1].ToString())];
+            this.digitOOX.sprite = this.numbers[int.Parse(digits[2].ToString())];
             this.digitXO.gameObject.SetActive(false);
             this.digitOX.gameObject.SetActive(false);
         }
@@ -206,15 +206,15 @@ public class LevelButton : ResizableMapButton
             this.digitOOX.gameObject.SetActive(false);
             this.digitXO.gameObject.SetActive(true);
             this.digitOX.gameObject.SetActive(true);
-            this.digitXO.sprite = this.numbers[int.Parse(text[1].ToString())];
-            this.digitOX.sprite = this.numbers[int.Parse(text[2].ToString())];
+            this.digitXO.sprite = this.numbers[int.Parse(digits[1].ToString())];
+            this.digitOX.sprite = this.numbers[int.Parse(digits[2].ToString())];
         }
         else
         {
             this.digitXOO.gameObject.SetActive(false);
             this.digitOXO.gameObject.SetActive(true);
             // Single digits use the middle slot, so they appear centred.
-            this.digitOXO.sprite = (this.number != 0) ? this.numbers[int.Parse(text[2].ToString())] : this.questionMark;
+            this.digitOXO.sprite = (this.number != 0) ? this.numbers[int.Parse(digits[2].ToString())] : this.questionMark;
             this.digitOOX.gameObject.SetActive(false);
             this.digitXO.gameObject.SetActive(false);
             this.digitOX.gameObject.SetActive(false);
@@ -224,8 +224,8 @@ public class LevelButton : ResizableMapButton
     public static void InitAllActiveLevelButtons()
     {
         // FindObjectsOfType returns only active buttons, so inactive ones are not refreshed here.
-        LevelButton[] array = UnityEngine.Object.FindObjectsOfType<LevelButton>();
-        LevelButton[] array2 = array;
+        LevelButton[] levelButtons = UnityEngine.Object.FindObjectsOfType<LevelButton>();
+        LevelButton[] array2 = levelButtons;
         for (int i = 0; i < array2.Length; i++)
         {
             LevelButton levelButton = array2[i];

@@ -117,7 +117,7 @@ public class LevelButton : ResizableMapButton
         }
         // The effect and sound play only when particles are assigned, and they turn off after 2
         // seconds.
-        if ((UnityEngine.Object) this.selectParticles != (UnityEngine.Object) null)
+        if (this.selectParticles != null)
         {
             this.selectParticles.SetActive(true);
             SoundManager.Instance.PlayOneShot(SoundManager.Instance.clickOnLevel, 1f, 0f, null);

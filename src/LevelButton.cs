@@ -225,10 +225,9 @@ public class LevelButton : ResizableMapButton
     {
         // FindObjectsOfType returns only active buttons, so inactive ones are not refreshed here.
         LevelButton[] levelButtons = UnityEngine.Object.FindObjectsOfType<LevelButton>();
-        LevelButton[] array2 = levelButtons;
-        for (int i = 0; i < array2.Length; i++)
+        for (int i = 0; i < levelButtons.Length; i++)
         {
-            LevelButton levelButton = array2[i];
+            LevelButton levelButton = levelButtons[i];
             levelButton.Init();
         }
     }

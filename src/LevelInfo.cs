@@ -369,7 +369,7 @@ public class LevelInfo : ScriptableObject
         levelObject["tutorial"] = (int)tutorial;
 
         //rewards
-        var rw = new Dictionary<string, object>();
+        var serializedRewards = new Dictionary<string, object>();
         if (rewards != null)
         {
             foreach (KeyValuePair<int, int> reward in rewards)
@@ -378,19 +378,19 @@ public class LevelInfo : ScriptableObject
                 // name.
                 if (reward.Key == -1)
                 {
-                    rw.Add("COINS", reward.Value);
+                    serializedRewards.Add("COINS", reward.Value);
                 }
                 else
                 {
-                    rw.Add(((PowerUpType)reward.Key).ToString(), reward.Value);
+                    serializedRewards.Add(((PowerUpType)reward.Key).ToString(), reward.Value);
                 }
             }
 
-            levelObject["rewards"] = rw;
+            levelObject["rewards"] = serializedRewards;
         }
 
         //snowgies
-        var sn = new Dictionary<string, object>();
+        var serializedSnowgies = new Dictionary<string, object>();
         if (snowgies != null)
         {
             // Keys -1, 0, 1 and 2 map to TOTAL, MAX, TURNS and MOVE. MOVE is written as a bool,
@@ -399,23 +399,23 @@ public class LevelInfo : ScriptableObject
             {
                 if (snowgie.Key == -1)
                 {
-                    sn.Add("TOTAL", snowgie.Value);
+                    serializedSnowgies.Add("TOTAL", snowgie.Value);
                 }
                 else if (snowgie.Key == 0)
                 {
-                    sn.Add("MAX", snowgie.Value);
+                    serializedSnowgies.Add("MAX", snowgie.Value);
                 }
                 else if (snowgie.Key == 1)
                 {
-                    sn.Add("TURNS", snowgie.Value);
+                    serializedSnowgies.Add("TURNS", snowgie.Value);
                 }
                 else if (snowgie.Key == 2)
                 {
-                    sn.Add("MOVE", snowgie.Value == 1 ? true : false);
+                    serializedSnowgies.Add("MOVE", snowgie.Value == 1 ? true : false);
                 }
             }
 
-            levelObject["snowgies"] = sn;
+            levelObject["snowgies"] = serializedSnowgies;
         }
         else if (type == LevelType.SNOWGIE)
         {

@@ -557,7 +557,7 @@ public class LevelPopoverLandscape : LevelPopover
         // Eases the overshoot above the three-star threshold: e.g. final 2000 with star3 1000
         // gives sqrt(0.5) ≈ 0.707, so scoreSquared ≈ 2000 - 0.707 * 1000 ≈ 1293. A finalScore of 0
         // divides by zero here.
-        float scoreSquared = Mathf.Lerp(finalScore, star3, Mathf.Sqrt((float)(finalScore - star3) / finalScore));
+        float scoreSquared = Mathf.Lerp(finalScore, star3, Mathf.Sqrt((finalScore - star3) / finalScore));
         // Each part is the time slice for one star segment. part2 and part3 subtract the earlier
         // slices so the three add up to star3 / scoreSquared * duration.
         float part1 = star1 / scoreSquared * duration;

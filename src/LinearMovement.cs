@@ -21,7 +21,7 @@ public class LinearMovement : Movement
     /// The next normalizedTime threshold. With pingPong on, crossing it lands at an end of travel
     /// and pauses for timeToStop.
     /// </summary>
-    private int i = 1;
+    private int nextLegEnd = 1;
     [Range(0, 1)]
     public float smoothness;
 
@@ -82,9 +82,9 @@ public class LinearMovement : Movement
                 _myTransform.localPosition = _origin + _localRotation * Quaternion.Euler(0,0,-angle) * Vector3.up * distance / 2 * GetNormalizedPos(normalizedTime);
         }
 
-        if (normalizedTime > i && _isMoving)
+        if (normalizedTime > nextLegEnd && _isMoving)
         {
-            i++;
+            nextLegEnd++;
             Wait(timeToStop);
         }
         else if (_isMoving)

@@ -88,14 +88,14 @@ public class LivesSystem : Singleton<LivesSystem>
                 continue;
             }
 
-            long _time = TimeSeconds();
-            if (_time - WaitTime >= lifeRefillTime)
+            long now = TimeSeconds();
+            if (now - WaitTime >= lifeRefillTime)
             {
                 // Catches up after time away. Each full interval grants one life and advances
                 // WaitTime by exactly lifeRefillTime, so leftover seconds count toward the next
                 // life. With 2 lives and 75 minutes elapsed, two lives are added and 15 minutes
                 // already count toward the third.
-                while (Lives < MaxLives && _time - WaitTime >= lifeRefillTime)
+                while (Lives < MaxLives && now - WaitTime >= lifeRefillTime)
                 {
                     WaitTime += lifeRefillTime;
                     AddLive();

@@ -8,7 +8,7 @@ public class LoadingDots : MonoBehaviour
     public float speed = 2;
     private Text _text;
     int _tick = 0;
-    string text = null;
+    string loadingText = null;
 
     public float longCount;
 
@@ -26,7 +26,7 @@ public class LoadingDots : MonoBehaviour
     void Start ()
     {
         _text = GetComponent<Text>();
-        text = Singleton<Localization>.Instance.Get("loading");
+        loadingText = Singleton<Localization>.Instance.Get("loading");
 
         //Reducimos el offset que se aplica para los idiomas con caracteres grandes
         foreach(string language in bigCharacterLanguages)
@@ -54,7 +54,7 @@ public class LoadingDots : MonoBehaviour
 
         // Maps the label's length from the shortCount..longCount range onto the matching offset
         // range to position it horizontally.
-        float desiredOffset = MathUtils.Remap(text.Length, shortCount, longCount, offset, offsetLong);
+        float desiredOffset = MathUtils.Remap(loadingText.Length, shortCount, longCount, offset, offsetLong);
         _text.rectTransform.anchoredPosition = new Vector2(desiredOffset, _text.rectTransform.anchoredPosition.y);
 
     }
@@ -83,7 +83,7 @@ public class LoadingDots : MonoBehaviour
             {
                 builder.Append(".");
             }
-            _text.text = text + builder.ToString();
+            _text.text = loadingText + builder.ToString();
         }
     }
 }

@@ -37,41 +37,41 @@ public class LocalizedCoverLogo : MonoBehaviour
 			switch (language)
 			{
 				case SystemLanguage.French:
-					logo = (GameObject)Instantiate(logoFr);
+					logo = Instantiate(logoFr);
 					break;
 					
 				case SystemLanguage.Italian:
-					logo = (GameObject)Instantiate(logoIt);
+					logo = Instantiate(logoIt);
 					break;
 					
 				case SystemLanguage.ChineseSimplified:
-					logo = (GameObject)Instantiate(logoChS);
+					logo = Instantiate(logoChS);
 					break;
 					
 				case SystemLanguage.ChineseTraditional:
 				// Generic Chinese uses the traditional logo.
 				case SystemLanguage.Chinese:
-					logo = (GameObject)Instantiate(logoChT);
+					logo = Instantiate(logoChT);
 					break;
 					
 				case SystemLanguage.Japanese:
-					logo = (GameObject)Instantiate(logoJa);
+					logo = Instantiate(logoJa);
 					break;
 					
 				case SystemLanguage.Korean:
-					logo = (GameObject)Instantiate(logoKo);
+					logo = Instantiate(logoKo);
 					break;
 					
 				case SystemLanguage.Russian:
-					logo = (GameObject)Instantiate(logoRu);
+					logo = Instantiate(logoRu);
 					break;
 
                 case SystemLanguage.German:
-                    logo = (GameObject)Instantiate(logoGe);
+                    logo = Instantiate(logoGe);
                     break;
 					
 				default:
-					logo = (GameObject)Instantiate(logoEn); // Por defecto ingles
+					logo = Instantiate(logoEn); // Por defecto ingles
 					break;
 			}
 			

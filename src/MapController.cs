@@ -659,7 +659,7 @@ public class MapController : MonoBehaviour, ITargetFrameRateDefiner
                     // instantiate particle
                     if ((Singleton<AppConfig>.Instance.Quality == QualityLevel.MEDIUM  || Singleton<AppConfig>.Instance.Quality == QualityLevel.HIGH  )){
                         GameObject particlePrefab = Resources.Load<GameObject>("OnDemand/Particles/Particle_OakenCart");
-                        GameObject particle = Instantiate(particlePrefab) as GameObject;
+                        GameObject particle = Instantiate(particlePrefab);
                         Destroy(particle, 3f);
                         // The wait lets the cart particle play before the popover; on LOW quality
                         // there is no particle and no wait.
@@ -685,7 +685,7 @@ public class MapController : MonoBehaviour, ITargetFrameRateDefiner
                     // it afterwards.
                     showLevelSummary = false;
                     SoundManager.Instance.PlayOneShot(SoundManager.Instance.powerUpUnlocked);
-                    GameObject congratulationsParticle = Instantiate(this.congratulationsParticlePrefab, playerIndicator.transform.position, Quaternion.identity) as GameObject;
+                    GameObject congratulationsParticle = Instantiate(this.congratulationsParticlePrefab, playerIndicator.transform.position, Quaternion.identity);
 
                     TravelParticle travelParticle = congratulationsParticle.GetComponent<TravelParticle>();
                     if (travelParticle != null)

@@ -113,51 +113,51 @@ public class MapOptimizationDynamic : OptimizationManager {
 		}
 	}
 	
-	private bool GetActivationState(MapObjectOnDemand obj, float posZ) {
-		return posZ >= obj.minZ && posZ <= obj.maxZ;
+	private bool GetActivationState(MapObjectOnDemand resource, float posZ) {
+		return posZ >= resource.minZ && posZ <= resource.maxZ;
 	}
 	
 	
-	private void Activate(MapObjectOnDemand obj, bool forceSync) {
-		if(obj.instantiatedObject == null && !obj.loading) {
-			Load(obj, forceSync);
-		} else if(obj.instantiatedObject != null && !obj.instantiatedObject.activeSelf) {
-			obj.instantiatedObject.SetActive(true);
+	private void Activate(MapObjectOnDemand resource, bool forceSync) {
+		if(resource.instantiatedObject == null && !resource.loading) {
+			Load(resource, forceSync);
+		} else if(resource.instantiatedObject != null && !resource.instantiatedObject.activeSelf) {
+			resource.instantiatedObject.SetActive(true);
 		}
 	}
-	private void Deactivate(MapObjectOnDemand obj) {
-		if(obj.instantiatedObject != null && obj.instantiatedObject.activeSelf) {
-			obj.instantiatedObject.SetActive(false);
+	private void Deactivate(MapObjectOnDemand resource) {
+		if(resource.instantiatedObject != null && resource.instantiatedObject.activeSelf) {
+			resource.instantiatedObject.SetActive(false);
 		}
 	}
-	private void Load(MapObjectOnDemand obj, bool forceSync) {
+	private void Load(MapObjectOnDemand resource, bool forceSync) {
 		// Already present or loading: it is only hidden, and its lifetime clock restarts so Unload
 		// cannot destroy it for another 2 s.
-		if(obj.instantiatedObject != null || obj.loading) {
-			obj.timeCreated = Time.time;
-			Deactivate(obj);
-		} else if(obj.instantiatedObject == null && obj.quality <= quality && !obj.loading) {
+		if(resource.instantiatedObject != null || resource.loading) {
+			resource.timeCreated = Time.time;
+			Deactivate(resource);
+		} else if(resource.instantiatedObject == null && resource.quality <= quality && !resource.loading) {
 			// Loads synchronously when the section must be ready at once, on the forced first
 			// pass, or at LOWEST quality. Otherwise it streams.
-			if(obj.waitAtLoad || forceSync || AppConfig.Instance.Quality == QualityLevel.LOWEST) {
-				LoadMapModel(obj);
+			if(resource.waitAtLoad || forceSync || AppConfig.Instance.Quality == QualityLevel.LOWEST) {
+				LoadMapModel(resource);
 			} else {
-				obj.coroutineContainer.StartCoroutine(LoadMapModelAsync(obj));
+				resource.coroutineContainer.StartCoroutine(LoadMapModelAsync(resource));
 			}
 			
 		}
 	}
-	private void Unload(MapObjectOnDemand obj) {
-		if(obj.instantiatedObject != null) {
-			if(Time.time > (obj.timeCreated + MapObjectOnDemand.MIN_LIFETIME)) {		// Needs a minimum lifetime to ensure an stable framerate and destroy the model in a coherent moment
-				Destroy(obj.instantiatedObject);
+	private void Unload(MapObjectOnDemand resource) {
+		if(resource.instantiatedObject != null) {
+			if(Time.time > (resource.timeCreated + MapObjectOnDemand.MIN_LIFETIME)) {		// Needs a minimum lifetime to ensure an stable framerate and destroy the model in a coherent moment
+				Destroy(resource.instantiatedObject);
 				ResourcesLoader.UnloadUnusedAssets();
-			} else if(obj.instantiatedObject.activeSelf == true) {
-				obj.instantiatedObject.SetActive(false);
+			} else if(resource.instantiatedObject.activeSelf == true) {
+				resource.instantiatedObject.SetActive(false);
 			}
-		} else if(obj.loading) {
-			obj.coroutineContainer.StopAllCoroutines();
-			obj.loading = false;
+		} else if(resource.loading) {
+			resource.coroutineContainer.StopAllCoroutines();
+			resource.loading = false;
 		}
 	}
 	

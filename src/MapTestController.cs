@@ -45,10 +45,10 @@ public class MapTestController : MonoBehaviour
         }
     }
 
-    private void HandleDrag(InputEventArgs obj)
+    private void HandleDrag(InputEventArgs args)
     {
         isTouching = true;
-        if (obj.gesture.Fingers[0].Phase == FingerGestures.FingerPhase.Moving)
+        if (args.gesture.Fingers[0].Phase == FingerGestures.FingerPhase.Moving)
         {
             // Stores the previous offset every 6 Moving events; the release velocity is measured
             // against that older sample.
@@ -63,12 +63,12 @@ public class MapTestController : MonoBehaviour
             }
             // Offset is the finger travel as a fraction of screen height, divided by dragSpeed; a
             // drag of half the screen with dragSpeed 10 gives 0.05.
-            currentPositionY = ((obj.gesture.StartPosition.y - obj.gesture.Position.y) / Screen.height) / dragSpeed;
+            currentPositionY = ((args.gesture.StartPosition.y - args.gesture.Position.y) / Screen.height) / dragSpeed;
         }
-        else if (obj.gesture.Fingers[0].Phase == FingerGestures.FingerPhase.None)
+        else if (args.gesture.Fingers[0].Phase == FingerGestures.FingerPhase.None)
         {
             isTouching = false;
-            currentPositionY = ((obj.gesture.StartPosition.y - obj.gesture.Position.y) / Screen.height) / dragSpeed;
+            currentPositionY = ((args.gesture.StartPosition.y - args.gesture.Position.y) / Screen.height) / dragSpeed;
             currentMapPosition += currentPositionY;
             // Release speed is the change since the stored sample, scaled by 100.
             inertia = (currentPositionY - lastPositionY) * 100;

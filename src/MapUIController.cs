@@ -398,7 +398,7 @@ public class MapUIController : UIController {
 	}
 
 	public void ShowOakenPopover(){
-		UIController.PopoverAction(true, ((Popover)oakenPopover).Show, UISound.CLICK);
+		UIController.PopoverAction(true, oakenPopover.Show, UISound.CLICK);
 	}
 
 	public void CloseOakenPopover(){

@@ -673,7 +673,7 @@ public class MapController : MonoBehaviour, ITargetFrameRateDefiner
                     // once.
                     Messenger.AddListener("OverlayHidden", new Callback(OnOakenPopoverHidden));
                     UIController.PopoverAction(true, () => {
-                        ((UIController.Instance as MapUIController).oakenPopover as OakenPopover).Show();
+                        (UIController.Instance as MapUIController).oakenPopover.Show();
                     }, UISound.NONE);
                     yield break;
                 }

@@ -55,13 +55,13 @@ public abstract class Meltable : Originator
             // Instantiate particle effect
             if (Singleton<AppConfig>.Instance.Quality >= QualityLevel.LOW)
             {
-                GameObject block = GameObject.Instantiate(meltParticles);
-                block.transform.position = transform.position;
+                GameObject particles = GameObject.Instantiate(meltParticles);
+                particles.transform.position = transform.position;
 
                 // Circle blocks bend the melt particles along their mesh so they follow the arc.
                 if (gameObject.name.StartsWith("circle_"))
                 {
-                    SplineUtils.BendParticles(block, GetComponent<MeshFilter>(), 2.7f, transform.rotation);
+                    SplineUtils.BendParticles(particles, GetComponent<MeshFilter>(), 2.7f, transform.rotation);
                 }
             }
 

@@ -12,19 +12,19 @@ public class MoneyDebug : DebugElement
 	public Text qty;
 
 	public void AddMoney(){
-		int num = 0;
+		int amount = 0;
 		// Text that is not a number adds 0, but the user is still saved.
-		if (int.TryParse (qty.text,out num) == false) {
-			num = 0;
+		if (int.TryParse (qty.text,out amount) == false) {
+			amount = 0;
 		}else {
 			// Clamps removals so the balance never drops below zero. With 150 coins and -500
 			// entered, the amount becomes -150 and the balance 0.
-			if(num < - Singleton<SaveManager>.Instance.User.Coins){
-				num = -Singleton<SaveManager>.Instance.User.Coins;
+			if(amount < - Singleton<SaveManager>.Instance.User.Coins){
+				amount = -Singleton<SaveManager>.Instance.User.Coins;
 			}
 		}
 
-		Singleton<SaveManager>.Instance.User.Coins += num;
+		Singleton<SaveManager>.Instance.User.Coins += amount;
 		Singleton<SaveManager>.Instance.SaveUser (null);
 	}
 }

@@ -22,15 +22,15 @@ public class MultiKeysLocalize : Localize {
 				}
 				
 				if (myText != null){
-                    string text = string.Empty;
+                    string translation = string.Empty;
                     for (int i = 0; i < keys.Length; i++) {
-                        text += GetTranslation(keys[i]);
+                        translation += GetTranslation(keys[i]);
                         if (i < keys.Length - 1) {
-                            text += delimiter;
+                            translation += delimiter;
                         }
                     }
                     
-					myText.text = text;
+					myText.text = translation;
 				}
 			}
 		}

@@ -71,10 +71,10 @@ public abstract class OptimizationManager : MonoBehaviour {
 					InstanceResource(resources[i],path);
 				}
 			}
-			foreach (DeactivateObjectInGame obj in deactivateObjects)
+			foreach (DeactivateObjectInGame entry in deactivateObjects)
 			{
-                if (obj.minQuality > quality && obj.obj != null) {
-					obj.obj.SetActive(false);
+                if (entry.minQuality > quality && entry.obj != null) {
+					entry.obj.SetActive(false);
 				}
 			}
 		} 
@@ -92,8 +92,8 @@ public abstract class OptimizationManager : MonoBehaviour {
     {
         // Loads from Resources under path plus the name; the path comes from the subclass through
         // SetPath, called first in Awake.
-        GameObject obj = Instantiate(Resources.Load(path + resource.name)) as GameObject;
-        obj.transform.SetParent(resource.parent);
+        GameObject instance = Instantiate(Resources.Load(path + resource.name)) as GameObject;
+        instance.transform.SetParent(resource.parent);
     }
 
     protected abstract void SetPath();

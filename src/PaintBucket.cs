@@ -45,8 +45,8 @@ public class PaintBucket : UnbreakableObject
             spawnedDropParticles.transform.SetParent(transform);
             spawnedDropParticles.transform.localPosition = spawnedPosition;
 
-            MaterialPropertyBlock hashColor = new MaterialPropertyBlock();
-            hashColor.SetColor("_Color", GetTintColor(paintColor));
+            MaterialPropertyBlock propertyBlock = new MaterialPropertyBlock();
+            propertyBlock.SetColor("_Color", GetTintColor(paintColor));
 
             foreach(Transform t in spawnedDropParticles.transform)
             {
@@ -55,9 +55,9 @@ public class PaintBucket : UnbreakableObject
 
             // splashTextures is indexed by the enum value, so it needs one entry per color in enum
             // order.
-            hashColor.SetTexture("_MainTex", splashTextures[(int)paintColor]);
+            propertyBlock.SetTexture("_MainTex", splashTextures[(int)paintColor]);
 
-            spawnedDropParticles.GetComponent<ParticleSystemRenderer>().SetPropertyBlock(hashColor);
+            spawnedDropParticles.GetComponent<ParticleSystemRenderer>().SetPropertyBlock(propertyBlock);
 
             hitWait = Time.time;
         }

@@ -122,13 +122,13 @@ public class PhysicsTweaks : MonoBehaviour
 			_droppableObjectsInGame = FindObjectsOfType<DroppableObject>();
 		}
 		
-		foreach(DroppableObject ho in _droppableObjectsInGame) {
+		foreach(DroppableObject heart in _droppableObjectsInGame) {
 			// Existing hearts get the new gravity scale directly, because they do not reread the
 			// static value.
-			ho.GetComponent<Rigidbody2D>().gravityScale = DroppableObject.gravityScale;
+			heart.GetComponent<Rigidbody2D>().gravityScale = DroppableObject.gravityScale;
 			// Toggling the collider off and on makes it pick up the edited material values.
-			ho.GetComponent<Collider2D>().enabled = false;
-			ho.GetComponent<Collider2D>().enabled = true;
+			heart.GetComponent<Collider2D>().enabled = false;
+			heart.GetComponent<Collider2D>().enabled = true;
 		}
 	}
 

@@ -169,7 +169,7 @@ public class QualityBenchmark : Singleton<QualityBenchmark>
 
 			// Fixed 10 fps cutoff and 0.02 filter threshold. A missing id makes IndexOf return -1,
 			// so the indexer throws and the catch above handles it.
-			StartBenchmark (10f, 0.02f, preset.zeroFramerate, preset.oneFramerate, id);
+			StartBenchmark (QualityBenchmarkSettings.LOW_FRAMERATE_CUTOFF, QualityBenchmarkSettings.LOWPASS_FILTER_THRESHOLD, preset.zeroFramerate, preset.oneFramerate, id);
 			
 			if (preset.duration > 0)
 			{

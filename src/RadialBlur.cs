@@ -18,7 +18,7 @@ public class RadialBlur : MonoBehaviour
 	{
 		// Instantiated so that setting _Blur each frame changes only this copy, not the shared
 		// material asset.
-		material = Instantiate(material) as Material;
+		material = Instantiate(material);
         GetComponentInChildren<RawImage>().material = material;
     
         renderTex = new RenderTexture(512, 512, 0);

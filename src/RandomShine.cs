@@ -105,9 +105,9 @@ public class RandomShine : MonoBehaviour {
 	}
 
 	void OnDisable () {
-		foreach (var image in _shines) {
-			if (image != null) {
-				image.transform.localScale = Vector3.zero;
+		foreach (var shine in _shines) {
+			if (shine != null) {
+				shine.transform.localScale = Vector3.zero;
 			}
 		}
 	}

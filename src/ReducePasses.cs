@@ -8,22 +8,22 @@ public class ReducePasses : MonoBehaviour {
 	/// </summary>
 	public void Reduce()
 	{
-		Vector3 posGoal = Vector3.zero;
+		Vector3 tilePosition = Vector3.zero;
 		Transform tilesTransform = null;
 		MortalObject[] objects = FindObjectsOfType<MortalObject>();
 		for (int i=0; i<objects.Length; i++)
 		{
 			tilesTransform = objects[i].transform;
-			posGoal = tilesTransform.localPosition;
+			tilePosition = tilesTransform.localPosition;
 			if(objects[i].isGoal)
 			{
-				posGoal.z = 0.1f;
+				tilePosition.z = 0.1f;
 			}
 			else
 			{
-				posGoal.z = -0.1f;
+				tilePosition.z = -0.1f;
 			}
-			tilesTransform.localPosition = posGoal;
+			tilesTransform.localPosition = tilePosition;
 		}
 	}
 }

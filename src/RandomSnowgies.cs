@@ -58,7 +58,7 @@ public class RandomSnowgies : MonoBehaviour
 		actualSnowgies = new List<Snowgie>();
 
 		for (int i = 0; i < numSnowgies; i++) {
-			GameObject snowgieGO = Instantiate(snowgiePrefab) as GameObject;
+			GameObject snowgieGO = Instantiate(snowgiePrefab);
 			snowgieGO.name += counter.ToString();
 			Snowgie newSnowgie = snowgieGO.GetComponent<Snowgie>();
 			newSnowgie.counter = counter;
@@ -153,7 +153,7 @@ public class RandomSnowgies : MonoBehaviour
 	{
 		yield return new WaitForSeconds(snowgiesRefillTime);
 		for (int i = 0; i < (maxSnowgies - aliveSnowgies); i++) {
-			GameObject snowgieGO = Instantiate(snowgiePrefab) as GameObject;
+			GameObject snowgieGO = Instantiate(snowgiePrefab);
 			snowgieGO.name += counter.ToString();
 			Snowgie newSnowgie = snowgieGO.GetComponent<Snowgie>();
 			newSnowgie.counter = counter;
@@ -211,14 +211,14 @@ public class RandomSnowgies : MonoBehaviour
 				//only remove tiles not actual snowgies, if we are updating all we keep the old ones for later calculations.
 				foreach (Snowgie otherSnowgie in actualAliveSnowgies) {
 					if (otherSnowgie.tile != null) {
-						validCandidates.Remove(otherSnowgie.tile.GetComponent<SnowgieCandidate>() as UnityEngine.Object);
+						validCandidates.Remove(otherSnowgie.tile.GetComponent<SnowgieCandidate>());
 					}
 				}
 			}
 			
 			//remove the actual tile to avoid repeated tiles.
 			if (currentSnowgie.tile != null) {
-				validCandidates.Remove(currentSnowgie.tile.GetComponent<SnowgieCandidate>() as UnityEngine.Object);
+				validCandidates.Remove(currentSnowgie.tile.GetComponent<SnowgieCandidate>());
 			}
 			
 			// A lone snowgie with no other candidate stays where it is instead of falling back to

@@ -31,7 +31,7 @@ public class ReplayKitShareButton : MonoBehaviour {
 		// Landscape level popovers stay open; other parent popovers are hidden.
 		if (thisPopover != null && !(thisPopover is LevelPopoverLandscape))
 		{
-			((Popover)thisPopover).Hide();
+			thisPopover.Hide();
 		}
 	}
 

@@ -6,7 +6,7 @@ public class RotateRotator : MonoBehaviour {
 	private Transform rotator;//extra transform for calculate rotation from hand
 	public Transform hand;//rightSide Rotator is more reactive
 	
-	private float tmp;
+	private float handX;
 	[System.NonSerialized]
 	public float time;
 	private float range;
@@ -23,9 +23,9 @@ public class RotateRotator : MonoBehaviour {
 	{
 		if (rotator!= null) {
 			while(true){
-				tmp = hand.localPosition.x;
-				tmp+=2.5f;//acomodamos el rango
-				rotator.localRotation = Quaternion.Euler(0,0, Mathf.Lerp(60f,120f, tmp*range));
+				handX = hand.localPosition.x;
+				handX+=2.5f;//acomodamos el rango
+				rotator.localRotation = Quaternion.Euler(0,0, Mathf.Lerp(60f,120f, handX*range));
 				yield return null;
 			}
 		}
@@ -38,12 +38,12 @@ public class RotateRotator : MonoBehaviour {
 	{
 		StopAllCoroutines();
 
-		float size = 70f;
+		float left = 70f;
 		float straight = 90f;
 		float right = 110f;
 		
-		float angle = size;
-		float angleOffset = Mathf.Abs(rotator.localRotation.eulerAngles.z - size);
+		float angle = left;
+		float angleOffset = Mathf.Abs(rotator.localRotation.eulerAngles.z - left);
 		if (angleOffset > Mathf.Abs(rotator.localRotation.eulerAngles.z - straight)) {
 			angleOffset = Mathf.Abs(rotator.localRotation.eulerAngles.z - straight);
 			angle = straight;
@@ -61,15 +61,15 @@ public class RotateRotator : MonoBehaviour {
 	{
 		float accum = 0f;
 		float origAngle = rotator.localRotation.eulerAngles.z;
-		float progress = 0f;
+		float currentAngle = 0f;
 		time = 1f;
 		// Duration scales with distance: 0.8 seconds per 40 degrees, so a 20 degree turn takes 0.4
 		// seconds.
 		time = Mathf.Abs(rotator.localRotation.eulerAngles.z - angle)*0.8f/40f;
 		while (accum < time) {
 			accum += Time.deltaTime;
-			progress = Mathf.Lerp(origAngle, angle, accum/time);
-			rotator.localRotation = Quaternion.Euler(rotator.localRotation.eulerAngles.x, rotator.localRotation.eulerAngles.y, progress);
+			currentAngle = Mathf.Lerp(origAngle, angle, accum/time);
+			rotator.localRotation = Quaternion.Euler(rotator.localRotation.eulerAngles.x, rotator.localRotation.eulerAngles.y, currentAngle);
 			yield return null;
 		}
 		

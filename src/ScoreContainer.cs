@@ -144,7 +144,7 @@ public class ScoreContainer : MonoBehaviour {
     
 
     IEnumerator MultiplierAnimation(Vector3 origin) {
-		GameObject animatedMultiplier = Instantiate(multiplierText.gameObject) as GameObject;
+		GameObject animatedMultiplier = Instantiate(multiplierText.gameObject);
 		animatedMultiplier.transform.SetParent (transform);
 		animatedMultiplier.transform.localScale = Vector3.one;
         animatedMultiplier.GetComponent<RectTransform>().offsetMin = Vector2.zero;

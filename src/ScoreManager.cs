@@ -127,7 +127,7 @@ public class ScoreManager : MonoBehaviour
     {
         if (scoreSignPrefab != null)
         {
-            GameObject sign = Instantiate(scoreSignPrefab, position, Quaternion.identity) as GameObject;
+            GameObject sign = Instantiate(scoreSignPrefab, position, Quaternion.identity);
             sign.GetComponent<ScoreSign>().Initialize(score, isSpecialShot, isGoal, color.HasValue ? color.Value : Color.white, inCannon);
         }
     }

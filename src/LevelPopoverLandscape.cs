@@ -555,14 +555,14 @@ public class LevelPopoverLandscape : LevelPopover
         float star2 = Mathf.Min(finalScore, Level.Instance.SelectedLevel.scores[1]);
         float star3 = Mathf.Min(finalScore, Level.Instance.SelectedLevel.scores[2]);
         // Eases the overshoot above the three-star threshold: e.g. final 2000 with star3 1000
-        // gives sqrt(0.5) ≈ 0.707, so scoreSquared ≈ 2000 - 0.707 * 1000 ≈ 1293. A finalScore of 0
+        // gives sqrt(0.5) ≈ 0.707, so easedTotal ≈ 2000 - 0.707 * 1000 ≈ 1293. A finalScore of 0
         // divides by zero here.
-        float scoreSquared = Mathf.Lerp(finalScore, star3, Mathf.Sqrt((finalScore - star3) / finalScore));
+        float easedTotal = Mathf.Lerp(finalScore, star3, Mathf.Sqrt((finalScore - star3) / finalScore));
         // Each part is the time slice for one star segment. part2 and part3 subtract the earlier
-        // slices so the three add up to star3 / scoreSquared * duration.
-        float part1 = star1 / scoreSquared * duration;
-        float part2 = star2 / scoreSquared * duration - part1;
-        float part3 = star3 / scoreSquared * duration - part2 - part1;
+        // slices so the three add up to star3 / easedTotal * duration.
+        float part1 = star1 / easedTotal * duration;
+        float part2 = star2 / easedTotal * duration - part1;
+        float part3 = star3 / easedTotal * duration - part2 - part1;
         float totalAnimationTime = part1 + part2 + part3;
         if (elapsedTime <= 0) {
             currentScore = 0;
@@ -600,17 +600,17 @@ public class LevelPopoverLandscape : LevelPopover
         GameController.instance.scoreManager.scoreContainer.SetScore(score - bonusScore);
         SoundManager.Instance.PlayFxLoopSound(SoundManager.Instance.fillingScore);
         float duration = 2.4f; // Total time of the fill animation (unextimable) * 2 (slow/fast animationspeed)
-        float _cachedTime = Time.time;
+        float startTime = Time.time;
         int nextScoreStep = 0;
         // The first pass only covers the non-bonus share of duration: score 1000 with bonus 200
         // runs 2.4 * 800 / 1000 = 1.92 s. A score of 0 makes this a division by zero.
-        while (Time.time - _cachedTime < duration * (score - bonusScore) / score) {
-            nextScoreStep = CalculateAdjustedScore(score, bonusScore, Time.time - _cachedTime, duration);
+        while (Time.time - startTime < duration * (score - bonusScore) / score) {
+            nextScoreStep = CalculateAdjustedScore(score, bonusScore, Time.time - startTime, duration);
             mainScore.text = nextScoreStep.ToString();
             CheckStars(nextScoreStep);
             // Freezes the popover animator about halfway through the fill so its pose holds while
             // the numbers count up. Speed is set back to 1 when the fill ends.
-            if (Time.time - _cachedTime > 1.2f) { // roughly half animation-time
+            if (Time.time - startTime > 1.2f) { // roughly half animation-time
                 _animator.speed = 0f;
             }
             yield return null;
@@ -626,8 +626,8 @@ public class LevelPopoverLandscape : LevelPopover
             GameController.instance.scoreManager.scoreContainer.SetScore(score);
             // The bonus pass reuses the same timeline shifted by waitTime, so the counter picks up
             // roughly where the first pass stopped and runs to the end of duration.
-            while (Time.time - _cachedTime - waitTime < duration) {
-                nextScoreStep = CalculateAdjustedScore(score, bonusScore, Time.time - _cachedTime - waitTime, duration);
+            while (Time.time - startTime - waitTime < duration) {
+                nextScoreStep = CalculateAdjustedScore(score, bonusScore, Time.time - startTime - waitTime, duration);
                 // The bonus counter shows what has not yet been moved into the main score, and is
                 // cleared once the two meet.
                 if (score - nextScoreStep > 0) {

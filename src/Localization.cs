@@ -53,10 +53,10 @@ public class Localization : Singleton<Localization>
         }
     }
 
-    private void LoadCSV(string asset)
+    private void LoadCSV(string csvText)
     {
         // Load the file immediately
-        byte[] bytes = System.Text.Encoding.UTF8.GetBytes(asset);
+        byte[] bytes = System.Text.Encoding.UTF8.GetBytes(csvText);
         ByteReader reader = new ByteReader(bytes);
 
         // First line should contain the list of languages
@@ -91,7 +91,7 @@ public class Localization : Singleton<Localization>
         if (csvLine.size < 3) return;
 
         // Create a new key entry
-        string[] value = new string[knownLanguages.Length];
+        string[] translations = new string[knownLanguages.Length];
 
         for (int i = 0; i < knownLanguages.Length; ++i)
         {
@@ -101,23 +101,23 @@ public class Localization : Singleton<Localization>
             {
                 if (!string.IsNullOrEmpty(csvLine[i + 1]))
                 {
-                    value[i] = csvLine[i + 1].Replace("\"\"", "\"");
+                    translations[i] = csvLine[i + 1].Replace("\"\"", "\"");
                 }
                 else
                 {
-                    value[i] = csvLine[1].Replace("\"\"", "\"");
+                    translations[i] = csvLine[1].Replace("\"\"", "\"");
                 }
             }
             else
             {
-                value[i] = csvLine[1].Replace("\"\"", "\"");
+                translations[i] = csvLine[1].Replace("\"\"", "\"");
             }
         }
 
         // When a key repeats, the first row is kept.
         if (!mDictionary.ContainsKey(csvLine[0]))
         {
-            mDictionary.Add(csvLine[0], value);
+            mDictionary.Add(csvLine[0], translations);
         }
         else
         {

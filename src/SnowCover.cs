@@ -20,19 +20,19 @@ public class SnowCover : Cover
 				{
 					// Reuses a pooled particle when one is free and only instantiates when the
 					// pool returns null.
-					GameObject gameObject = GameController.instance.GetPooledObject(ball.bouncingParticle);
-					if (gameObject == null)
+					GameObject bounceParticle = GameController.instance.GetPooledObject(ball.bouncingParticle);
+					if (bounceParticle == null)
 					{
-						gameObject = UnityEngine.Object.Instantiate<GameObject>(ball.bouncingParticle);
+						bounceParticle = UnityEngine.Object.Instantiate<GameObject>(ball.bouncingParticle);
 					}
-					gameObject.transform.localEulerAngles = new Vector3(0f, 0f, UnityEngine.Random.Range(0f, 360f));
-					gameObject.transform.position = new Vector3(contactPoint.x, contactPoint.y, 0f);
+					bounceParticle.transform.localEulerAngles = new Vector3(0f, 0f, UnityEngine.Random.Range(0f, 360f));
+					bounceParticle.transform.position = new Vector3(contactPoint.x, contactPoint.y, 0f);
 				}
 				if (this.deathParticles != null)
 				{
-					GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(this.deathParticles);
-					gameObject2.transform.localEulerAngles = new Vector3(0f, 0f, base.transform.rotation.eulerAngles.z);
-					gameObject2.transform.position = new Vector3(contactPoint.x, contactPoint.y, 0f);
+					GameObject deathParticle = UnityEngine.Object.Instantiate<GameObject>(this.deathParticles);
+					deathParticle.transform.localEulerAngles = new Vector3(0f, 0f, base.transform.rotation.eulerAngles.z);
+					deathParticle.transform.position = new Vector3(contactPoint.x, contactPoint.y, 0f);
 				}
 			}
 			if (SoundManager.Instance.GameSounds != null)
@@ -54,10 +54,10 @@ public class SnowCover : Cover
 		// Returns 0 when the category has no "coverPoints" entry; the rebound count is ignored.
 		Dictionary<string, float> dictionaryFromCategory = ScoreManager.GetDictionaryFromCategory(this.Category);
 		int result = 0;
-		float num;
-		if (dictionaryFromCategory.TryGetValue("coverPoints", out num))
+		float coverPoints;
+		if (dictionaryFromCategory.TryGetValue("coverPoints", out coverPoints))
 		{
-			result = (int)num;
+			result = (int)coverPoints;
 		}
 		return result;
 	}

@@ -113,11 +113,11 @@ public class Snowgie : MortalObject
 	{
 		if (ballsAlive.Count > 0)
 		{
-			foreach (Ball item in ballsAlive)
+			foreach (Ball ball in ballsAlive)
 			{
-				if (Vector2.Distance(transform.position, item.transform.position) <= radius * transform.localScale.x + item.radius)
+				if (Vector2.Distance(transform.position, ball.transform.position) <= radius * transform.localScale.x + ball.radius)
 				{
-					Hit(item, item.transform.position, item.lastVelocity);
+					Hit(ball, ball.transform.position, ball.lastVelocity);
 				}
 			}
 		}
@@ -160,9 +160,9 @@ public class Snowgie : MortalObject
 	protected void SetLayerRecursively(GameObject obj, int layer)
 	{
 		obj.layer = layer;
-		foreach (Transform item in obj.transform)
+		foreach (Transform child in obj.transform)
 		{
-			SetLayerRecursively(item.gameObject, layer);
+			SetLayerRecursively(child.gameObject, layer);
 		}
 	}
 
@@ -234,10 +234,10 @@ public class Snowgie : MortalObject
 	public virtual void Jump()
 	{
 		animator.Play("Jump_In");
-		BoxCollider2D component = GetComponent<BoxCollider2D>();
-		if (component != null)
+		BoxCollider2D boxCollider = GetComponent<BoxCollider2D>();
+		if (boxCollider != null)
 		{
-			component.enabled = false;
+			boxCollider.enabled = false;
 		}
 		hitParticles.Play();
 	}
@@ -320,8 +320,8 @@ public class Snowgie : MortalObject
 				if (!currentAnimatorStateInfo.IsName("Idle"))
 				{
 					yield return new WaitForSeconds(currentAnimatorStateInfo.length + 4f);
-					string text = "Idle_Jump" + UnityEngine.Random.Range(1, 7);
-					animator.CrossFade(text, 0.05f);
+					string idleJumpState = "Idle_Jump" + UnityEngine.Random.Range(1, 7);
+					animator.CrossFade(idleJumpState, 0.05f);
 				}
 				yield return null;
 			}

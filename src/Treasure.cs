@@ -26,7 +26,7 @@ public class Treasure
 		// Element order follows the dictionary's key order, which also sets the order used by
 		// ToString and QuantitiesToString.
 		elements = new TreasureElement[dictionary.Keys.Count];
-		int num = 0;
+		int elementIndex = 0;
 		foreach (string key in dictionary.Keys)
 		{
 			TreasureElement treasureElement = new TreasureElement();
@@ -34,37 +34,37 @@ public class Treasure
 			// The JSON parser gives back numbers as long. A value that is not a whole number makes
 			// this cast throw.
 			treasureElement.quantity = (int)(long)dictionary[key];
-			elements[num] = treasureElement;
-			num++;
+			elements[elementIndex] = treasureElement;
+			elementIndex++;
 		}
 	}
 
 	public override string ToString()
 	{
-		string text = string.Empty;
+		string names = string.Empty;
 		for (int i = 0; i < elements.Length; i++)
 		{
 			if (i != 0)
 			{
-				text += ",";
+				names += ",";
 			}
-			text += elements[i].name;
+			names += elements[i].name;
 		}
-		return text;
+		return names;
 	}
 
 	public string QuantitiesToString()
 	{
-		string text = string.Empty;
+		string quantities = string.Empty;
 		for (int i = 0; i < elements.Length; i++)
 		{
 			if (i != 0)
 			{
-				text += ",";
+				quantities += ",";
 			}
-			text += elements[i].quantity;
+			quantities += elements[i].quantity;
 		}
-		return text;
+		return quantities;
 	}
 
 	/// <summary>

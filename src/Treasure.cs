@@ -73,8 +73,7 @@ public class Treasure
 	public int GetCoins()
 	{
 		int result = -1;
-		TreasureElement[] array = elements;
-		foreach (TreasureElement treasureElement in array)
+		foreach (TreasureElement treasureElement in elements)
 		{
 			if (treasureElement.name == "Coins")
 			{

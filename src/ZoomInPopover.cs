@@ -97,8 +97,7 @@ public class ZoomInPopover : MonoBehaviour
 	private ZoomInConfig GetConfig(Character character)
 	{
 		ZoomInConfig result = null;
-		ZoomInConfig[] array = configs;
-		foreach (ZoomInConfig zoomInConfig in array)
+		foreach (ZoomInConfig zoomInConfig in configs)
 		{
 			if (zoomInConfig.character == character)
 			{

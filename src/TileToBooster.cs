@@ -248,19 +248,19 @@ public class TileToBooster : MonoBehaviour {
 
             switch (booster) {
             case Booster.growingBall:
-                boosterTransform = ((GameObject)Instantiate(growingBoosterCircle)).transform;
+                boosterTransform = Instantiate(growingBoosterCircle).transform;
                 break;
             case Booster.fireBall:
-                boosterTransform = ((GameObject)Instantiate(fireBoosterCircle)).transform;
+                boosterTransform = Instantiate(fireBoosterCircle).transform;
                 break;
             case Booster.shockWaveBall:
-                boosterTransform = ((GameObject)Instantiate(shockwaveBoosterCircle)).transform;
+                boosterTransform = Instantiate(shockwaveBoosterCircle).transform;
                 break;
             case Booster.doubleBall:
-                boosterTransform = ((GameObject)Instantiate(doubleBoosterCircle)).transform;
+                boosterTransform = Instantiate(doubleBoosterCircle).transform;
                 break;
             case Booster.scoreMultBall:
-                boosterTransform = ((GameObject)Instantiate(scoreBoosterCircle)).transform;
+                boosterTransform = Instantiate(scoreBoosterCircle).transform;
                 break;
             }
 

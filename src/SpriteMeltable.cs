@@ -177,7 +177,7 @@ public class SpriteMeltable : Meltable
 			}
 			if (waterDropParticles != null)
 			{
-				_currentWaterDropParticles = (GameObject)Object.Instantiate(waterDropParticles);
+				_currentWaterDropParticles = Object.Instantiate(waterDropParticles);
 				_currentWaterDropParticles.transform.parent = base.transform;
 				_currentWaterDropParticles.transform.position = base.transform.position;
 			}

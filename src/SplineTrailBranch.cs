@@ -117,7 +117,7 @@ public class SplineTrailBranch : MonoBehaviour {
                     // and sound only once.
                     if (normalizedPosition > 0 && node.transform.localScale.sqrMagnitude == 0f)
                     {
-                        GameObject unlockParticlesGO = (GameObject)Instantiate(unlockParticles, appearParticles.transform.position, unlockParticles.transform.rotation);
+                        GameObject unlockParticlesGO = Instantiate(unlockParticles, appearParticles.transform.position, unlockParticles.transform.rotation);
                         if (node.branch == 5)
                         {
                             ParticleSystem unlockParticlesSystem = unlockParticlesGO.GetComponent<ParticleSystem>();

@@ -226,7 +226,7 @@ public class TreasureChestController : MonoBehaviour
 
 		private void CreateElemParticle(GameObject parent)
 		{
-				GameObject go = Instantiate (ElemParticlesOff) as GameObject;
+				GameObject go = Instantiate (ElemParticlesOff);
 				go.transform.SetParent (parent.transform);
 				go.transform.localPosition = Vector3.zero;
 				// Destroy is deferred to frame end, so child 0 is still the reward element and the

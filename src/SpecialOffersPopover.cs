@@ -71,7 +71,7 @@ public class SpecialOffersPopover : Popover
 		}
 		foreach (KeyValuePair<SpecialOfferElements, int> pair in specialOffer.elements)
 		{
-			SpecialOfferItem item = GameObject.Instantiate(specialOfferItem) as SpecialOfferItem;
+			SpecialOfferItem item = GameObject.Instantiate(specialOfferItem);
 			Transform itemT = item.transform;
 			itemT.SetParent(itemsParent);
 			

@@ -79,7 +79,7 @@ public class SplineTrailBranch : MonoBehaviour {
         {
             splineTrail = GetComponent<SplineTrail>();
         }
-        appearParticles = Instantiate(unlockTrail).GetComponent<ParticleSystem>() as ParticleSystem;
+        appearParticles = Instantiate(unlockTrail).GetComponent<ParticleSystem>();
         appearParticles.gameObject.SetActive(false);
         List<LevelNode> branchNodes = new List<LevelNode>();
         LevelNode tmpNode = null;

@@ -52,7 +52,7 @@ public class SunBlastPowerUpButton : PowerUpButton
 
 	void ShowBomb()
 	{
-		GameObject tempBomb = Instantiate(draggableBombPrefab) as GameObject;
+		GameObject tempBomb = Instantiate(draggableBombPrefab);
 		tempBomb.transform.position = this.bombSpawnPoint.position;
 		this.bombSpawned = tempBomb.GetComponent<DraggableBomb>();
 		this.bombSpawned.maskedBackground = this.maskedBackground;

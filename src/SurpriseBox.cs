@@ -152,7 +152,7 @@ public class SurpriseBox : UnbreakableObject
             // The delay lets the trail finish its one second flight before the box hides.
             Invoke("SelfDestroy", 1.5f);
         }
-        GameObject trail = Instantiate(ballType == BallType.FIRE ? fireBallTrail : ballType == BallType.GROWING ? growingBallTrail : ballType == BallType.SCORE_MULTIPLIER ? scoreBallTrail : doubleBallTrail) as GameObject;
+        GameObject trail = Instantiate(ballType == BallType.FIRE ? fireBallTrail : ballType == BallType.GROWING ? growingBallTrail : ballType == BallType.SCORE_MULTIPLIER ? scoreBallTrail : doubleBallTrail);
         trail.transform.position = transform.position;
         Vector3 targetPosition = boosterCandidate.transform.position;
         float t = 0f;

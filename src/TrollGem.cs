@@ -43,7 +43,7 @@ public class TrollGem : DroppableObject
 
             if (!snowgiesBoxScoreGiven)
             {
-                GameObject splashParticlesObj = Instantiate(splashParticles) as GameObject;
+                GameObject splashParticlesObj = Instantiate(splashParticles);
                 splashParticlesObj.transform.position = new Vector3(collision.contacts[0].point.x, collision.contacts[0].point.y + 0.25f, transform.position.z);
                 ParticleSystem particle = splashParticlesObj.transform.FindChild("Color").GetComponent<ParticleSystem>();
                 particle.startColor = splashParticlesColors[_index];
@@ -95,7 +95,7 @@ public class TrollGem : DroppableObject
 
         if (other.gameObject.CompareTag("Hole"))
         {
-            GameObject splashParticlesObj = Instantiate(splashParticles) as GameObject;
+            GameObject splashParticlesObj = Instantiate(splashParticles);
             splashParticlesObj.transform.position = new Vector3(other.transform.position.x, other.transform.position.y + 0.25f, transform.position.z);
             ParticleSystem particle = splashParticlesObj.transform.FindChild("Color").GetComponent<ParticleSystem>();
             particle.startColor = splashParticlesColors[_index];

@@ -151,34 +151,34 @@ public class WheelManager : Singleton<WheelManager> {
 		// The history is a JSON list of spin times saved as strings.
 		string spinTimes = Singleton<SaveManager>.Instance.User.GetStringUserPref("WheelSpins", "[]");
 		List<object> deserialized = Json.Deserialize(spinTimes) as List<object>;
-		List<string> list = new List<string>();
+		List<string> savedTimes = new List<string>();
 		foreach (object obj in deserialized)
-			list.Add(obj as string);
+			savedTimes.Add(obj as string);
 
 		// The window is the number of tiers times the wait. For example, 3 tiers and 36000 gives
 		// 108000 seconds back from now.
-		int totalHours = WheelTiers.Keys.Count * SpinWaitTime;
-		int previousTime = Singleton<AppConfig>.Instance.TotalSecondsFromBaseDate - totalHours;
+		int windowSeconds = WheelTiers.Keys.Count * SpinWaitTime;
+		int previousTime = Singleton<AppConfig>.Instance.TotalSecondsFromBaseDate - windowSeconds;
 		
-		List<string> inValidTimes = new List<string>();
+		List<string> validTimes = new List<string>();
 
 		// We keep the times that are valid (not expired)
-		foreach (string time in list)
+		foreach (string time in savedTimes)
 		{
 			// Keeps only the times inside that window; older entries are dropped when the list is
 			// saved again.
 			if (Int32.Parse(time) >= previousTime)
-				inValidTimes.Add(time);
+				validTimes.Add(time);
 		}
 
 		// We get the tier key that corresponds
-		WheelTier tier = WheelTiers["Tier" + Mathf.Clamp(inValidTimes.Count, 0, (WheelTiers.Keys.Count-1))];
+		WheelTier tier = WheelTiers["Tier" + Mathf.Clamp(validTimes.Count, 0, (WheelTiers.Keys.Count-1))];
 		
 		// We want the current time
-		inValidTimes.Add(Singleton<AppConfig>.Instance.TotalSecondsFromBaseDate.ToString());
+		validTimes.Add(Singleton<AppConfig>.Instance.TotalSecondsFromBaseDate.ToString());
 		
 		// We save the valid list of times
-		Singleton<SaveManager>.Instance.User.SetStringUserPref("WheelSpins", Json.Serialize(inValidTimes.ToArray()));
+		Singleton<SaveManager>.Instance.User.SetStringUserPref("WheelSpins", Json.Serialize(validTimes.ToArray()));
 
 		// We get the spin tier that corresponds to the number of times the player spins the wheel
 		//  We return the probabilities for that player

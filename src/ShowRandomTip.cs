@@ -123,13 +123,13 @@ public class ShowRandomTip : MonoBehaviour
                     break;
 
                 case "tooltip_4":
-                    int time_3 = 12;
+                    int colossalBallTime = 12;
                     
                     if(GameController.instance != null && GameController.instance.specialShotsManager != null){
                         // The cast truncates, so 12.7 seconds shows as 12.
-                        time_3 = (int) GameController.instance.specialShotsManager.timeColossalBall;
+                        colossalBallTime = (int) GameController.instance.specialShotsManager.timeColossalBall;
                     }
-                    tip = string.Format(Singleton<Localization>.Instance.Get(tip), time_3, _text.fontSize + 2);
+                    tip = string.Format(Singleton<Localization>.Instance.Get(tip), colossalBallTime, _text.fontSize + 2);
                     imageChosen = growingBallParent;
                     break;
                 case "tooltip_5":
@@ -217,10 +217,10 @@ public class ShowRandomTip : MonoBehaviour
         if(spritesToAnimate != null){
             for(int i = 0; i < spritesToAnimate.Count; i++){
                 if(spritesToAnimate[i] != null){
-                    Color a = spritesToAnimate[i].color;
+                    Color color = spritesToAnimate[i].color;
                     // Restore full opacity so the icons are not left faded when reused.
-                    a.a = 1f;
-                    spritesToAnimate[i].color = a;
+                    color.a = 1f;
+                    spritesToAnimate[i].color = color;
                 }
             }
 

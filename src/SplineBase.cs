@@ -66,7 +66,7 @@ public class SplineBase : MonoBehaviour {
   /// about each of these points.
   /// </summary>
   public virtual void RefreshPoints() {
-    var points = new Vector4[this.bezierCurves.Count * 50];
+    var points = new Vector4[this.bezierCurves.Count * SPLINE_POINTS];
     Vector2 point;
     float distance = 0;
     float param = 0;

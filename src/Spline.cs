@@ -28,8 +28,8 @@ public class Spline : SplineBase {
   public override void RefreshPoints() {
     // Fifty samples per curve, evenly spaced in arc length. Each sample stores local x, y, the
     // parameter within its curve in z, and the cumulative chord distance in w.
-    var points = new Vector4[this.bezierCurves.Count * 50];
-    var insidePoints = new Vector4[this.bezierCurves.Count * 50];
+    var points = new Vector4[this.bezierCurves.Count * SPLINE_POINTS];
+    var insidePoints = new Vector4[this.bezierCurves.Count * SPLINE_POINTS];
     float distance = 0;
     float insideDistance = 0;
 

@@ -35,7 +35,7 @@ public class TreasureChest : MapButton{
 	/// <summary>
 	/// The state only moves 0 to 1 to 2 in InitTreasureChest and OnClick. Hide sets it back to 0.
 	/// </summary>
-	private int isOpened = 0;  // 0 - not opened , 1 - could be opened, 2 - already opened
+	private int openState = 0;  // 0 - not opened , 1 - could be opened, 2 - already opened
 
 	private Transform originalParent;
 	private Vector3 originalPos;
@@ -201,14 +201,14 @@ public class TreasureChest : MapButton{
 			}
 			idleParticles.SetActive(false);
 			readyParticles.SetActive(false);
-			isOpened = 2;
+			openState = 2;
 		} else if(CanBeOpened) {
 			if(animator != null) {
 				animator.Play("cofre_closed");
 			}
 			idleParticles.SetActive(false);
 			readyParticles.SetActive(true);
-			isOpened = 1;
+			openState = 1;
 		} else {
 			// The chest stays closed and shows no idle particles when this condition holds.
 			if(MapController.LevelWon.Number + 1 == treasure.branch && MapController.LevelWon.Branch == 0) {
@@ -226,9 +226,9 @@ public class TreasureChest : MapButton{
 			}
 		}
 
-		if(isOpened == 0) {
+		if(openState == 0) {
 			particleSystemList = idleParticles.GetComponentsInChildren<ParticleSystem>();
-		} else if(isOpened == 1) {
+		} else if(openState == 1) {
 			particleSystemList = readyParticles.GetComponentsInChildren<ParticleSystem>();
 		}
 	}
@@ -239,10 +239,10 @@ public class TreasureChest : MapButton{
 
 	public override bool OnClick(bool ignoreBlock = false) {
 		if(base.OnClick(ignoreBlock)) {
-			// isOpened is set to 2 before the opening coroutine starts, so a second tap during the
+			// openState is set to 2 before the opening coroutine starts, so a second tap during the
 			// animation returns false.
-			if(CanBeOpened && isOpened != 2) {
-				isOpened = 2;
+			if(CanBeOpened && openState != 2) {
+				openState = 2;
 				TreasureChestController.instance.TreasureChestOpened = this;
 				readyParticles.SetActive(false);
 				// Needs a scene object named "TreasureChestContainer". The chest flies to that
@@ -344,7 +344,7 @@ public class TreasureChest : MapButton{
 		TreasureChestController.instance.HideOverlay();
 		mapUIController.ShowMenu();
 		OpenedElements.SetActive(false);
-		isOpened = 0;
+		openState = 0;
 	}
 
 

@@ -95,8 +95,8 @@ public class SpecialShots : Originator
             // check Crack the ceiling and wall to wall
             if (objectHit is LevelLimitObject)
             {
-                LevelLimitObject aux = objectHit as LevelLimitObject;
-                switch (aux.limit)
+                LevelLimitObject limitObject = objectHit as LevelLimitObject;
+                switch (limitObject.limit)
                 {
                     case LevelLimitObject.Limit.leftWall:
                         leftWallHit = true;

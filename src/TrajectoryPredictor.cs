@@ -184,10 +184,10 @@ public static class TrajectoryPredictor
                         if (paintedColor != null)
                             if (colObj is CanvasObject) // If it is an object that can be painted
                             {
-                                var obj = colObj as CanvasObject;                            
+                                var canvasObject = colObj as CanvasObject;                            
 
                                 // but it is not painted yet, then add it to the current painted colour list
-                                if (!obj.IsPainted || (obj.PaintedColor != paintedColor && !paintedObjects[(PaintColor)paintedColor].ContainsKey(colObj)))
+                                if (!canvasObject.IsPainted || (canvasObject.PaintedColor != paintedColor && !paintedObjects[(PaintColor)paintedColor].ContainsKey(colObj)))
                                     paintedObjects[(PaintColor)paintedColor][colObj] = i;
                             }
                         #endregion

@@ -352,7 +352,7 @@ public class SpecialOffer
 			}
 		}
 
-		// Quitamos los Special offers que el jugador ha comprado sin mostrar la pantalla de COINS OFFER (ISSUE_2).
+		// Quitamos los Special offers que el jugador ha comprado sin mostrar la pantalla de COINS OFFER.
 		var purchasedSpecialOffers = GetPurchasedSpecialOffers();
 		if (purchasedSpecialOffers.Count > 0)
 		{

@@ -270,8 +270,8 @@ public static class SplineUtils
     /// <returns>Parameter of the intersection closest to line origin</returns>
     public static float IntersectionParamWithLine(BezierCurve curve, Vector2 point, Vector2 direction)
     {
-        BezierCurve nullable = null;
-        return IntersectionWithLine(curve, point, direction, out nullable, -1).parameter;
+        BezierCurve intersectedWith = null;
+        return IntersectionWithLine(curve, point, direction, out intersectedWith, -1).parameter;
     }
 
     /// <summary>
@@ -297,8 +297,8 @@ public static class SplineUtils
     /// <returns>Intersection point closest to line origin</returns>
     public static Vector2 IntersectionPointWithLine(BezierCurve curve, Vector2 point, Vector2 direction)
     {
-        BezierCurve nullable = null;
-        return IntersectionWithLine(curve, point, direction, out nullable, -1).point;
+        BezierCurve intersectedWith = null;
+        return IntersectionWithLine(curve, point, direction, out intersectedWith, -1).point;
     }
 
     /// <summary>
@@ -705,24 +705,24 @@ public static class SplineUtils
 
             // The duplicate mesh is copied before its UVs are changed so the shared source stays
             // as it is.
-            Mesh col = NormalizeTileUVs(UnityEngine.Object.Instantiate(duplicateMesh));
+            Mesh normalizedMesh = NormalizeTileUVs(UnityEngine.Object.Instantiate(duplicateMesh));
             MeshFilter mf = go.AddComponent<MeshFilter>();
-            mf.mesh = col;
+            mf.mesh = normalizedMesh;
         }
-        MeshRenderer render = go.AddComponent<MeshRenderer>();
-        render.material = mat;
-        SpriteMeshRenderer render2 = go.AddComponent<SpriteMeshRenderer>();
+        MeshRenderer meshRenderer = go.AddComponent<MeshRenderer>();
+        meshRenderer.material = mat;
+        SpriteMeshRenderer spriteMeshRenderer = go.AddComponent<SpriteMeshRenderer>();
         if (duplicateSprite != null)
         {
-            render2.sprite = duplicateSprite;
+            spriteMeshRenderer.sprite = duplicateSprite;
         }
         else
         {
-            render2.sprite = s;
+            spriteMeshRenderer.sprite = s;
         }
-        render2.tint = c;
-        render2.layerId = id;
-        render2.orderInLayer = order;
+        spriteMeshRenderer.tint = c;
+        spriteMeshRenderer.layerId = id;
+        spriteMeshRenderer.orderInLayer = order;
         // A canvas object's first child is bent with the parent's mesh so the two match.
         if (go.GetComponent<CanvasObject>())
         {

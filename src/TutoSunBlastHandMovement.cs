@@ -51,7 +51,7 @@ public class TutoSunBlastHandMovement : MonoBehaviour
 	private IEnumerator MoveHand()
 	{
 		float progress = 0f;
-		Color white = Color.white;
+		Color fadeColor = Color.white;
 		while (true)
 		{
 			if (progress == 0f)
@@ -64,9 +64,9 @@ public class TutoSunBlastHandMovement : MonoBehaviour
 			// At a moveSpeed of 0.5, one pass from bomb to destination takes about 2 seconds.
 			progress += Time.deltaTime * this.moveSpeed;
 			this.myTransform.localPosition = Vector3.Lerp(this.startPos, this.endPos, this.moveCurve.Evaluate(progress));
-			white.a = this.alphaCurve.Evaluate(progress);
-			this.hand.color = white;
-			this.cursor.color = white;
+			fadeColor.a = this.alphaCurve.Evaluate(progress);
+			this.hand.color = fadeColor;
+			this.cursor.color = fadeColor;
 			if (progress >= 1f)
 			{
 				// Resetting to zero loops the animation forever; it ends only when the coroutine

@@ -16,7 +16,7 @@ public class SwingMovement : Movement
     public int angle = 120;
     Quaternion _localRotation = Quaternion.identity;
     float _angle;
-    int i = 1;
+    int nextSwingEnd = 1;
     [Range(0, 1)]
     public float smoothness;
     public float period = 1;
@@ -74,11 +74,11 @@ public class SwingMovement : Movement
             }
         }
 
-        // Each time the phase passes the next whole number, one swing has finished; i counts
-        // swings so the pause fires once per swing.
-        if (angleBetween > i && _isMoving)
+        // Each time the phase passes the next whole number, one swing has finished;
+        // nextSwingEnd counts swings so the pause fires once per swing.
+        if (angleBetween > nextSwingEnd && _isMoving)
         {
-            i += 1;
+            nextSwingEnd += 1;
             Wait(timeToStop);
         }
         else if (_isMoving)

@@ -92,8 +92,8 @@ public class SuperAimTutorial : MonoBehaviour {
 		Color lineEnd = Color.white;
 		lineEnd.a = 10;
 
-		float lineColor1 = 90f / 255f;
-		float lineColor2 = 10f / 255f;
+		float lineStartAlpha = 90f / 255f;
+		float lineEndAlpha = 10f / 255f;
 
 		float originalAlpha = 0f;
 
@@ -119,13 +119,13 @@ public class SuperAimTutorial : MonoBehaviour {
 
 			if(target == 0f)
 			{
-				lineStart.a = Mathf.Lerp(lineColor1, target, progress);
-				lineEnd.a = Mathf.Lerp(lineColor2, target, progress);
+				lineStart.a = Mathf.Lerp(lineStartAlpha, target, progress);
+				lineEnd.a = Mathf.Lerp(lineEndAlpha, target, progress);
 			}
 			else
 			{
-				lineStart.a = Mathf.Lerp(0f, lineColor1, progress);
-				lineEnd.a = Mathf.Lerp(0f, lineColor2, progress);
+				lineStart.a = Mathf.Lerp(0f, lineStartAlpha, progress);
+				lineEnd.a = Mathf.Lerp(0f, lineEndAlpha, progress);
 			}
 
 			ballIcon.color = color;
@@ -148,8 +148,8 @@ public class SuperAimTutorial : MonoBehaviour {
 		}
 		else
 		{
-			lineStart.a = lineColor1;
-			lineEnd.a = lineColor2;
+			lineStart.a = lineStartAlpha;
+			lineEnd.a = lineEndAlpha;
 		}
 
 		ballIcon.color = color;

@@ -139,8 +139,8 @@ public class UndoEffects : MonoBehaviour {
 			}
 		}
 
-		foreach(GameObject obj in gameController.cannon.pool.GetBalls()) {
-			obj.GetComponent<Rigidbody2D>().isKinematic = false;
+		foreach(GameObject ball in gameController.cannon.pool.GetBalls()) {
+			ball.GetComponent<Rigidbody2D>().isKinematic = false;
 		}
 
 		_callback();

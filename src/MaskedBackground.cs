@@ -78,6 +78,7 @@ public class MaskedBackground : MonoBehaviour {
 	/// </summary>
 	public void AnimateMask(float fromAlpha, float toAlpha, float animTime, System.Action callback = null) {
 		StopAllCoroutines();
+		// Activated first, since a coroutine cannot start on an inactive object.
 		gameObject.SetActive(true);
 		StartCoroutine (AnimateMask_c(fromAlpha, toAlpha, animTime, callback));
 	}
@@ -88,10 +89,6 @@ public class MaskedBackground : MonoBehaviour {
 		Color startColor = BackgroundColor;
 		startColor.a = fromAlpha;
 		BackgroundColor = startColor;
-
-		// Activated after setting the start alpha so the first visible frame already uses
-		// fromAlpha.
-		gameObject.SetActive(true);
 
 		while (elapsedTime < animTime) {
 			yield return null;	

@@ -175,15 +175,15 @@ public class FinalBounceEffect : MonoBehaviour
 	}
 
 	void ZoomInDelayed() {
+		if (_winningBall == null) {
+			//Case where the ball is removed
+			return;
+		}
 		// Stops earlier camera coroutines so a pending zoom-out cannot fight the zoom-in. The
 		// timeout watcher is then restarted.
 		StopAllCoroutines();
 		StartCoroutine(CancelZoomInIfTimeout());
 
-		if (_winningBall == null) {
-			//Case where the ball is removed
-			return;
-		}
 		zoomedIn = zooming = true;
 		// Unscaled time is used so the 4 s timeout is unaffected by the 0.05 time scale.
 		_zoomedInTimeStamp = Time.unscaledTime;

@@ -316,4 +316,26 @@ public class PowerUpTests
         Assert.True(gc.cannon.locked);
         Assert.Equal(gc.finalBounceEffect.targetCameraSize, Camera.main.orthographicSize, 2);
     }
+
+    [Fact]
+    public void AZoomOutEndsAndHandsTheCannonBackWhenTheBallOfTheNextZoomInIsGoneBeforeIt()
+    {
+        GameController gc = Enter(2);
+        FinalBounceEffect effect = gc.finalBounceEffect;
+        CollisionableObject torch = gc.goals[0].GetComponent<CollisionableObject>();
+        Player.Shoot();
+        Engine.RunFrames(5);
+        Ball ball = InPlay()[0];
+        // As the mode does for a near miss: zoom in on the ball, out as it leaves, in again shortly after.
+        effect.ZoomIn(ball, torch, 0);
+        Assert.True(effect.IsZoomed);
+        effect.ZoomOut(false);
+        // A last goal this many fixed steps ahead starts the zoom-in some 0.02 s of game time later, while slowed.
+        effect.ZoomIn(ball, torch, Mathf.CeilToInt(0.12f / gc.originalFixedDeltaTime));
+        // The ball is gone, say into the box, before that zoom-in starts.
+        Object.DestroyImmediate(ball.gameObject);
+        Assert.True(Host.RunUntil(() => !effect.IsZooming, 300));
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(gc.cannon.locked);
+    }
 }

@@ -98,8 +98,6 @@ public class GameUIController : UIController
 
     public void PauseButtonClicked()
     {
-        // Input is disabled before the tutorial check, so it is also off on the early-return path.
-        Messenger.Broadcast<bool>("EnableControl", false);
 		Tutorials levelTutorial = Level.Instance.GetTutorialByLevel(Level.Instance.SelectedLevel.codifiedIndex);
 		// On a tutorial level, a pause within one second of Start returns here without opening the
 		// settings popover.
@@ -108,6 +106,8 @@ public class GameUIController : UIController
 		}
         if (!GameMode.GameWon() && !Overlay.Instance.IsShowed )
         {
+            // Input is disabled only when the settings popover opens, since its close turns it back on.
+            Messenger.Broadcast<bool>("EnableControl", false);
             PopoverAction(true, delegate {
                 settingsPopover.Show(true);
             }, UISound.CLICK);

@@ -115,12 +115,9 @@ public class PhysicsTweaks : MonoBehaviour
 
 
 	private void UpdateHearts() {
-		// Update the hearts already in the scene
-		if(_droppableObjectsInGame == null || _droppableObjectsInGame.Length == 0) {
-			// The cache is refilled only while it is null or empty. Hearts spawned after the first
-			// fill are not updated.
-			_droppableObjectsInGame = FindObjectsOfType<DroppableObject>();
-		}
+		// Update the hearts in the scene, found again on each change so that hearts spawned or
+		// destroyed since the last one are taken into account
+		_droppableObjectsInGame = FindObjectsOfType<DroppableObject>();
 		
 		foreach(DroppableObject heart in _droppableObjectsInGame) {
 			// Existing hearts get the new gravity scale directly, because they do not reread the

@@ -45,10 +45,10 @@ public class RandomShine : MonoBehaviour {
 					var rf = _shines[i].GetComponent<RectTransform>();
 					rf.anchorMin = Vector2.one;
 					rf.anchorMax = Vector2.one;
+					_shines[i].transform.localPosition = Vector3.zero;
 					// Offsets the shine a quarter of the parent's height in from its top-right
 					// corner.
 					rf.anchoredPosition = -Vector2.one * rf.parent.GetComponent<RectTransform>().rect.height/4f;
-					_shines[i].transform.localPosition = Vector3.zero;
 					_shines[i].transform.localScale = Vector3.zero;
 				}
 			}

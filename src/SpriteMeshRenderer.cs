@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 /// <summary>
@@ -20,6 +21,9 @@ public class SpriteMeshRenderer : MonoBehaviour
 	private MeshRenderer _renderer;
 
 	private Vector2[] _uvs;
+
+	// The UVs each mesh had before any renderer remapped them, shared by the renderers that use it.
+	private static readonly ConditionalWeakTable<Mesh, Vector2[]> _meshUvs = new ConditionalWeakTable<Mesh, Vector2[]>();
 	
 	public Sprite sprite
 	{
@@ -86,10 +90,10 @@ public class SpriteMeshRenderer : MonoBehaviour
 			_renderer = gameObject.GetComponent<MeshRenderer>();
 			
 
-		// The mesh's UVs are cached on first use, so every later remap starts from them and not
-		// from UVs already squeezed into an earlier atlas rectangle.
+		// The mesh's UVs are cached on its first use by any renderer, so every later remap starts
+		// from them and not from UVs already squeezed into an earlier atlas rectangle.
 		if (_uvs == null)
-			_uvs = _filter.sharedMesh.uv;
+			_uvs = _meshUvs.GetValue(_filter.sharedMesh, mesh => mesh.uv);
 
 		Vector3 scale;
 
